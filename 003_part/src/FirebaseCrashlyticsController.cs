@@ -1,0 +1,63 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+
+public class FirebaseCrashlyticsController : MonoBehaviour {
+
+    public bool isFirebaseReady;
+
+    private void Start()
+    {
+    }
+
+    /// <summary>
+    /// Retries every 3 seconds until isFirebaseReady is true; nothing here stops it otherwise.
+    /// </summary>
+    private IEnumerator CheckFirebaseInit()
+    {
+        Init();
+        yield return new WaitForSeconds(3);
+        if (!isFirebaseReady) StartCoroutine(CheckFirebaseInit());
+    }
+
+    private void Init()
+    {
+    }
+
+    public void FirebaseAnalytics_LogEvents()
+    {
+    }
+
+    public void ButtonTest_throwException()
+    {
+        // The exception is not caught here, so it propagates from the button handler.
+        if(isFirebaseReady)
+        throw new System.Exception("ButtonTest_throwException(): test exception please ignore");
+
+        else Init();
+    }
+
+    public void ButtonTest_CrashLog()
+    {
+        if (isFirebaseReady)
+        {
+            try
+            {
+                throw new System.Exception("ButtonTest_CrashLog(): test exception please ignore");
+
+            }
+            catch (Exception)
+            {
+                // The thrown exception is swallowed, so nothing propagates from this button.
+                return;
+            }
+        }
+
+        else Init();
+        
+    }
+
+}
