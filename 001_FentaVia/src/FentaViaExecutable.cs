@@ -58,7 +58,7 @@ namespace FentaVia
             catch { }
             // Forces the CefGlue wrappers to finalise before the runtime shuts down.
             GC.Collect();
-            GC.WaitForFullGCComplete();
+            GC.WaitForPendingFinalizers();
             CefRuntime.Shutdown();
             return 0;
         }

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Communication;
+using static Communication;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 

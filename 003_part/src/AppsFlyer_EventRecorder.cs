@@ -1,5 +1,5 @@
 using UnityEngine;
-using Communication;
+using static Communication;
 
 public class AppsFlyer_EventRecorder : MonoBehaviour
 {

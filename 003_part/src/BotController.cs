@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Communication;
+using static Communication;
 using DS_Classes;
 using UnityEngine;
 using Random = UnityEngine.Random;

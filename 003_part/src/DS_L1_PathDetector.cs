@@ -1,4 +1,4 @@
-using Communication;
+using static Communication;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

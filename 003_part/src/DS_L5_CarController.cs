@@ -1545,7 +1545,7 @@ public class DS_L5_CarController : MonoBehaviour
                 {
                     bool IsPositionBestInRace = true;
 
-                    for (int i = 0; i < DS_L5_GameController.ins.AI.carNodes.Length; i++)
+                    for (int i = 0; i < DS_L5_GameController.ins.AI.carNodes.Count; i++)
                     {
                         if (MyCarNodePosition < DS_L5_GameController.ins.AI.carNodes[i].Number)
                         {
@@ -1992,7 +1992,7 @@ public class DS_L5_CarController : MonoBehaviour
                 DS_L5_GameController.ins.sector3Record = sectorTime;
             }
 
-            List<GameObject> sectorTextList = DS_L5_GameController.ins.PlayerTimeText;
+            GameObject[] sectorTextList = DS_L5_GameController.ins.PlayerTimeText;
             foreach (var item in sectorTextList)
             {
                 if (DS_L5_GameController.ins.GetSectorNumber(item) == sectorNumber)

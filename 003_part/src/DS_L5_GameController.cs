@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Communication;
+using static Communication;
 using TMPro;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using Communication;
+using static Communication;
 using SimpleJSON;
 using System;
 using System.Collections;

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using UnityEngine.UI;
 using SimpleJSON;
-using Communication;
+using static Communication;
 using System.Collections.Generic;
 
 

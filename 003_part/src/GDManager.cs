@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Networking;     // DownloadHandler, UnityWebRequest
 using System.Collections.Generic;
 
-using Communication;
+using static Communication;
 using SimpleJSON;
 
 /// <summary>

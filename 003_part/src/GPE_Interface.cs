@@ -1,4 +1,4 @@
-using Communication;
+using static Communication;
 using Photon.Pun;
 using Photon.Realtime;
 using SimpleJSON;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Communication;
+using static Communication;
 
 /// <summary>
 /// GPE Multiplayer Track Building Controller

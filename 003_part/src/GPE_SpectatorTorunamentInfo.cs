@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Communication;
+using static Communication;
 using SimpleJSON;
 
 

@@ -1,16 +1,13 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Communication;
+using static Communication;
 
 /// <summary>
 /// Marks a placed track piece so it can be tapped to undo back to it while the active track
 /// builder's undo mode is on.
 /// </summary>
-public class GPE_TrackPieceSettings : MonoBehaviour
+public class GPE_TrackPieceSettings : TrackPieceSettings
 {
-    public int pieceNumber;
-
-    public bool destroy;
     RaycastHit hit;
     private Camera cam;
 
@@ -105,18 +102,5 @@ public class GPE_TrackPieceSettings : MonoBehaviour
             }
         }
 
-    }
-
-    public void destroyMe()
-    {
-        destroy = true;
-    }
-
-    public void ResetColor()
-    {
-        try {
-            transform.Find("red").gameObject.SetActive(false);
-            transform.Find("green").gameObject.SetActive(false);
-        } catch (System.Exception ) { }
     }
 }

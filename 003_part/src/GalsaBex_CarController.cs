@@ -6,7 +6,7 @@ using Photon;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System;
-using Communication;
+using static Communication;
 using System.Linq;
 using Photon.Realtime;
 using UnityEngine.Networking;

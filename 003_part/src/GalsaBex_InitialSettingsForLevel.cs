@@ -268,10 +268,10 @@ public class GalsaBex_InitialSettingsForLevel : MonoBehaviour
             int idx = MultiplayerGamePlay.self.playerIDs.IndexOf(player.ActorNumber);
             // idx is -1 when the actor is missing from playerIDs. PitAt(-1) then looks for
             // "Pit_-1", gets null, and the position read on the next lines throws.
-            GameObject pitPos = PitAt(idx);
+            GameObject opponentPit = PitAt(idx);
 
             GameObject opponent = Instantiate<GameObject>(opponentModel);
-            opponent.transform.position = pitPos.transform.position - new Vector3(0f, 0.03f, 0f);
+            opponent.transform.position = opponentPit.transform.position - new Vector3(0f, 0.03f, 0f);
             opponent.transform.eulerAngles = new Vector3(0, 300, 0);
             try
             {
@@ -306,8 +306,8 @@ public class GalsaBex_InitialSettingsForLevel : MonoBehaviour
 
             opponent.transform.Find("CarBody").GetComponent<MeshRenderer>().materials[1].color = ColorAt(pColor);
 
-            CreatePitColorObj(pitPos, ColorAt(pColor));
-            pitPos.transform.GetChild(0).GetChild(0).GetComponent<TextMesh>().text = player.NickName;
+            CreatePitColorObj(opponentPit, ColorAt(pColor));
+            opponentPit.transform.GetChild(0).GetChild(0).GetComponent<TextMesh>().text = player.NickName;
 
             // Keyed by ActorNumber so InitializeRace can match opponents against timeTrialTimes.
             // Dictionary.Add throws if the same actor is initialized twice.
@@ -319,10 +319,10 @@ public class GalsaBex_InitialSettingsForLevel : MonoBehaviour
         {
             if (j != MultiplayerGamePlay.self.myIndex)
             {
-                GameObject pitPos = PitAt(j);
-                if (pitPos != null)
+                GameObject otherPit = PitAt(j);
+                if (otherPit != null)
                 {
-                    pitPos.transform.parent.transform.tag = "boundry";
+                    otherPit.transform.parent.transform.tag = "boundry";
                 }
             }
 

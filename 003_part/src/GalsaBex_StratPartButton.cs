@@ -1,4 +1,4 @@
-using Communication;
+using static Communication;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Communication;
+using static Communication;
 using UnityEngine.UI;
 using System;
 using System.Linq;

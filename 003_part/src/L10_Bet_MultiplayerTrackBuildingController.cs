@@ -6,7 +6,7 @@ using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Communication;
+using static Communication;
 using SimpleJSON;
 
 public class L10_Bet_MultiplayerTrackBuildingController : MonoBehaviour

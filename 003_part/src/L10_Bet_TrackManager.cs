@@ -1,5 +1,5 @@
-using Communication;
-using Communication.API_Params;
+using static Communication;
+using static Communication.API_Params;
 using Photon.Pun;
 using SimpleJSON;
 using System.Collections.Generic;

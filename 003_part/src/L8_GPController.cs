@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Photon.Pun;
-using Communication;
+using static Communication;
 using System.Collections;
 using SimpleJSON;
 

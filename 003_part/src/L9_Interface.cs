@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Communication;
+using static Communication;
 using SimpleJSON;
 using Photon.Chat;
 using Photon.Pun;

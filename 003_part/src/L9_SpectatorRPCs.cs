@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Communication;
+using static Communication;
 using Photon.Pun;
 using Photon.Pun.UtilityScripts;
 using Photon.Realtime;

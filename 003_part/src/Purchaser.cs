@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine.SceneManagement;
-using Communication;
+using static Communication;
 
 public class Purchaser : MonoBehaviour {
 

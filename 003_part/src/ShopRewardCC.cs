@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Communication;
+using static Communication;
 
 /// <summary>
 /// Shop panel that grants a fixed ChaseCredits reward after a completed rewarded ad.

@@ -5,7 +5,7 @@ using System;
 using UnityEngine.UI;
 using Photon.Pun;
 using Photon.Realtime;
-using Communication;
+using static Communication;
 
 public class TR_InitialSettingsForLevel : MonoBehaviour
 {	

@@ -6,7 +6,7 @@ using Photon.Pun;
 using Photon.Realtime;
 using System.Linq;
 using UnityEngine.Networking;
-using Communication;
+using static Communication;
 using System;
 
 /// <summary>

@@ -115,7 +115,7 @@ public class TR_MultiplayerRPCs : MonoBehaviour
 	[PunRPC]
 	public void LoadGameAfterTrackbuilding()
 	{
-		trackBuildingController.playGame(isTesting: false);
+		trackBuildingController.playGame(false);
 	}
 
 	[PunRPC]

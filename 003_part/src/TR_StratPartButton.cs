@@ -128,7 +128,7 @@ public class TR_StratPartButton : MonoBehaviour
         {
             case StratPiece.DOUBLE_TURN:
                 {
-                    TR_CarController.ins.Deativate_Steering_Btn(2);
+                    TR_CarController.ins.Deativate_Steering_Btn(2, false);
                     break;
                 }
             case StratPiece.TURBO_GEAR:

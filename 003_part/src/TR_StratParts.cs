@@ -1,4 +1,4 @@
-using Communication;
+using static Communication;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -465,7 +465,7 @@ public class TR_StratParts : MonoBehaviour
             case StratPiece.TURBO_GEAR:
                 if (TR_CarController.ins.Gear_Multiplyer == TR_CarController.ins.NG || TR_CarController.ins.Gear_Multiplyer == TR_CarController.ins.PG)
                 {
-                    TR_CarController.ins.Deativate_Steering_Btn(0);
+                    TR_CarController.ins.Deativate_Steering_Btn(0, false);
                 }
                 break;
         }

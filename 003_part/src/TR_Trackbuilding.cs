@@ -6,7 +6,7 @@ using Photon.Realtime;
 using Photon.Pun;
 using ExitGames.Client.Photon;
 using System;
-using Communication;
+using static Communication;
 using SimpleJSON;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using UnityEngine;
 using TMPro;
-using Communication;
+using static Communication;
 
 public class TipsController : MonoBehaviour
 {

@@ -1,5 +1,5 @@
 using System;
-using Communication;
+using static Communication;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
@@ -15,6 +15,7 @@ public class TrackBuildingController : MonoBehaviour
     private const float MaxTime = 10;
     private string currentTrack = "trackBuilding";
     public static int turn = 1; // Game Turns
+    public enum Turn { PLAYER = 1 }
     private float normalZoomLevel = 0.1f;
     private float undoZoomLevel = 0.25f;
     private float zoomLevel = 0.1f;
@@ -537,7 +538,7 @@ public class TrackBuildingController : MonoBehaviour
             if (turn == 1)
             {
                 // Completion is checked only on the player's turn, right after a new lane spawns.
-                Nodes.isTrackCompleted = Nodes.isTrackClose(isInner: true);
+                Nodes.isTrackCompleted = Nodes.isTrackClose(true);
             }
         }
 
