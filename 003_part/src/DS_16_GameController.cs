@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
 using SimpleJSON;
-using GameTester;
+using static GameTester;
 
 /// <summary>
 /// Scene-wide controller for the HUD, tutorial glows, top-view panel, pits, crash recovery, the

@@ -359,7 +359,7 @@ namespace Photon.Pun
         {
             foreach (var target in targets.ToArray())
             {
-                if (!targets.Contains(target))
+                if (!targets.Contains(target) || !target)
                 {
                     continue;
                 }

@@ -13,6 +13,11 @@ namespace Photon.Realtime
 
     public enum ClientState { PeerCreated, ConnectingToMasterServer, ConnectedToMasterServer, JoiningLobby, JoinedLobby, Joining, Joined, Leaving, Disconnecting, Disconnected }
 
+    public static class Extensions
+    {
+        public static string ToStringFull<T>(this List<T> list) => "{" + string.Join(", ", list) + "}";
+    }
+
     public class TypedLobby
     {
         public static readonly TypedLobby Default = new TypedLobby("", LobbyType.Default);
@@ -61,6 +66,8 @@ namespace Photon.Realtime
         public bool IsOpen { get; internal set; }
         public bool IsVisible { get; internal set; }
         public Hashtable CustomProperties { get; internal set; } = new Hashtable();
+
+        public override string ToString() => $"Room: '{Name}' {(IsVisible ? "visible" : "hidden")},{(IsOpen ? "open" : "closed")} {PlayerCount}/{MaxPlayers} players.";
     }
 
     public class Room : RoomInfo
@@ -112,6 +119,8 @@ namespace Photon.Realtime
             }
             return view;
         }
+
+        public override string ToString() => Snapshot().ToString();
 
         internal RoomInfo Snapshot() => new RoomInfo { Name = Name, MaxPlayers = MaxPlayers, PlayerCount = PlayerCount, IsOpen = IsOpen, IsVisible = IsVisible, CustomProperties = LobbyView() };
 

@@ -45,17 +45,6 @@ namespace SimpleJSON
             }
         }
 
-        public JSONNode this[int aIndex]
-        {
-            get
-            {
-                var array = token as JArray;
-                return new JSONNode(array != null && aIndex >= 0 && aIndex < array.Count ? array[aIndex] : null);
-            }
-        }
-
-        public int Count => token is JContainer container ? container.Count : 0;
-
         public string Value
         {
             get

@@ -27,23 +27,14 @@ namespace UnityEngine
         }
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
         public static bool isPlaying => true;
         public static string version => "1.0";
-        public static string productName => "Game";
-        public static string identifier => "com.standin.game";
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
-        public static bool quitting { get; private set; }
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-        public static void Quit()
-        {
-            PlayerPrefs.Save();
-            quitting = true;
-        }
+        public static void Quit() => PlayerPrefs.Save();
         internal static void ResetPath() => dataPath = null;
     }
 
@@ -51,11 +42,7 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi => 96f;
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
     }
 
     public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }

@@ -1,9 +1,14 @@
-// Stand-in for the Unity engine's asset types (stubs/UnityEngine): Sprite, Texture, Material, AudioClip, ScriptableObject as plain data holders.
+// Stand-in for the Unity engine's asset types (stubs/UnityEngine): Sprite, Texture, Material, Shader, AudioClip, ScriptableObject as plain data holders; Texture2D keeps real pixels.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
+    }
+
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
@@ -12,26 +17,30 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; set; } = 1;
-        public virtual int height { get; set; } = 1;
+        public virtual int width { get; set; } = 2;
+        public virtual int height { get; set; } = 2;
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public sealed class Texture2D : Texture
     {
-        internal byte[] bytes;
-        public TextureFormat format { get; }
+        Color[] pixels;
         internal Texture2D() { }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; this.format = format; }
-        public bool LoadImage(byte[] data)
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; }
+
+        Color[] Pixels => pixels ?? (pixels = new Color[width * height]);
+        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = color; }
+        public Color GetPixel(int x, int y) => Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+
+        internal bool LoadImage(byte[] data)
         {
             var size = ImageSize(data);
             if (size == null) return false;
-            bytes = data;
             width = size.Value.Key;
             height = size.Value.Value;
+            pixels = null;
             return true;
         }
 
@@ -51,24 +60,42 @@ namespace UnityEngine
             }
             return null;
         }
-        public void Apply() { }
-        public byte[] EncodeToPNG() => bytes ?? new byte[0];
     }
 
-    public class Sprite : Object
+    public sealed class RenderTexture : Texture
     {
-        public Texture2D texture { get; internal set; }
-        public Rect rect { get; internal set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
+        public static RenderTexture active { get; set; }
+    }
+
+    public static class GL
+    {
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect => rect;
+        public Vector4 border => new Vector4(0f, 0f, 0f, 0f);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture.name };
+    }
+
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Material : Object
     {
+        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
+        public Shader shader { get; set; }
         internal Material() { }
-        public Material(Material source) { color = source.color; mainTexture = source.mainTexture; }
+        public Material(Shader shader) { this.shader = shader; }
+        public void SetFloat(string name, float value) => properties[name] = value;
+        public void SetTextureOffset(string name, Vector2 value) => properties[name + "_Offset"] = value;
     }
 
     public sealed class AudioClip : Object
@@ -80,18 +107,12 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
         public float time { get; set; }
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = clip != null;
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     [Serializable]
@@ -99,13 +120,29 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Vector2 position => new Vector2(x, y);
-        public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
-        public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
+        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
+    }
+
+    [Serializable]
+    public struct Vector4
+    {
+        public float x, y, z, w;
+        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+
+    public static class GUI
+    {
+        public static bool Button(Rect position, string text) => false;
     }
 }

@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
-        internal bool placeholder;
+        internal bool placeholder, asset;
         internal int sceneIndex;
         string tagValue = "Untagged";
 
@@ -25,6 +25,13 @@ namespace UnityEngine
             foreach (var t in components) AddComponent(t);
         }
 
+        internal GameObject(string name, bool asset)
+        {
+            this.name = name;
+            this.asset = placeholder = asset;
+            AddComponent(typeof(Transform));
+        }
+
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
         public Scene scene => new Scene(transform.root.gameObject.sceneIndex);
@@ -32,7 +39,7 @@ namespace UnityEngine
         public string tag { get => tagValue; set => tagValue = value; }
         public bool CompareTag(string tag) => tagValue == tag;
         public bool activeSelf => activeSelfValue;
-        public bool activeInHierarchy => !destroyed && activeSelfValue && (transform.parentValue == null || transform.parentValue.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !destroyed && !asset && activeSelfValue && (transform.parentValue == null || transform.parentValue.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {
@@ -63,7 +70,6 @@ namespace UnityEngine
             var t = Runtime.FindType(type);
             return t != null && Runtime.CanAdd(t) ? AddComponent(t) : null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type)
@@ -83,8 +89,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T));
         public Component GetComponentInParent(Type type) => Runtime.InParents(this, type).FirstOrDefault() ?? Placeholder(type);
-        public T[] GetComponentsInParent<T>() => Runtime.InParents(this, typeof(T)).Cast<T>().ToArray();
-        public T[] GetComponentsInParent<T>(bool includeInactive) => GetComponentsInParent<T>();
         Component Placeholder(Type type) => placeholder && Runtime.CanAdd(type) ? AddComponent(type) : null;
 
         public void SendMessage(string methodName) => Runtime.SendMessage(this, methodName, null, false);

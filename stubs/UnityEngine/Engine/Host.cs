@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's player loop (stubs/UnityEngine): the host side the player and tests drive.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -17,10 +16,7 @@ namespace UnityEngine.StandIn
 
         public static void LoadFirstScene() => LoadScene(0);
 
-        public static void LoadScene(int index)
-        {
-            SceneManager.Load(index, LoadSceneMode.Single);
-        }
+        public static void LoadScene(int index) => SceneManager.Load(index, LoadSceneMode.Single);
 
         public static void RunFrames(int n)
         {
@@ -60,6 +56,7 @@ namespace UnityEngine.StandIn
             Exceptions.Clear();
             Application.ResetPath();
             PlayerPrefs.Reload();
+            Resources.Reset();
         }
 
         internal static void Build(int index)
@@ -93,27 +90,27 @@ namespace UnityEngine.StandIn
             for (var t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
-                    if (!typeof(Object).IsAssignableFrom(f.FieldType) || (Object)f.GetValue(c)) continue;
-                    var value = Blank(f.FieldType, f.Name);
-                    if (value != null) f.SetValue(c, value);
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) is Object o && o) continue;
+                    var type = f.FieldType;
+                    if (type.IsArray && f.GetValue(c) == null) f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(c) == null) f.SetValue(c, Activator.CreateInstance(type));
+                    else if (typeof(Object).IsAssignableFrom(type)) f.SetValue(c, Blank(type, f.Name, c.transform));
                 }
         }
 
-        static Object Blank(Type type, string name)
+        static Object Blank(Type type, string name, Transform owner)
         {
-            if (type == typeof(GameObject)) return Runtime.Blank(name, null);
+            if (type == typeof(GameObject)) return Runtime.Blank(name, owner);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (!typeof(Transform).IsAssignableFrom(type))
                 {
-                    var existing = Runtime.FindObjects(type, true).FirstOrDefault(o => SceneManager.loaded.Contains(((Component)o).gameObject.scene.buildIndex)
-                        || ((Component)o).gameObject.scene.buildIndex == SceneManager.activeIndex);
+                    var existing = Runtime.FindObjects(type, true).Cast<Component>().FirstOrDefault(o => o.gameObject.scene.isLoaded);
                     if (existing != null) return existing;
                 }
-                return Runtime.CanAdd(type) ? Runtime.Blank(name, null).GetComponent(type) : null;
+                return Runtime.CanAdd(type) ? Runtime.Blank(name, owner).GetComponent(type) : null;
             }
-            if (type.IsAbstract) return null;
+            if (type.IsAbstract || type == typeof(Object)) return null;
             var asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
             asset.name = name;
             return asset;

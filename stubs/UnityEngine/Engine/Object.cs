@@ -30,7 +30,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Runtime.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => Runtime.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Runtime.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => Runtime.DontDestroyOnLoad(target);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Runtime.Instantiate(original, null, false);
@@ -39,8 +38,8 @@ namespace UnityEngine
             (T)Runtime.Instantiate(original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Runtime.Instantiate(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Runtime.Instantiate(original, parent, false, position, rotation);
+        public static T Instantiate<T>(T Original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+            (T)Runtime.Instantiate(Original, parent, false, position, rotation);
         public static Object Instantiate(Object original) => Runtime.Instantiate(original, null, false);
         public static Object Instantiate(Object original, Transform parent) => Runtime.Instantiate(original, parent, false);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>

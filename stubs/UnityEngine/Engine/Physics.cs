@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal virtual Vector3 ClosestPoint(Vector3 p) => transform.position;
         internal virtual float? Hit(Ray ray) => null;
     }
@@ -76,7 +75,6 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
     }
 

@@ -9,9 +9,7 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; }
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public Color backgroundColor { get; set; }
-        public float depth { get; set; }
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public float aspect => (float)Screen.width / Screen.height;
@@ -72,6 +70,14 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
+    public class MeshFilter : Component { }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
     public class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
@@ -86,7 +92,9 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        readonly System.Collections.Generic.Dictionary<string, bool> bools = new System.Collections.Generic.Dictionary<string, bool>();
         public float speed { get; set; } = 1f;
+        public void SetBool(string name, bool value) => bools[name] = value;
     }
 
     public class Font : Object { }
@@ -116,6 +124,12 @@ namespace UnityEngine
         public Vector3 extents => size * 0.5f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
+        public void Encapsulate(Bounds bounds)
+        {
+            Vector3 lo = Vector3.Min(min, bounds.min), hi = Vector3.Max(max, bounds.max);
+            center = (lo + hi) * 0.5f;
+            size = hi - lo;
+        }
     }
 
     public struct Ray

@@ -370,10 +370,7 @@ namespace UnityEngine
             Time.unscaledTimeValue += dt;
             AsyncOperation.PollAll();
             for (fixedAccum += Time.delta; Time.fixedDeltaTime > 0f && fixedAccum >= Time.fixedDeltaTime; fixedAccum -= Time.fixedDeltaTime)
-            {
-                Time.fixedTime += Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
-            }
             foreach (var mb in Behaviours())
                 if (!mb.started && mb.awoken && !mb.destroyed && mb.isActiveAndEnabled)
                 {
@@ -427,6 +424,7 @@ namespace UnityEngine
             coroutines.Clear();
             pendingDestroy.Clear();
             timedDestroy.Clear();
+            AsyncOperation.pending.Clear();
             fixedAccum = 0;
             hold = false;
         }

@@ -12,13 +12,11 @@ namespace UnityEngine.SceneManagement
     {
         readonly int handleValue;
         internal Scene(int buildIndex) { handleValue = buildIndex + 2; }
-        public int handle => handleValue;
         public int buildIndex => handleValue - 2;
         public string name => buildIndex == SceneManager.DontDestroyIndex ? "DontDestroyOnLoad" : SceneManager.NameOf(buildIndex);
         public string path => SceneUtility.GetScenePathByBuildIndex(buildIndex);
         public bool isLoaded => IsValid() && (SceneManager.loaded.Contains(buildIndex) || buildIndex == SceneManager.DontDestroyIndex);
         public bool IsValid() => handleValue != 0;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects()
         {
             var index = buildIndex;
@@ -38,23 +36,11 @@ namespace UnityEngine.SceneManagement
         static readonly List<SceneOperation> queue = new List<SceneOperation>();
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => loaded.Count;
         public static int sceneCountInBuildSettings => Engine.SceneNames.Length;
         public static Scene GetActiveScene() => new Scene(activeIndex);
-        public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
         public static Scene GetSceneByBuildIndex(int buildIndex) => loaded.Contains(buildIndex) ? new Scene(buildIndex) : default;
-        public static Scene GetSceneByName(string name) => GetSceneByBuildIndex(IndexOf(name));
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = GetActiveScene();
-            activeIndex = scene.buildIndex;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
 
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex, mode);
@@ -111,7 +97,6 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 foreach (var go in Runtime.Live().Where(o => o.transform.parentValue == null && o.sceneIndex != DontDestroyIndex)) Runtime.DestroyNow(go);
-                foreach (var old in loaded.ToArray()) sceneUnloaded?.Invoke(new Scene(old));
                 loaded.Clear();
                 Time.levelLoadTime = Time.timeValue;
             }
@@ -120,7 +105,6 @@ namespace UnityEngine.SceneManagement
             activeIndex = index;
             Engine.Build(index);
             if (mode == LoadSceneMode.Additive) activeIndex = previous;
-            else if (previous != index) activeSceneChanged?.Invoke(new Scene(previous), new Scene(index));
             sceneLoaded?.Invoke(new Scene(index), mode);
         }
 
@@ -130,7 +114,6 @@ namespace UnityEngine.SceneManagement
             foreach (var go in new Scene(index).GetRootGameObjects()) Runtime.DestroyNow(go);
             loaded.Remove(index);
             if (activeIndex == index && loaded.Count > 0) activeIndex = loaded[0];
-            sceneUnloaded?.Invoke(new Scene(index));
         }
 
         internal static void Reset()
@@ -139,8 +122,6 @@ namespace UnityEngine.SceneManagement
             loaded.Clear();
             activeIndex = 0;
             sceneLoaded = null;
-            sceneUnloaded = null;
-            activeSceneChanged = null;
         }
 
         sealed class SceneOperation : AsyncOperation

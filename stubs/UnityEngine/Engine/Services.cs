@@ -1,23 +1,8 @@
-// Stand-in for the Unity engine's analytics, social-platform, event-system and misc services (stubs/UnityEngine): analytics record what they are given.
+// Stand-in for the Unity engine's social-platform and event-system namespaces, Resources and ScreenCapture (stubs/UnityEngine): Resources hands out blank assets, as scenes do.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
-
-namespace UnityEngine.Analytics
-{
-    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
-
-    public static class Analytics
-    {
-        public static readonly List<KeyValuePair<string, IDictionary<string, object>>> Recorded = new List<KeyValuePair<string, IDictionary<string, object>>>();
-        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
-        {
-            Recorded.Add(new KeyValuePair<string, IDictionary<string, object>>(customEventName, eventData));
-            return AnalyticsResult.Ok;
-        }
-    }
-}
 
 namespace UnityEngine.SocialPlatforms
 {
@@ -30,8 +15,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public GameObject pointerPress { get; set; }
     }
 
     public interface IEventSystemHandler { }

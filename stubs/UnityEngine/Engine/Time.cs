@@ -10,14 +10,10 @@ namespace UnityEngine
 
         public static float time => (float)timeValue;
         public static float unscaledTime => (float)unscaledTimeValue;
-        public static float realtimeSinceStartup => (float)unscaledTimeValue;
         public static float timeSinceLevelLoad => (float)(timeValue - levelLoadTime);
         public static float deltaTime => delta;
         public static float unscaledDeltaTime => unscaledDelta;
-        public static float smoothDeltaTime => delta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float fixedTime { get; internal set; }
         public static float timeScale { get => scale; set => scale = value < 0f ? 0f : value; }
         public static int frameCount => frames;
     }
