@@ -32,12 +32,17 @@ public class LoadingScreenManager : MonoBehaviour
 
     /// <summary>
     /// Stores the target index in a static so the loading scene at build index 1 can read it after
-    /// it loads. Returns without loading while a web API request is still in progress.
+    /// it loads. Waits while a web API request is still in progress.
     /// </summary>
     public static void LoadScene(int levelNum)
     {
-        if (Communication.InfoControl.webAPIServives.inProgress)
-            return;
+        Communication.InfoControl.StartCoroutine(LoadWhenIdle(levelNum));
+    }
+
+    static IEnumerator LoadWhenIdle(int levelNum)
+    {
+        while (Communication.InfoControl.webAPIServives.inProgress)
+            yield return null;
         Application.backgroundLoadingPriority = ThreadPriority.High;
         sceneToLoad = levelNum;
         SceneManager.LoadScene(1);

@@ -9,10 +9,13 @@ namespace UnityEngine.StandIn
 {
     public static class Engine
     {
-        public static Func<int, IEnumerable<Type>> SceneTable;
+        /// <summary>Per scene index its root objects: a name and the components that object carries.</summary>
+        public static Func<int, IEnumerable<KeyValuePair<string, Type[]>>> SceneTable;
         public static string[] SceneNames = new string[0];
         public static float FrameTime = 1f / 60f;
         public static readonly List<Exception> Exceptions = new List<Exception>();
+        /// <summary>Sizes of the serialized arrays and lists a scene wires ("Type.field"), filled with blanks.</summary>
+        public static readonly Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
 
         public static void LoadFirstScene() => LoadScene(0);
 
@@ -65,10 +68,10 @@ namespace UnityEngine.StandIn
             Runtime.hold = true;
             try
             {
-                foreach (var type in SceneTable?.Invoke(index) ?? Enumerable.Empty<Type>())
+                foreach (var root in SceneTable?.Invoke(index) ?? Enumerable.Empty<KeyValuePair<string, Type[]>>())
                 {
-                    var go = new GameObject(type.Name);
-                    go.AddComponent(type);
+                    var go = new GameObject(root.Key);
+                    foreach (var type in root.Value) go.AddComponent(type);
                 }
                 var done = new HashSet<Component>();
                 for (var more = true; more;)
@@ -92,20 +95,40 @@ namespace UnityEngine.StandIn
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) is Object o && o) continue;
                     var type = f.FieldType;
-                    if (type.IsArray && f.GetValue(c) == null) f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
-                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(c) == null) f.SetValue(c, Activator.CreateInstance(type));
+                    var isList = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+                    if (type.IsArray || isList)
+                    {
+                        var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                        ArraySizes.TryGetValue(t.Name + "." + f.Name, out var size);
+                        if (f.GetValue(c) is System.Collections.ICollection old && old.Count > 0) continue;
+                        var items = Enumerable.Range(0, size).Select(i => BlankItem(element, f.Name + i, c.transform)).ToArray();
+                        var value = Array.CreateInstance(element, size);
+                        Array.Copy(items, value, size);
+                        f.SetValue(c, type.IsArray ? (object)value : Activator.CreateInstance(type, value));
+                    }
                     else if (typeof(Object).IsAssignableFrom(type)) f.SetValue(c, Blank(type, f.Name, c.transform));
                 }
         }
 
+        static object BlankItem(Type type, string name, Transform owner)
+        {
+            if (typeof(Object).IsAssignableFrom(type)) return Blank(type, name, owner);
+            if (type == typeof(string)) return "";
+            return Activator.CreateInstance(type);
+        }
+
         static Object Blank(Type type, string name, Transform owner)
         {
+            // A real object's placeholders hang under a placeholder of their own, which hands out
+            // components as a scene's parent objects would.
+            if (!owner.go.placeholder)
+                owner = owner.Cast<Transform>().FirstOrDefault(t => t.name == "Placeholders") ?? Runtime.Blank("Placeholders", owner).transform;
             if (type == typeof(GameObject)) return Runtime.Blank(name, owner);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (!typeof(Transform).IsAssignableFrom(type))
                 {
-                    var existing = Runtime.FindObjects(type, true).Cast<Component>().FirstOrDefault(o => o.gameObject.scene.isLoaded);
+                    var existing = Runtime.FindObjects(type, true).Cast<Component>().FirstOrDefault(o => o.gameObject.scene.isLoaded && !o.gameObject.placeholder);
                     if (existing != null) return existing;
                 }
                 return Runtime.CanAdd(type) ? Runtime.Blank(name, owner).GetComponent(type) : null;

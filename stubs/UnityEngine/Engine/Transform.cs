@@ -14,7 +14,15 @@ namespace UnityEngine
 
         public Transform parent { get => parentValue; set => SetParent(value); }
         public Transform root { get { var t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
-        public int childCount => children.Count;
+        /// <summary>A placeholder has at least one (blank) child, as the object it stands for would.</summary>
+        public int childCount
+        {
+            get
+            {
+                if (go.placeholder && children.Count == 0) GetChild(0);
+                return children.Count;
+            }
+        }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)

@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Tests.Game
+{
+    /// <summary>
+    /// The game server stand-in on a free local port and the game's player pointed at it, with
+    /// PlayerPrefs in a folder of its own that lasts across plays (a restart keeps them).
+    /// </summary>
+    public sealed class GameSession : IDisposable
+    {
+        static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+        readonly Process server;
+        readonly string host;
+        readonly string data = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
+
+        public GameSession(string serverVersion = "1.0.0")
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            host = "http://127.0.0.1:" + port;
+            server = Start("GameServer.exe", port + " " + serverVersion);
+            string line;
+            while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("listening"))
+            {
+            }
+        }
+
+        Process Start(string exe, string arguments)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder, exe) + "\" " + arguments)
+            {
+                WorkingDirectory = Folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["UNITY_WEB_HOST"] = host;
+            start.EnvironmentVariables["UNITY_DATA_PATH"] = data;
+            return Process.Start(start);
+        }
+
+        /// <summary>
+        /// Starts the player at scene 0, gives it the commands and returns all it printed.
+        /// </summary>
+        public string Play(params string[] commands)
+        {
+            using (var player = Start("UnityEngine.exe", ""))
+            {
+                foreach (string command in commands)
+                    player.StandardInput.WriteLine(command);
+                player.StandardInput.WriteLine("quit");
+                string output = player.StandardOutput.ReadToEnd();
+                player.WaitForExit();
+                return output;
+            }
+        }
+
+        public void Dispose()
+        {
+            server.StandardInput.Close();
+            if (!server.WaitForExit(5000))
+                server.Kill();
+            if (Directory.Exists(data))
+                Directory.Delete(data, true);
+        }
+    }
+}
