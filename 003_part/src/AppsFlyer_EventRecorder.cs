@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using AppsFlyerSDK;
 using UnityEngine;
 using static Communication;
 
@@ -26,10 +28,22 @@ public class AppsFlyer_EventRecorder : MonoBehaviour
 
     public void AFEvent_LoginSuccess(string id)
     {
+        AppsFlyer.sendEvent("af_login", new Dictionary<string, string> { { "af_customer_user_id", id } });
     }
     public void AFEvent_PurchaseSuccess(string estimatedRevenue, string currencyCode, string numberOfItems,
         string itemID, string store, string transactionID, string payload)
     {
+        Dictionary<string, string> eventValues = new Dictionary<string, string>
+        {
+            { "af_revenue", estimatedRevenue },
+            { "af_currency", currencyCode },
+            { "af_quantity", numberOfItems },
+            { "af_content_id", itemID },
+            { "store", store },
+            { "transaction_id", transactionID },
+            { "payload", payload }
+        };
+        AppsFlyer.sendEvent("af_purchase", eventValues);
     }
 
 }

@@ -483,7 +483,10 @@ public class BotController : MonoBehaviour
 			{
 				if (MyCurrentLap == InfoControl.maxLaps)
 				{
-					DS_L3_GameController.ins.EndGame_UI("Robot has Won TRY AGAIN");
+					if (DS_Level == 4)
+						DS_L5_GameController.ins.EndGame_UI("Robot has Won TRY AGAIN");
+					else
+						DS_L3_GameController.ins.EndGame_UI("Robot has Won TRY AGAIN");
 					InfoControl.gameStats.lap_position = 2;
 					InfoControl.webAPIServives.sync(-1);
 					// Slowing the game clock almost to a stop freezes the race behind the end

@@ -18,6 +18,7 @@ public class Check_Peice : MonoBehaviour
             // Create_Peice.
             tc.moveablePeice_scr.Change_Color(false);
             tc.currCheckPeice = gameObject;
+            tc.isValidPeice = true;
         }
     }
 

@@ -73,7 +73,6 @@ public class DS_L3_CarPathFollow : MonoBehaviour
                 IsMoving = true;
             else
             {
-                IsMoving = false;
                 // Clearing the enumerator ends the path, so the next Update goes to the reset
                 // branch.
                 _currentPoint = null;

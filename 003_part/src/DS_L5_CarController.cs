@@ -2126,14 +2126,14 @@ public class DS_L5_CarController : MonoBehaviour
                 DS_L5_GameController.ins.SwitchBillBoards(MyCurrentLap);
             }
 
-            // The winner check runs when the lap count equals maxLaps exactly. Level 3 is promoted
-            // to 4 before the check, so Check_Winner sees the new level.
+            // The winner check runs when the lap count equals maxLaps exactly and unlocks the level
+            // after this one (level 3 is promoted to 4 first).
             if (MyCurrentLap == Communication.InfoControl.maxLaps)
             {
                 if (Communication.InfoControl.DS_LVL == 3)
                     Communication.InfoControl.DS_LVL = 4;
 
-                DS_L5_GameController.ins.Check_Winner(Communication.InfoControl.DS_LVL);
+                DS_L5_GameController.ins.Check_Winner(Communication.InfoControl.DS_LVL + 1);
                 DS_L5_GameController.ins.ShowWinner(true);
 
                 Communication.InfoControl.gameStats.lap_position = 1;

@@ -84,7 +84,6 @@ public class DS_L5_CarPathFollow : MonoBehaviour
             }
             else
             {
-                IsMoving = false;
                 // Clearing the enumerator makes the next Update take the path detector reset
                 // branch.
                 _currentPoint = null;

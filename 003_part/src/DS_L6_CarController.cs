@@ -1656,6 +1656,7 @@ public class DS_L6_CarController : MonoBehaviour
                 #region Update Lap Number
 
                 Node newNode = DS_L6_GameController.ins.AI.findNodeWithPosition(transform.position,0.2f);
+                GetComponent<ActionsRecorder>().RecordAction(IsCrashed ? "crash" : "success");
                 GetComponent<ActionsRecorder>().AvailableValidMoves(newNode,Gear_Multiplyer, CrashCount);
                 // On level 5 the lap needs one more piece than the Track has children.
                 var _track_cild_count = GameObject.Find("Track").transform.childCount;

@@ -293,6 +293,7 @@ public class DS_L6_GameController : MonoBehaviour
     /// </summary>
     public void L8_Update_Rewards(int pos = 0)
     {
+        MyHeatPosition = pos;
         // A fresh copy per call, so names are not repeated within one podium and removals stay off
         // InfoControl.aiNames.
         bNameList = new List<string>(InfoControl.aiNames);

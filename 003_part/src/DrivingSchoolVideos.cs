@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -58,9 +59,15 @@ public class DrivingSchoolVideos : MonoBehaviour
         else
         {
             videos_DrivingSchool.CheckDrivingSchoolVideos();
-            Init();
-            CheckURL_Final();
+            StartCoroutine(CheckURL_Later());
         }
+    }
+
+    IEnumerator CheckURL_Later()
+    {
+        yield return new WaitUntil(() => videos_DrivingSchool.dsVideos.Count > 0);
+        Init();
+        CheckURL_Final();
     }
 
     void VideoEnded(VideoPlayer vp)

@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using Firebase;
+using Firebase.Analytics;
+using Firebase.Crashlytics;
 
 public class FirebaseCrashlyticsController : MonoBehaviour {
 
@@ -11,6 +14,7 @@ public class FirebaseCrashlyticsController : MonoBehaviour {
 
     private void Start()
     {
+        StartCoroutine(CheckFirebaseInit());
     }
 
     /// <summary>
@@ -25,10 +29,19 @@ public class FirebaseCrashlyticsController : MonoBehaviour {
 
     private void Init()
     {
+        FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(task =>
+        {
+            if (task.Result == DependencyStatus.Available)
+            {
+                Crashlytics.ReportUncaughtExceptionsAsFatal = true;
+                isFirebaseReady = true;
+            }
+        }, System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
     }
 
     public void FirebaseAnalytics_LogEvents()
     {
+        FirebaseAnalytics.LogEvent(FirebaseAnalytics.EventLogin);
     }
 
     public void ButtonTest_throwException()

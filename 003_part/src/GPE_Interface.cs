@@ -877,7 +877,7 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
         if (InfoControl.GPE_SUB_LVL == 1)
         {
             string requiredPass_from_Host = "";
-            string enteredPass = roomPasswordField.text.Trim();
+            string enteredPass = authPasswordField.text.Trim();
 
             if (((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C6"))
             {

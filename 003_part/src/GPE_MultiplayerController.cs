@@ -220,7 +220,8 @@ public class GPE_MultiplayerController : MonoBehaviourPunCallbacks
     //Gets called from Racing portal
     public void JoinRoomByName(string roomName, bool isSpectator=false)
     {
-        roomName = roomName + buildNo;
+        if (!roomName.EndsWith(buildNo))
+            roomName = roomName + buildNo;
         if (isSpectator)
         {
             PhotonNetwork.JoinRoom(roomName);
@@ -260,7 +261,7 @@ public class GPE_MultiplayerController : MonoBehaviourPunCallbacks
         };
 
         TypedLobby typedLobby = new TypedLobby(lobbyName, LobbyType.SqlLobby);
-        PhotonNetwork.JoinOrCreateRoom(roomName + buildNo, roomOptions, typedLobby);
+        PhotonNetwork.JoinOrCreateRoom(roomName.EndsWith(buildNo) ? roomName : roomName + buildNo, roomOptions, typedLobby);
         loadingScreen.SetActive(false);
         SyncRoomTime();
     }
@@ -766,13 +767,13 @@ public class GPE_MultiplayerController : MonoBehaviourPunCallbacks
                 cnt ++;
             }
         }
-        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C8"))
+        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C9"))
         {
-            PhotonNetwork.CurrentRoom.CustomProperties["C8"] = cnt;
+            PhotonNetwork.CurrentRoom.CustomProperties["C9"] = cnt;
         }
         else
         {
-            PhotonNetwork.CurrentRoom.CustomProperties.Add("C8", cnt);
+            PhotonNetwork.CurrentRoom.CustomProperties.Add("C9", cnt);
         }
         PhotonNetwork.CurrentRoom.SetCustomProperties(PhotonNetwork.CurrentRoom.CustomProperties);
     }

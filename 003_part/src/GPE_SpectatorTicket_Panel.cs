@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Advertisements;
 
 using static Communication;
 using SimpleJSON;
@@ -57,6 +58,11 @@ public class GPE_SpectatorTicket_Panel : MonoBehaviour
 
     public void BuyButton_RewardedAd()
     {
+        Advertisement.Show("rewardedVideo", result =>
+        {
+            if (result == ShowResult.Finished)
+                RewardPlayer();
+        });
     }
 
     void RewardPlayer() {

@@ -18,12 +18,12 @@ public class GPE_Timmer : MonoBehaviour
     public void Init(string roomDate, string roomTime)
     {
         Debug.Log(roomDate + " " + roomTime);
-        // The date and time are joined as an ISO-like local time with zero seconds and are
-        // compared against local time, unlike the UTC next-heat timer.
+        // The date and time are joined as an ISO-like UTC time with zero seconds, as the join
+        // check and the next-heat timer read them.
         DateTime NewRoomTime = System.Convert.ToDateTime(roomDate + "T" + roomTime + ":00");
         Debug.Log("New Date: " + NewRoomTime.ToString());
 
-        TimeSpan difference = NewRoomTime.Subtract(DateTime.Now);
+        TimeSpan difference = NewRoomTime.Subtract(DateTime.UtcNow);
         Debug.Log("TimeSpan: " + difference.ToString());
 
         timeCounter = (float)difference.TotalSeconds;

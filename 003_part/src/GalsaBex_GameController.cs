@@ -328,6 +328,7 @@ public class GalsaBex_GameController : MonoBehaviour {
             Debug.Log("GPE No tID");
         }
 
+		MyHeatPosition = Communication.InfoControl.GPE_lastHeatPos;
 		ActivateNextHeatButton ();
         Communication.InfoControl.Save();
     }
@@ -437,8 +438,7 @@ public class GalsaBex_GameController : MonoBehaviour {
         }
 
         // The sub-level reached sets how deep a heat position still qualifies: 1 needs top 4, 2
-        // top 3, 3 top 2, 4 only first. Returning early leaves the button enabled. MyHeatPosition
-        // left at 0 passes every check.
+        // top 3, 3 top 2, 4 only first. Returning early leaves the button enabled.
         switch(GPE_SUB_LVL)
         {
             case 0:

@@ -607,7 +607,7 @@ public class GalsaBex_InitialSettingsForLevel : MonoBehaviour
         {
             sector2Record = sectorRecord;
         }
-        else if (sectorNumber == 3 && sectorRecord < self.sector3Record)
+        else if ((sectorNumber == 3 || sectorNumber == 0) && sectorRecord < self.sector3Record)
         {
             self.sector3Record = sectorRecord;
         }

@@ -154,8 +154,8 @@ public class GameTester_Datapoints : MonoBehaviour
 
         if (isGameTesterLogin)
         {
-            
-        
+            CheckDP(dpID);
+
 
             // The callback reads the shared datapontName when the reply arrives, so it logs the
             // name from the most recent call.

@@ -821,7 +821,7 @@ public class Game_Controller : MonoBehaviour
     }
 
     /// <summary>
-    /// Restarts at the given lap, choosing scene 1, 2 or 3 by level; levels 0 and 1 also zero the
+    /// Restarts at the given lap, choosing scene 2, 3 or 4 by level; levels 0 and 1 also zero the
     /// fire button count first.
     /// </summary>
     public void Repeat_Btn(int LapNo)
@@ -831,20 +831,20 @@ public class Game_Controller : MonoBehaviour
         if (Communication.InfoControl.DS_LVL == 0)
         {
             Fire_Controller.ins.Fire_Btn_Count = 0;
-            LoadingScreenManager.LoadScene(1);        
+            LoadingScreenManager.LoadScene(2);
 
         }
         else if (Communication.InfoControl.DS_LVL == 1)
         {
 
             Fire_Controller.ins.Fire_Btn_Count = 0;
-            LoadingScreenManager.LoadScene(2);
+            LoadingScreenManager.LoadScene(3);
 
         }
         else if (Communication.InfoControl.DS_LVL == 2)
         {
 
-            LoadingScreenManager.LoadScene(3);
+            LoadingScreenManager.LoadScene(4);
 
 
 

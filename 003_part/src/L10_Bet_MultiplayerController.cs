@@ -543,10 +543,10 @@ public class L10_Bet_MultiplayerController : MonoBehaviourPunCallbacks {
             }
         }
 
-        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C8")) {
-            PhotonNetwork.CurrentRoom.CustomProperties["C8"] = playerCount;
+        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C9")) {
+            PhotonNetwork.CurrentRoom.CustomProperties["C9"] = playerCount;
         } else {
-            PhotonNetwork.CurrentRoom.CustomProperties.Add("C8", playerCount);
+            PhotonNetwork.CurrentRoom.CustomProperties.Add("C9", playerCount);
         }
         PhotonNetwork.CurrentRoom.SetCustomProperties(PhotonNetwork.CurrentRoom.CustomProperties);
     }

@@ -498,6 +498,7 @@ public class L10_Bet_MultiplayerTrackBuildingController : MonoBehaviour
         sect = Instantiate(SectorPieceModel, child.position, child.rotation, trackObj.transform);
         sect.transform.SetSiblingIndex(currChild);
 
+        sett = child.GetComponent<TrackPieceSettings>();
         sect.AddComponent<TrackPieceSettings>();
         sect.GetComponent<TrackPieceSettings>().pieceNumber = sett.pieceNumber;
         Destroy(sett);

@@ -447,6 +447,7 @@ public class L8_GPController : MonoBehaviour
 				InfoControl.Race_Licence_Price.ToString() +"\nAvailable Balance: <color="+c+">"+
 				myBalance.ToString("#,#")+"</color>";
 				
+				GP_LicensePopup_ShopBtn.onClick.RemoveAllListeners();
 				GP_LicensePopup_ShopBtn.onClick.AddListener(()=> {PurchaseLicense();});
 				
 			}catch(System.Exception){}

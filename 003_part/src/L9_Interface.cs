@@ -365,9 +365,9 @@ public class L9_Interface : MonoBehaviour
 			roomCreatePanel.SetActive(false);
 			roomSpecatorPanel.SetActive(true);
 			
-			MultiplayerController.self.loadingScreen.SetActive(true);
 			if (InfoControl.DS_LVL != 22)//if not in GP Event
 			{
+				MultiplayerController.self.loadingScreen.SetActive(true);
 				InfoControl.webAPIServives.LoadAvailableTickets(
 					(string responseSuccess) => {
 					JSONNode JSONdata = JSON.Parse(responseSuccess);

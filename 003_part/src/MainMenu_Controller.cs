@@ -479,6 +479,8 @@ public class MainMenu_Controller : MonoBehaviour
     // Use this for initialization
     void Start()
     {
+        L9_Interface.isSpectatorMode = false;
+        GPE_Interface.isSpectatorMode = false;
         if (ins == null)
         {
             ins = this;
@@ -627,7 +629,7 @@ public class MainMenu_Controller : MonoBehaviour
     void newsVideoEnded(VideoPlayer vp)
     {
         if (nv_nextUrlId == newsVideosURLs.Count)
-            nv_nextUrlId = 1;
+            nv_nextUrlId = 0;
 
         string url = newsVideosURLs[nv_nextUrlId];
 
@@ -695,7 +697,7 @@ public class MainMenu_Controller : MonoBehaviour
     void mmVideoEnded(VideoPlayer vp)
     {
         if (nextUrlId == mainMenuURLs.Count)
-            nextUrlId = 1;
+            nextUrlId = 0;
 
         string url = mainMenuURLs[nextUrlId];
 
@@ -1987,7 +1989,7 @@ public class MainMenu_Controller : MonoBehaviour
 
     
 
-    private void HallOfFameSuccess(string response)
+    private void HallOfFameSuccess(string response, int HallOfFame_Level_No, GameObject sessionContainer, GameObject allContainer)
     {
         if (Communication.InfoControl.sceneIndex != 0)
             return;
@@ -3510,7 +3512,9 @@ public class MainMenu_Controller : MonoBehaviour
         }
 
         HallOfFame_Level_No = No + 1;
-        Communication.InfoControl.webAPIServives.GetHallOfFame(HallOfFame_Level_No, HallOfFameSuccess, HallOfFameFail);
+        int level = HallOfFame_Level_No;
+        GameObject session = sessionContainer, all = allContainer;
+        Communication.InfoControl.webAPIServives.GetHallOfFame(level, response => HallOfFameSuccess(response, level, session, all), HallOfFameFail);
         Loading_UI.SetActive(true);
     }
 
@@ -3614,7 +3618,9 @@ public class MainMenu_Controller : MonoBehaviour
                 break;
         }
 
-        Communication.InfoControl.webAPIServives.GetHallOfFame(HallOfFame_Level_No, HallOfFameSuccess, HallOfFameFail);
+        int level = HallOfFame_Level_No;
+        GameObject session = sessionContainer, all = allContainer;
+        Communication.InfoControl.webAPIServives.GetHallOfFame(level, response => HallOfFameSuccess(response, level, session, all), HallOfFameFail);
         Loading_UI.SetActive(true);
     }
 

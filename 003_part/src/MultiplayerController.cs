@@ -733,7 +733,14 @@ public class MultiplayerController : MonoBehaviourPunCallbacks
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
         Debug.Log("Pun2: OnRoomListUpdate: " + roomList.Count);
-        roomInfos = roomList;
+        foreach (RoomInfo room in roomList)
+        {
+            roomInfos.RemoveAll(r => r.Name == room.Name);
+            if (!room.RemovedFromList)
+            {
+                roomInfos.Add(room);
+            }
+        }
 
         if (isPrivateGame)
         {
@@ -858,13 +865,13 @@ public class MultiplayerController : MonoBehaviourPunCallbacks
             }
         }
 
-        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C8"))
+        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C9"))
         {
-            PhotonNetwork.CurrentRoom.CustomProperties["C8"] = drivers;
+            PhotonNetwork.CurrentRoom.CustomProperties["C9"] = drivers;
         }
         else
         {
-            PhotonNetwork.CurrentRoom.CustomProperties.Add("C8", drivers);
+            PhotonNetwork.CurrentRoom.CustomProperties.Add("C9", drivers);
         }
 
         PhotonNetwork.CurrentRoom.SetCustomProperties(PhotonNetwork.CurrentRoom.CustomProperties);

@@ -171,12 +171,12 @@ public class MultiplayerGamePlayRPCs : MonoBehaviour
     public void GameEnded(int senderID)
     {
 
-        if (PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("type") && (int)PhotonNetwork.LocalPlayer.CustomProperties["type"] != 2)
+        if (PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("type") && (int)PhotonNetwork.LocalPlayer.CustomProperties["type"] == 2)
         {
             return;
         }
         int curCID = (int)PhotonNetwork.CurrentRoom.CustomProperties["C7"];
-        int curAppUserID = (int)PhotonNetwork.LocalPlayer.CustomProperties["p_id"];
+        int curAppUserID = int.Parse(PhotonNetwork.LocalPlayer.CustomProperties["p_id"].ToString());
         
         Communication.InfoControl.webAPIServives.GetReward(curCID, curAppUserID, (string response) => 
         {

@@ -52,6 +52,7 @@ public class MultiplayerTrackBuildingController : MonoBehaviour
     public GameObject btnRotateRight;
     public GameObject btnPlay;
     private bool isPlacing = false;
+    private bool gameStartSent = false;
 
     [Header("Camera")]
     public Camera zoomCamera;
@@ -330,6 +331,11 @@ public class MultiplayerTrackBuildingController : MonoBehaviour
     {
         DisablePlayerUI();
         btnPlay.SetActive(true);
+        if (gameStartSent)
+        {
+            return;
+        }
+        gameStartSent = true;
         MultiplayerController.self.StartGameAfterTrackbuilding();
     }
 

@@ -229,7 +229,7 @@ public class Purchaser : MonoBehaviour {
     }
 
     /// <summary>
-    /// Sends the message to the shop UI of the current scene, using scene indexes 0, 6 and 8. Any
+    /// Sends the message to the shop UI of the current scene, using scene indexes 0, 7, 10 and 9. Any
     /// other index shows nothing.
     /// </summary>
     void Message_Handler(bool activate,string title,string message)
@@ -242,10 +242,11 @@ public class Purchaser : MonoBehaviour {
                 // is.
                 MainMenu_Controller.ins.Shop_Panel.GetComponent<ShopController>().loadingPanel.SetActive(false);
                 break;
-            case 6:
+            case 7:
+            case 10:
                 DS_L6_GameController.ins.Shop_Message_UI(activate,title,message);
                 break;
-            case 8:
+            case 9:
                 TrackBuildingController.self.GetComponent<L8_GPController>().Shop_Message_UI(activate, title, message);
                 break;
         }

@@ -1776,10 +1776,10 @@ public class TR_CarController : MonoBehaviour
 				
 				try
 				{
-					Transform wp = p.GetComponent<GalsaBex_WP_Detector>().trackPieceObj;
+					Transform wp = p.GetComponent<TR_WP_Detector>().trackPieceObj;
 					if (wp.tag == "wp" || wp.tag == "goline" || wp.tag == "pit_f" || wp.tag == "pit_r")
 					{
-						destWP = p.GetComponent<GalsaBex_WP_Detector>().trackPieceObj;
+						destWP = p.GetComponent<TR_WP_Detector>().trackPieceObj;
 					}
 				}
 				catch(Exception e)
@@ -1801,7 +1801,7 @@ public class TR_CarController : MonoBehaviour
 			{
 				if (destNode != null)
 				{
-					var op = other.GetComponent<MultiplayerOpponent>();
+					var op = other.GetComponent<TR_MultiplayerOpponent>();
 					if (CarMovement_SCR.IsMoving && op.IsOnDestination(destNode.Position))
 					{
 						Path.Last_Destination_WP = PreviousPolygon;

@@ -539,8 +539,7 @@ public class TR_InitialSettingsForLevel : MonoBehaviour
     }
 
     /// <summary>
-    /// Slot 3 shows the whole-track record, not sector3Record. float.MaxValue means no record yet
-    /// and is shown as "00.00".
+    /// float.MaxValue means no record yet and is shown as "00.00".
     /// </summary>
     public void UpdateSectorRecords() {
         for (int i = 0; i < SectorRecordText.Length; i++) {
@@ -562,11 +561,11 @@ public class TR_InitialSettingsForLevel : MonoBehaviour
                 }
             }
             else if (sectorNo == 3) {
-                if (trackRecord == float.MaxValue) {
+                if (sector3Record == float.MaxValue) {
                     SectorRecordText[i].GetComponent<TextMesh>().text = "00.00";
                 }
                 else {
-                    SectorRecordText[i].GetComponent<TextMesh>().text = trackRecord.ToString("00.00");
+                    SectorRecordText[i].GetComponent<TextMesh>().text = sector3Record.ToString("00.00");
                 }
             }
         }

@@ -339,7 +339,7 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
                     }
                     else
                     {
-                        int.TryParse(PlayerWithID(kp.Key).CustomProperties["p_id"].ToString(), out moves);
+                        int.TryParse(PlayerWithID(kp.Key).CustomProperties["total_moves"].ToString(), out moves);
                     }
                 }
                 catch(Exception x)
@@ -464,7 +464,7 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
             myStateNumCrashes.text = InfoControl.webAPIServives.prevStats.GetTotalCrashes().ToString();
             myStateNumStratparts.text = InfoControl.webAPIServives.prevStats.GetTotalStratpartsUsed().ToString();
             myStateTotalBalance.text = "Total Balance: " + InfoControl.ChaseCredits.ToString();
-            myStateRaceIncome.text = "This Race: " + GalsaBex_Rewards.TournamentPrizeForLevel(InfoControl.DS_LVL + 1, InfoControl.DS_SUB_LVL, MyPositionInRace).ToString();
+            myStateRaceIncome.text = "This Race: " + TR_Rewards.GetReward(MyPositionInRace).ToString();
             // Requires a lap list for the local actor and enough child rows under myStateLapInfo
             // for every entry.
             for (int i = 0; i < playerLaps[PhotonNetwork.LocalPlayer.ActorNumber].Count; i++)
@@ -506,7 +506,7 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
     public void UpdatePlayersInfo(int playerNo, string playerName, int playerPosition,  string playerTime, int moves = 0)
     {
         PlayerPositionText.text = "#" + MyPositionInRace.ToString();
-        float reward = GalsaBex_Rewards.TournamentPrizeForLevel(InfoControl.DS_LVL + 1, InfoControl.DS_SUB_LVL, MyPositionInRace);
+        float reward = TR_Rewards.GetReward(MyPositionInRace);
         RewardText.text = reward.ToString() + " CC \n Earned in this Race";
         switch (playerNo)
         {
@@ -952,18 +952,6 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
         Debug.Log("Connected to master!");
         PhotonNetwork.JoinLobby(TypedLobby.Default);
     }
-    void OnDisconnectedFromPhoton()
-    {
-        Debug.Log("Disconnected!");
-        if(maxAllowedInactiveTime == 0)
-        {
-            TR_GameController.ins.EndGame_UI("Out of race because of inactivity.");
-        }
-        else
-        {
-            TR_GameController.ins.EndGame_UI("Disconnected from server!");
-        }
-    }
     void OnConnectionFail(DisconnectCause cause)
     {
         Debug.Log("Connnection failed: " + cause.ToString());
@@ -976,6 +964,14 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
     {
         roomInfos.Clear();
         Debug.Log("Disconnected! " + cause.ToString());
+        if(maxAllowedInactiveTime == 0)
+        {
+            TR_GameController.ins.EndGame_UI("Out of race because of inactivity.");
+        }
+        else
+        {
+            TR_GameController.ins.EndGame_UI("Disconnected from server!");
+        }
     }
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
@@ -1022,7 +1018,7 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
     /// Records the leaver's name, ids and moves so results can still show them. A second disconnect
     /// with the same actor number would throw on Add.
     /// </summary>
-    void OnPhotonPlayerDisconnected(Player otherPlayer) // Someone disconnected. log.
+    public override void OnPlayerLeftRoom(Player otherPlayer) // Someone disconnected. log.
     {
         Debug.Log(otherPlayer.ActorNumber.ToString() + " disconnected!");
         // Actors of type 2 are not racers, so their leaving changes nothing.

@@ -394,7 +394,7 @@ public class TR_StratParts : MonoBehaviour
                 TR_GameController.ins.ChangeWeather(TR_CarController.ins.Gear_Multiplyer, TR_CarController.ins.Tyer_Type);
 
                 self.ReduceStratPart();
-                MultiplayerGamePlay.self.UseWeatherStratPart(TR_CarController.ins.Gear_Multiplyer, TR_CarController.ins.Tyer_Type);
+                TR_MultiplayerGameplay.self.UseWeatherStratPart(TR_CarController.ins.Gear_Multiplyer, TR_CarController.ins.Tyer_Type);
                 InfoControl.gameStats.AddWeatherPart(TR_CarController.ins.ActualLap);
                 break;
 

@@ -353,22 +353,22 @@ public class TrackBuildingController : MonoBehaviour
         {
             case 0: // Move Right
                 x_pos = CurrentPiece.transform.position.x + offset_pos;
-                Vector3 rPos = new Vector3(x_pos, CurrentPiece.transform.position.y, z_pos);
+                Vector3 rPos = new Vector3(x_pos, CurrentPiece.transform.position.y, CurrentPiece.transform.position.z);
                 CurrentPiece.transform.position = snapPosition(rPos, 0.01792f, 0.01554489f);
                 break;
             case 1: // Move Left 
                 x_pos = CurrentPiece.transform.position.x - offset_pos;
-                Vector3 lPos = new Vector3(x_pos, CurrentPiece.transform.position.y, z_pos);
+                Vector3 lPos = new Vector3(x_pos, CurrentPiece.transform.position.y, CurrentPiece.transform.position.z);
                 CurrentPiece.transform.position = snapPosition(lPos, 0.01792f, 0.01554489f);
                 break;
             case 2: // Move Forward
                 z_pos = CurrentPiece.transform.position.z + offset_pos;
-                Vector3 fPos = new Vector3(x_pos, CurrentPiece.transform.position.y, z_pos);
+                Vector3 fPos = new Vector3(CurrentPiece.transform.position.x, CurrentPiece.transform.position.y, z_pos);
                 CurrentPiece.transform.position = snapPosition(fPos, 0.01792f, 0.01554489f);
                 break;
             case 3: // Move Backward
                 z_pos = CurrentPiece.transform.position.z - offset_pos;
-                Vector3 bPos = new Vector3(x_pos, CurrentPiece.transform.position.y, z_pos);
+                Vector3 bPos = new Vector3(CurrentPiece.transform.position.x, CurrentPiece.transform.position.y, z_pos);
                 CurrentPiece.transform.position = snapPosition(bPos, 0.01792f, 0.01554489f);
                 break;
             case 4: // BTN: Confirm Position
@@ -508,8 +508,7 @@ public class TrackBuildingController : MonoBehaviour
     public void NewLanePiece()
     {
         Debug.Log("Spawn_Lane_Piece: ? NewLanePeice()");
-        // A new enumerator is passed here, so no running spawn coroutine is stopped.
-        StopCoroutine(SpawnLanePiece());
+        StartCoroutine(SpawnLanePiece());
     }
 
     IEnumerator SpawnLanePiece()

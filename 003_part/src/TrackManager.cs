@@ -66,7 +66,7 @@ public class TrackManager : MonoBehaviour
             }
             if (t != null)
             {
-                if(Communication.InfoControl.DS_LVL == 12)
+                if(Communication.InfoControl.DS_LVL == 22)
                 {
                     // Piece numbers start at 1 and count only the pieces actually created, in
                     // token order.

@@ -100,9 +100,9 @@ public class Videos_DrivingSchool : MonoBehaviour
                 dsVideo.dk_vTitle = GetTitle(dkURL);
                 dsVideos.Add(dsVideo);
 
-                // Level 7 is the last one requested. isUrlLoaded stops Load_URLs from running more
+                // Level 8 is the last one requested. isUrlLoaded stops Load_URLs from running more
                 // than once when that level returns several entries.
-                if (lvlCount >= 7)
+                if (lvlCount >= 8)
                 {
                     Debug.Log("<color=lime>Driving School Videos Completed</color>");
                     if (!isUrlLoaded)

@@ -72,7 +72,8 @@ namespace GameServer
             Open("/move_data", r =>
             {
                 moves.Add(JObject.FromObject(r.Fields));
-                return Success("Move " + moves.Count + " recorded.");
+                int same = moves.Count(m => (string)m["action_performed"] == r["action_performed"]);
+                return Success("Move " + moves.Count + " recorded: " + r["action_performed"] + " (" + same + " so far) of " + r["available_actions"] + ", " + r["result"] + ".");
             });
 
             // GameTester: a pin of digits signs a tester in; datapoints are kept per tester; unlock needs two of them.

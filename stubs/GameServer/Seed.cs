@@ -68,7 +68,7 @@ namespace GameServer
             videos.Add(new Video { Id = videoId++, Kind = "intro", Title = "intro_1.mp4", PathEn = AddVideoFile("/video/intro/intro_1.mp4") });
             videos.Add(new Video { Id = videoId++, Kind = "intro", Title = "intro_2.mp4", PathEn = AddVideoFile("/video/intro/intro_2.mp4") });
             videos.Add(new Video { Id = videoId++, Kind = "news", Title = "news_1.mp4", PathEn = AddVideoFile("/video/news/news_1.mp4") });
-            for (int level = 1; level <= 7; level++)
+            for (int level = 1; level <= 8; level++)
             {
                 videos.Add(new Video
                 {
@@ -76,6 +76,8 @@ namespace GameServer
                     PathEn = AddVideoFile("/video/ds/en/level_" + level + ".mp4"), PathDk = AddVideoFile("/video/ds/dk/level_" + level + ".mp4"),
                     TextEn = "How to drive level " + level + ".", TextDk = "Sådan kører du bane " + level + "."
                 });
+                AddVideoFile("/video/tutorial/en/level_" + level + ".mp4");
+                AddVideoFile("/video/tutorial/dk/level_" + level + ".mp4");
             }
 
             teams.Add(new Team { Id = 1, Name = "Red Arrows", Url = "https://www.racegame.example/teams/red-arrows", Event = 1, Room = 1, GrandPrix = 1, Bootcamp = 0 });

@@ -65,6 +65,7 @@ namespace Photon.Realtime
         public byte PlayerCount { get; internal set; }
         public bool IsOpen { get; internal set; }
         public bool IsVisible { get; internal set; }
+        public bool RemovedFromList { get; internal set; }
         public Hashtable CustomProperties { get; internal set; } = new Hashtable();
 
         public override string ToString() => $"Room: '{Name}' {(IsVisible ? "visible" : "hidden")},{(IsOpen ? "open" : "closed")} {PlayerCount}/{MaxPlayers} players.";

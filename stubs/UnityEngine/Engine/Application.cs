@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Application/Screen (stubs/UnityEngine): persistentDataPath from UNITY_DATA_PATH or the temp folder.
+// Stand-in for the Unity engine's Application/Screen (stubs/UnityEngine): persistentDataPath from UNITY_DATA_PATH or the temp folder; log messages handed to logMessageReceived.
 using System;
 using System.IO;
 
@@ -7,10 +7,16 @@ namespace UnityEngine
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Application
     {
         static string dataPath;
+
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        /// <summary>Raised for every Debug message, as the engine's log handlers are.</summary>
+        public static event LogCallback logMessageReceived;
+        internal static void Logged(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
 
         public static string persistentDataPath
         {

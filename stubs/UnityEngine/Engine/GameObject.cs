@@ -61,21 +61,21 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (var c in components) if (type.IsInstanceOfType(c)) return c;
-            return placeholder && Runtime.CanAdd(type) ? AddComponent(type) : null;
+            return Placeholder(type);
         }
         public Component GetComponent(string type) =>
             components.FirstOrDefault(c => c.GetType().Name == type) ?? (placeholder ? AddByName(type) : null);
         Component AddByName(string type)
         {
             var t = Runtime.FindType(type);
-            return t != null && Runtime.CanAdd(t) ? AddComponent(t) : null;
+            return t != null ? Placeholder(t) : null;
         }
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type)
         {
             var found = components.Where(type.IsInstanceOfType).ToArray();
-            return found.Length == 0 && placeholder && Runtime.CanAdd(type) ? new[] { AddComponent(type) } : found;
+            return found.Length == 0 && placeholder && Runtime.CanAdd(type) ? new[] { Placeholder(type) } : found;
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -89,7 +89,8 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T));
         public Component GetComponentInParent(Type type) => Runtime.InParents(this, type).FirstOrDefault() ?? Placeholder(type);
-        Component Placeholder(Type type) => placeholder && Runtime.CanAdd(type) ? AddComponent(type) : null;
+        /// <summary>A component handed out by a placeholder is wired like a scene's component.</summary>
+        Component Placeholder(Type type) => placeholder && Runtime.CanAdd(type) ? Runtime.AddComponent(this, type, true) : null;
 
         public void SendMessage(string methodName) => Runtime.SendMessage(this, methodName, null, false);
         public void SendMessage(string methodName, object value) => Runtime.SendMessage(this, methodName, value, false);
@@ -115,7 +116,9 @@ namespace UnityEngine
             return Runtime.Live().FirstOrDefault(o => o.activeInHierarchy && o.name == name);
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Runtime.Live().FirstOrDefault(o => o.activeInHierarchy && o.tagValue == tag);
+        // Every scene has its main camera: when none is live, Camera.main's blank one answers.
+        public static GameObject FindGameObjectWithTag(string tag) =>
+            Runtime.Live().FirstOrDefault(o => o.activeInHierarchy && o.tagValue == tag) ?? (tag == "MainCamera" ? Camera.main.gameObject : null);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Runtime.Live().Where(o => o.activeInHierarchy && o.tagValue == tag).ToArray();
     }
 }

@@ -16,6 +16,8 @@ namespace UnityEngine.StandIn
         public static readonly List<Exception> Exceptions = new List<Exception>();
         /// <summary>Sizes of the serialized arrays and lists a scene wires ("Type.field"), filled with blanks.</summary>
         public static readonly Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
+        /// <summary>Sets the values a scene's file gives its objects (and their blanks); called with the scene index before Awake.</summary>
+        public static Action<int> Wire;
 
         public static void LoadFirstScene() => LoadScene(0);
 
@@ -60,17 +62,27 @@ namespace UnityEngine.StandIn
             Application.ResetPath();
             PlayerPrefs.Reload();
             Resources.Reset();
+            Input.Reset();
         }
+
+        /// <summary>The objects the scene table made ("Parent/Child" makes a child); a GameObject field takes the one of its name.</summary>
+        static readonly List<GameObject> built = new List<GameObject>();
 
         internal static void Build(int index)
         {
             var created = new List<GameObject>();
+            built.RemoveAll(o => o == null);
             Runtime.hold = true;
             try
             {
                 foreach (var root in SceneTable?.Invoke(index) ?? Enumerable.Empty<KeyValuePair<string, Type[]>>())
                 {
-                    var go = new GameObject(root.Key);
+                    var named = root.Key.Split('#');
+                    var path = named[0].Split('/');
+                    var go = new GameObject(path[path.Length - 1]);
+                    if (path.Length > 1) go.transform.SetParent(built.Last(o => o.name == path[path.Length - 2] && o.sceneIndex == index).transform, false);
+                    built.Add(go);
+                    if (named.Length > 1) go.tag = named[1];
                     foreach (var type in root.Value) go.AddComponent(type);
                 }
                 var done = new HashSet<Component>();
@@ -81,15 +93,17 @@ namespace UnityEngine.StandIn
                         .SelectMany(o => o.components).ToArray())
                         if (done.Add(c)) { Fill(c); more = true; }
                 }
+                Wire?.Invoke(index);
                 created.AddRange(Runtime.Live().Where(o => o.transform.parentValue == null && o.sceneIndex == index));
             }
             finally { Runtime.hold = false; }
             foreach (var go in created) if (go.activeInHierarchy) Runtime.Activate(go);
         }
 
-        static void Fill(Component c)
+        internal static void Fill(Component c)
         {
             if (c is Transform) return;
+            if (c is Video.VideoPlayer vp && vp.clip == null) vp.clip = new Video.VideoClip { name = "clip" };
             for (var t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -106,7 +120,8 @@ namespace UnityEngine.StandIn
                         Array.Copy(items, value, size);
                         f.SetValue(c, type.IsArray ? (object)value : Activator.CreateInstance(type, value));
                     }
-                    else if (typeof(Object).IsAssignableFrom(type)) f.SetValue(c, Blank(type, f.Name, c.transform));
+                    else if (typeof(Object).IsAssignableFrom(type))
+                        f.SetValue(c, type == typeof(GameObject) ? built.LastOrDefault(o => o != null && o.name == f.Name && o.scene.isLoaded) ?? Blank(type, f.Name, c.transform) : Blank(type, f.Name, c.transform));
                 }
         }
 
@@ -130,6 +145,9 @@ namespace UnityEngine.StandIn
                 {
                     var existing = Runtime.FindObjects(type, true).Cast<Component>().FirstOrDefault(o => o.gameObject.scene.isLoaded && !o.gameObject.placeholder);
                     if (existing != null) return existing;
+                    // Components of one object that name the same field share the one placeholder.
+                    var sibling = owner.Cast<Transform>().FirstOrDefault(t => t.name == name && t.go.components.Any(type.IsInstanceOfType));
+                    if (sibling != null) return sibling.GetComponent(type);
                 }
                 return Runtime.CanAdd(type) ? Runtime.Blank(name, owner).GetComponent(type) : null;
             }

@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine's Input (stubs/UnityEngine): no device is attached, so nothing is pressed or touched.
+// Stand-in for the Unity engine's Input (stubs/UnityEngine): no device is attached; only the host presses keys (down one frame, up the next).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -19,12 +21,17 @@ namespace UnityEngine
 
     public static class Input
     {
+        static readonly Dictionary<KeyCode, int> pressed = new Dictionary<KeyCode, int>();
+
+        /// <summary>The key goes down in the next frame and up in the one after.</summary>
+        internal static void Press(KeyCode key) => pressed[key] = Time.frames + 1;
+        internal static void Reset() => pressed.Clear();
         public static Vector3 mousePosition => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => pressed.TryGetValue(key, out var frame) && frame == Time.frames;
+        public static bool GetKeyUp(KeyCode key) => pressed.TryGetValue(key, out var frame) && frame + 1 == Time.frames;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;

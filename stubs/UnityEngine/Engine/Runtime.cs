@@ -111,11 +111,17 @@ namespace UnityEngine
             .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
             .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
 
-        internal static Component AddComponent(GameObject go, Type t)
+        // Types whose blank is being wired: a blank that needs one of its own type is left unwired, which ends a cycle.
+        static readonly HashSet<Type> filling = new HashSet<Type>();
+
+        internal static Component AddComponent(GameObject go, Type t, bool wired = false)
         {
             foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
-                if (!go.components.Exists(r.m_Type0.IsInstanceOfType) && CanAdd(r.m_Type0)) AddComponent(go, r.m_Type0);
+                if (!go.components.Exists(r.m_Type0.IsInstanceOfType) && CanAdd(r.m_Type0)) AddComponent(go, r.m_Type0, wired);
             var c = Create(go, t);
+            if (wired && filling.Add(t))
+                try { StandIn.Engine.Fill(c); }
+                finally { filling.Remove(t); }
             if (c is MonoBehaviour mb && go.activeInHierarchy) Wake(mb);
             return c;
         }

@@ -14,20 +14,28 @@ namespace UnityEngine
 
         public Transform parent { get => parentValue; set => SetParent(value); }
         public Transform root { get { var t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
-        /// <summary>A placeholder has at least one (blank) child, as the object it stands for would.</summary>
+        /// <summary>A placeholder has at least one (blank) child, as the object it stands for would; that child
+        /// claims none of its own, so a walk down the hierarchy ends.</summary>
         public int childCount
         {
             get
             {
-                if (go.placeholder && children.Count == 0) GetChild(0);
+                if (go.placeholder && children.Count == 0 && !leaf) GetChild(0).leaf = true;
                 return children.Count;
             }
         }
+        bool leaf;
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, parentValue)) return;
+            for (var a = p; a != null; a = a.parentValue)
+                if (ReferenceEquals(a, this))
+                {
+                    Debug.LogError("Setting the parent of a transform to itself or one of its children is not allowed: " + name);
+                    return;
+                }
             Vector3 wp = position, ws = lossyScale;
             var wr = rotation;
             var was = go.activeInHierarchy;

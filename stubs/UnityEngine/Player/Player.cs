@@ -31,7 +31,7 @@ namespace UnityEngine.StandIn
                 Console.WriteLine("error: no game assembly at " + gamePath);
                 return 1;
             }
-            assemblies = new[] { Assembly.LoadFrom(gamePath), typeof(Player).Assembly, Load("Photon") }.Where(a => a != null).ToArray();
+            assemblies = new[] { Assembly.LoadFrom(gamePath), typeof(Player).Assembly, Load("Photon"), Load("Sdks") }.Where(a => a != null).ToArray();
             ReadScenes(Path.Combine(folder, "Scenes.txt"));
             Act(() => Engine.LoadFirstScene());
             for (string line; (line = Console.ReadLine()) != null;)
@@ -57,6 +57,7 @@ namespace UnityEngine.StandIn
         {
             var table = new Dictionary<int, KeyValuePair<string, Type[]>[]>();
             var names = new Dictionary<int, string>();
+            var settings = new List<KeyValuePair<string, string>>();
             if (!File.Exists(path)) Console.WriteLine("error: no scene table at " + path);
             else
                 foreach (var raw in File.ReadAllLines(path))
@@ -65,9 +66,14 @@ namespace UnityEngine.StandIn
                     if (line.Length == 0 || line.StartsWith("#")) continue;
                     var colon = line.IndexOf(':');
                     var sized = line.Split('=');
-                    if (colon < 0 && sized.Length == 2 && int.TryParse(sized[1].Trim(), out var size))
+                    if (colon < 0 && sized.Length == 2 && sized[0].Split('.').Length == 2 && int.TryParse(sized[1].Trim(), out var size))
                     {
                         Engine.ArraySizes[sized[0].Trim()] = size;
+                        continue;
+                    }
+                    if (sized.Length >= 2 && !sized[0].Contains(":") && sized[0].Split('.').Length > 2)
+                    {
+                        settings.Add(new KeyValuePair<string, string>(sized[0].Trim(), line.Substring(line.IndexOf('=') + 1).Trim()));
                         continue;
                     }
                     var head = colon < 0 ? new string[0] : line.Substring(0, colon).Split(Blanks, StringSplitOptions.RemoveEmptyEntries);
@@ -82,10 +88,20 @@ namespace UnityEngine.StandIn
             Engine.SceneNames = Enumerable.Range(0, names.Count == 0 ? 0 : names.Keys.Max() + 1)
                 .Select(i => names.TryGetValue(i, out var n) ? n : "Scene" + i).ToArray();
             Engine.SceneTable = i => table.TryGetValue(i, out var roots) ? roots : new KeyValuePair<string, Type[]>[0];
+            Engine.Wire = i =>
+            {
+                foreach (var s in settings)
+                    try
+                    {
+                        var type = FindType(s.Key.Split('.')[0]);
+                        if (type != null && Runtime.FindObjects(type, true).OfType<Component>().Any(c => c.gameObject.sceneIndex == i)) Follow(s.Key, s.Value, true);
+                    }
+                    catch (CommandError e) { Console.WriteLine("error: Scenes.txt: " + s.Key + ": " + e.Message); }
+            };
         }
 
         /// <summary>
-        /// A root object of the table: "[Name=]Type+Type…", named after its first type unless named.
+        /// A root object of the table: "[Name[#tag]=]Type+Type…", named after its first type unless named.
         /// </summary>
         static KeyValuePair<string, Type[]> Root(string entry)
         {
@@ -104,7 +120,7 @@ namespace UnityEngine.StandIn
             var words = line.Split(Blanks, 3, StringSplitOptions.RemoveEmptyEntries);
             var arg = words.Length > 1 ? words[1] : null;
             var rest = words.Length > 2 ? words[2].Trim() : "";
-            if (!new[] { "frames", "wait", "scene", "get", "set", "call", "click", "trigger" }.Contains(words[0])) throw new CommandError("unknown command " + words[0]);
+            if (!new[] { "frames", "wait", "scene", "get", "set", "call", "click", "trigger", "key" }.Contains(words[0])) throw new CommandError("unknown command " + words[0]);
             if (arg == null && words[0] != "frames") throw new CommandError(words[0] + " needs " + (words[0] == "wait" ? "seconds" : words[0] == "scene" ? "an index" : "Type.member"));
             switch (words[0])
             {
@@ -119,6 +135,10 @@ namespace UnityEngine.StandIn
                 case "set": Follow(arg, rest == "" ? throw new CommandError("set needs a value (\"\" for an empty string)") : rest == "\"\"" ? "" : rest, true); break;
                 case "call": Act(() => Call(arg, rest)); break;
                 case "click": Act(() => Click(arg)); break;
+                case "key":
+                    Input.Press((KeyCode)Convert(arg, typeof(KeyCode)));
+                    Engine.RunFrames(2);
+                    break;
                 case "trigger":
                     var target = Follow(arg, null, false) as Component ?? throw new CommandError(arg + " is not a component");
                     var parts = rest.Split(Blanks, StringSplitOptions.RemoveEmptyEntries);
@@ -159,7 +179,8 @@ namespace UnityEngine.StandIn
         static bool IsStatic(MemberInfo m) => m is FieldInfo f ? f.IsStatic : m is PropertyInfo p ? (p.GetMethod ?? p.SetMethod).IsStatic : ((MethodInfo)m).IsStatic;
 
         // "Type.a.b": the scene's object of Type (inactive and DontDestroyOnLoad ones too) or Type's static member a, then each member in turn;
-        // on a GameObject a step may also name one of its components. With set, the last member gets the value and changed structs are written back.
+        // on a GameObject a step may also name one of its components (a placeholder hands it out). With set, the last member gets the value and changed structs are written back.
+        // A number steps to that child of a Transform or item of a list.
         static object Follow(string spec, string text, bool set)
         {
             var path = spec.Split('.');
@@ -177,8 +198,13 @@ namespace UnityEngine.StandIn
             var m = Member(type, path[i]);
             if (m == null && owner is GameObject go)
             {
-                var c = go.components.FirstOrDefault(x => x.GetType().Name == path[i]) ?? throw new CommandError($"{go.name} has no {path[i]}");
+                var c = go.GetComponent(path[i]) ?? throw new CommandError($"{go.name} has no {path[i]}");
                 return Follow(c, c.GetType(), path, i + 1, text, set);
+            }
+            if (m == null && int.TryParse(path[i], out var n) && (owner is Transform || owner is IList))
+            {
+                var item = owner is Transform parent ? parent.GetChild(n) : ((IList)owner)[n] ?? throw new CommandError(path[i] + " is null");
+                return Follow(item, item.GetType(), path, i + 1, text, set);
             }
             if (m == null) throw new CommandError($"{type.Name} has no field or property {path[i]}");
             var f = m as FieldInfo;

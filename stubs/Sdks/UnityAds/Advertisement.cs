@@ -1,0 +1,24 @@
+// Stand-in for the Unity Ads SDK (stubs/Sdks/UnityAds): every rewarded ad is reported watched to the end.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Advertisements
+{
+    public enum ShowResult
+    {
+        Failed,
+        Skipped,
+        Finished
+    }
+
+    public static class Advertisement
+    {
+        public static readonly List<string> Shown = new List<string>();
+
+        public static void Show(string placementId, Action<ShowResult> resultCallback)
+        {
+            Shown.Add(placementId);
+            resultCallback(ShowResult.Finished);
+        }
+    }
+}
