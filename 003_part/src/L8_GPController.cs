@@ -5,6 +5,7 @@ using Photon.Pun;
 using static Communication;
 using System.Collections;
 using SimpleJSON;
+using UnityEngine.Advertisements;
 
 
 public class L8_GPController : MonoBehaviour
@@ -70,6 +71,7 @@ public class L8_GPController : MonoBehaviour
 		Invoke("GDAd",1f);
 	}
 	void GDAd(){
+		Advertisement.Show("video");
 	}
 	void UpdateNoticeUI()
 	{

@@ -3,6 +3,7 @@ using UnityEngine;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine.UI;
+using UnityEngine.Advertisements;
 using System.Collections.Generic;
 
 using System.Collections;
@@ -167,6 +168,13 @@ public class MultiplayerController : MonoBehaviourPunCallbacks
 
     public void BuyTicket_RewardAd_Btn()
     {
+        Advertisement.Show("rewardedVideo", result =>
+        {
+            if (result == ShowResult.Finished)
+                RewardTicket_Success();
+            else
+                RewardTicket_Fail();
+        });
     }
     void RewardTicket_Success()
     {

@@ -42,6 +42,7 @@ namespace Tests.Game
             };
             start.EnvironmentVariables["UNITY_WEB_HOST"] = host;
             start.EnvironmentVariables["UNITY_DATA_PATH"] = data;
+            start.EnvironmentVariables["UNITY_RANDOM_SEED"] = "1";
             return Process.Start(start);
         }
 

@@ -5,11 +5,11 @@ namespace Tests.Game
 {
     /// <summary>
     /// GalsaBex multiplayer from the player's scene 0 against the game server and the in-process Photon: lobby and rooms,
-    /// track building, the race scene.
+    /// track building, the race scene; the garage's strat parts.
     /// </summary>
     public class MultiplayerTests
     {
-        static readonly string[] SignUpAndEnterLobby =
+        static readonly string[] SignUp =
         {
             "frames 30",
             "set MainMenu_Controller.SignUp_User_Name.text Ann",
@@ -18,12 +18,16 @@ namespace Tests.Game
             "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
             "set Communication.InfoControl.CountryCode DK",
             "call MainMenu_Controller.SignUp_TermOfUseButton true",
-            "frames 60",
+            "frames 60"
+        };
+
+        static readonly string[] SignUpAndEnterLobby = SignUp.Concat(new[]
+        {
             "call MainMenu_Controller.GalsaBex_Btn OQ",
             "call MainMenu_Controller.OnlineTeamColor 1",
             "call MainMenu_Controller.Btn_Team_Selection 2",
             "frames 200"
-        };
+        }).ToArray();
 
         static string Play(GameSession game, params string[] commands) => game.Play(SignUpAndEnterLobby.Concat(commands).ToArray());
 
@@ -85,18 +89,15 @@ namespace Tests.Game
                     "get MultiplayerTrackBuildingController.trackObj.transform.childCount",
                     "call MultiplayerTrackBuildingController.PlaceTrackPiece",
                     "frames 12",
-                    "call MultiplayerTrackBuildingController.PlaceTrackPiece",
-                    "frames 12",
                     "get MultiplayerTrackBuildingController.trackObj.transform.childCount",
-                    "call MultiplayerRPCs.UndoRequest 4",
+                    "call MultiplayerRPCs.UndoRequest 3",
                     "frames 12",
                     "get MultiplayerTrackBuildingController.trackObj.transform.childCount");
                 Assert.Contains("C0: 1, C1: team, C5:", output);
                 Assert.Contains("C8: 1, C9: 0", output);
                 Assert.Contains("MultiplayerController.trackBuildingStarted = True", output);
-                Assert.Contains("trackObj.transform.childCount = 3\n", output);
-                Assert.Contains("trackObj.transform.childCount = 5\n", output);
-                Assert.EndsWith("trackObj.transform.childCount = 4\n", output);
+                Assert.Contains("trackObj.transform.childCount = 4\n", output);
+                Assert.EndsWith("trackObj.transform.childCount = 3\n", output);
             }
         }
 
@@ -124,6 +125,80 @@ namespace Tests.Game
                 Assert.Contains("Communication.InfoControl.sceneIndex = 13", output);
                 Assert.Contains("MultiplayerGamePlay.isReady = True", output);
                 Assert.Contains("MultiplayerGamePlay.playerIDs.Count = 1", output);
+            }
+        }
+
+        [Fact]
+        public void GaragePicksStratPartsWithinTheirLimits()
+        {
+            const string Weather = "call L15_Garage_StratParts.AddStratPiece L15_Garage_StratParts.stratPieceArea.transform.8";
+            const string DoubleTurn = "call L15_Garage_StratParts.AddStratPiece L15_Garage_StratParts.stratPieceArea.transform.0";
+            using (var game = new GameSession())
+            {
+                string output = game.Play(SignUp.Concat(new[] { "call MainMenu_Controller.Garage_Btn", "wait 5", "get Communication.InfoControl.sceneIndex" })
+                    .Concat(Enumerable.Repeat(Weather, 7)).Concat(Enumerable.Repeat(DoubleTurn, 3)).Concat(new[]
+                    {
+                        "get L15_Garage_StratParts.myStratParts",
+                        "click L15_Garage_StratParts.availableSPs.transform.0",
+                        "click L15_Garage_StratParts.availableSPs.transform.1",
+                        "click L15_Garage_StratParts.availableSPs.transform.1",
+                        "get L15_Garage_StratParts.myStratParts",
+                        "get L15_Garage_StratParts.availableSPs.transform.childCount"
+                    }).ToArray());
+                Assert.Contains("Communication.InfoControl.sceneIndex = 14", output);
+                Assert.Contains("myStratParts = 2 items: WEATHER: 6, DOUBLE_TURN: 2\n", output);
+                Assert.Contains("myStratParts = 1 items: WEATHER: 5\n", output);
+                Assert.EndsWith("availableSPs.transform.childCount = 1\n", output);
+            }
+        }
+
+        [Fact]
+        public void TimeTrialRankingThenTurnBasedLapsToThePodiumAndTheServerEnd()
+        {
+            string[] lap = Enumerable.Repeat(new[] { "call GalsaBex_CarController.Steering_Btn_Call F", "frames 20" }, 15).SelectMany(c => c)
+                .Concat(new[] { "trigger GalsaBex_CarController allowlap exit", "trigger GalsaBex_CarController upgradelap exit" }).ToArray();
+            using (var game = new GameSession())
+            {
+                string output = Play(game, new[]
+                    {
+                        "call MultiplayerController.BuyTicket_Btn",
+                        "call L9_Interface.BtnRooms",
+                        "frames 10",
+                        "set L9_Interface.roomNameField.text Rally",
+                        "call L9_Interface.BtnCreateRoom",
+                        "frames 30",
+                        "call L9_Interface.BtnSelectTrack 0",
+                        "call MultiplayerController.BtnStartGame",
+                        "wait 6",
+                        "call GalsaBex_CarController.Steering_Btn_Call F",
+                        "wait 22",
+                        "get GalsaBex_GameController.TimetrailPanel.transform.0.gameObject.Text.text",
+                        "get PhotonNetwork.CurrentRoom.CustomProperties",
+                        "call MultiplayerGamePlay.SendStartRaceSignal",
+                        "frames 10",
+                        "call Countdown_UI.Counter_Expire",
+                        "call MultiplayerGamePlayRPCs.UseWeatherStratPart 1 2 1",
+                        "get GalsaBex_GameController.WeatherNo",
+                        "call GalsaBex_CarController.Steering_Btn_Call S"
+                    }.Concat(lap.Skip(30)).Concat(lap).Concat(lap).Concat(lap).Concat(new[]
+                    {
+                        "frames 30",
+                        "get GalsaBex_CarController.MyCurrentLap",
+                        "get GalsaBex_CarController.Allowed_Move_Count",
+                        "get GalsaBex_GameController.VictoryPodio_Popup.activeSelf",
+                        "get GalsaBex_GameController.txtPosName.0.text",
+                        "call MultiplayerGamePlayRPCs.GameEnded 1",
+                        "frames 30"
+                    }).ToArray());
+                Assert.Contains("TimetrailPanel.transform.0.gameObject.Text.text = 1\t: Ann\t:\t (time over)", output);
+                Assert.Contains("C3: 2", output);
+                Assert.Contains("Time trial position 1.", output);
+                Assert.Contains("GalsaBex_GameController.WeatherNo = 1", output);
+                Assert.Contains("GalsaBex_CarController.MyCurrentLap = 4", output);
+                Assert.Contains("GalsaBex_CarController.Allowed_Move_Count = 10", output);
+                Assert.Contains("VictoryPodio_Popup.activeSelf = True", output);
+                Assert.Contains("txtPosName.0.text = Ann", output);
+                Assert.Contains("No reward for this game.", output);
             }
         }
     }

@@ -165,7 +165,7 @@ namespace Tests.Game
             }
         }
 
-        [Fact(Skip = "Needs the level-6 race scene (7) wired for a move: Track, nodes, the Player tag (G14)")]
+        [Fact]
         public void EachDrivingSchoolMoveIsPostedWithItsValidMoves()
         {
             using (var game = new GameSession())
@@ -175,10 +175,16 @@ namespace Tests.Game
                     "set Communication.InfoControl.DS_Lap 1",
                     "scene 7",
                     "frames 60",
+                    "call Countdown_UI.Counter_Expire",
+                    "set DS_L6_CarController.Gear_Multiplyer 1",
+                    "set DS_L6_CarPathFollow.MaxDistanceToGoal 0.04",
+                    "get DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector",
                     "call DS_L6_CarController.Steering_Btn_Call F",
-                    "wait 3",
+                    "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
+                    "frames 10",
                     "call DS_L6_CarController.Steering_Btn_Call F",
-                    "wait 3",
+                    "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
+                    "wait 1",
                     "get ActionsRecorder.selectedAction"));
                 Assert.Contains("ActionsRecorder.selectedAction = forward", output);
                 Assert.Contains("Move 1 recorded: forward (1 so far) of ", output);

@@ -176,5 +176,101 @@ namespace Tests.Game
                 Assert.Contains("Communication.InfoControl.DS_L6_Lock = 1", output);
             }
         }
+
+        [Fact]
+        public void StratPartsPickedInTheGarageAreSpentByAMoveTheWeatherTurnsAndTheLicenceIsBoughtOnce()
+        {
+            using (var game = new GameSession())
+            {
+                string output = Play(game,
+                    "call GarageStratParts.AddStratPiece GarageStratParts.availableStratPieces.0",
+                    "call GarageStratParts.AddStratPiece GarageStratParts.availableStratPieces.0",
+                    "call GarageStratParts.AddStratPiece GarageStratParts.availableStratPieces.1",
+                    "set Communication.InfoControl.DS_L6_Lock 1",
+                    "call MainMenu_Controller.DS_Level_Btn 6",
+                    "call MainMenu_Controller.DS_SubLevel_Button 0",
+                    "wait 2",
+                    "frames 60",
+                    "call Countdown_UI.Counter_Expire",
+                    "get L6_StratParts.myStratParts",
+                    "call L6_StratParts.ShowStratpartButtons",
+                    "frames 10",
+                    "call L6_StratParts.stratpartButtons.0.StratPartButton.Pressed",
+                    "set DS_L6_CarController.Gear_Multiplyer 1",
+                    "set DS_L6_CarPathFollow.MaxDistanceToGoal 0.04",
+                    "get DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector",
+                    "call DS_L6_CarController.Steering_Btn_Call F",
+                    "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
+                    "frames 10",
+                    "get L6_StratParts.myStratParts",
+                    "get DS_L6_GameController.WeatherNo",
+                    "call DS_L6_GameController.GetLicense",
+                    "call DS_L6_GameController.PurchaseLicense",
+                    "frames 30",
+                    "get Communication.InfoControl.Has_Race_Licence",
+                    "get DS_L6_GameController.License_Buy_Popup.activeSelf",
+                    "call DS_L6_GameController.PurchaseLicense",
+                    "frames 30");
+                Assert.Contains("L6_StratParts.myStratParts = 2 items: WEATHER: 2, EXTRA_FUEL: 1", output);
+                Assert.Contains("L6_StratParts.myStratParts = 2 items: WEATHER: 1, EXTRA_FUEL: 1", output);
+                Assert.Contains("DS_L6_GameController.WeatherNo = 1", output);
+                Assert.Contains("Communication.InfoControl.Has_Race_Licence = True", output);
+                Assert.Contains("License_Buy_Popup.activeSelf = False", output);
+                Assert.Contains("\"error\":\"You already hold this licence.\"", output);
+            }
+        }
+
+        [Fact]
+        public void GrandPrixHubShowsTheServersHeatResultFailsARunDryHeatAndSellsTheLicence()
+        {
+            using (var game = new GameSession())
+            {
+                string output = Play(game,
+                    "set Communication.InfoControl.DS_L8_Lock 1",
+                    "call MainMenu_Controller.DS_Level_Btn 8",
+                    "call MainMenu_Controller.DS_SubLevel_Button 0",
+                    "wait 8",
+                    "get Communication.InfoControl.DS_SUB_LVL",
+                    "get Advertisement.Shown",
+                    "call L8_GPController.StartNextHeat",
+                    "wait 8",
+                    "call TrackBuildingController.playGame",
+                    "wait 8",
+                    "set DS_L6_CarController.Allowed_Move_Count 0",
+                    "call DS_L6_CarController.Steering_Btn_Call F",
+                    "wait 1",
+                    "call LoadingScreenManager.LoadScene 9",
+                    "wait 8",
+                    "get Communication.InfoControl.DS_SUB_LVL",
+                    "get L8_GPController.btnNextHeat.activeSelf",
+                    "get L8_GPController.btnRestartHeat.activeSelf",
+                    "call L8_GPController.Moves_History_Btn true",
+                    "get L8_GPController.Heat_1_Btn.interactable",
+                    "get L8_GPController.Heat_2_Btn.interactable",
+                    "call L8_GPController.Heat_Btn_Call 1",
+                    "frames 30",
+                    "get L8_GPController.HistoryMessage.activeSelf",
+                    "call L8_GPController.RestartHeat",
+                    "get Communication.InfoControl.DS_SUB_LVL",
+                    "call L8_GPController.GetLicense",
+                    "click L8_GPController.GP_LicensePopup_ShopBtn",
+                    "frames 30",
+                    "get Communication.InfoControl.Has_Race_Licence",
+                    "get L8_GPController.GP_LicenseMessage_Title.text");
+                Assert.Contains("Communication.InfoControl.DS_SUB_LVL = 1", output);
+                Assert.Contains("Advertisement.Shown = 1 items: video", output);
+                Assert.Contains("\"pervious\":[{\"sub_level\":1,\"position_in_race\":6,", output);
+                Assert.Contains("Failed at: 1", output);
+                Assert.Contains("Communication.InfoControl.DS_SUB_LVL = 2", output);
+                Assert.Contains("L8_GPController.btnNextHeat.activeSelf = False", output);
+                Assert.Contains("L8_GPController.btnRestartHeat.activeSelf = True", output);
+                Assert.Contains("L8_GPController.Heat_1_Btn.interactable = True", output);
+                Assert.Contains("L8_GPController.Heat_2_Btn.interactable = False", output);
+                Assert.Contains("L8_GPController.HistoryMessage.activeSelf = True", output);
+                Assert.Contains("Communication.InfoControl.DS_SUB_LVL = 1", output.Substring(output.IndexOf("HistoryMessage.activeSelf = True")));
+                Assert.Contains("Communication.InfoControl.Has_Race_Licence = True", output);
+                Assert.Contains("GP_LicenseMessage_Title.text = Race License Purchase Success", output);
+            }
+        }
     }
 }

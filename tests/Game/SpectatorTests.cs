@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests.Game
@@ -113,6 +114,123 @@ namespace Tests.Game
                 Assert.Contains("GPE_Interface.GPE_Room_Name = 3 items: Spring Grand Prix heat 1, Spring Grand Prix heat 2, Spring Grand Prix heat 3", output);
                 Assert.Contains("Room_Name: Spring Grand Prix heat 1", output);
                 Assert.Contains("Not Qualification", output);
+            }
+        }
+
+        const string EnterHeat = "call MainMenu_Controller.Shop_Buy_RL_Btn true|wait 2|call MainMenu_Controller.ChangeScreenUI GPE|wait 4|call GPE_MultiplayerController.BuyTicket_Btn|call GPE_Interface.BtnRooms|wait 4|call GPE_Interface.tournamentListPanel.transform.0.gameObject.GPE_Tournament_Obj.EnterButton|wait 3|click GPE_Interface.roomsListPanel.transform.1.4|frames 5";
+
+        /// <summary>
+        /// Signs up and buys the first GP heat ticket through the button of its cloned shop row; returns the ticket code.
+        /// </summary>
+        static string BuyHeatTicket(GameSession game)
+        {
+            string output = game.Play(SignedUp(
+                "call MainMenu_Controller.Shop_Buy_GP_Event_Ticket true",
+                "wait 2",
+                "click MainMenu_Controller.Shop_Buy_GPET_Panel.transform.3.0.0.1.6",
+                "wait 2",
+                "get MainMenu_Controller.gpet_temp",
+                "get Communication.InfoControl.ChaseCredits"));
+            Assert.Contains("Communication.InfoControl.ChaseCredits = 7000000", output);
+            return Regex.Match(output, @"gpet_temp = 3 items: (GP1-\S+), Spring Grand Prix heat 1,").Groups[1].Value;
+        }
+
+        static string[] Commands(string joined, params string[] more)
+        {
+            var all = new System.Collections.Generic.List<string>(joined.Split('|'));
+            all.AddRange(more);
+            return all.ToArray();
+        }
+
+        [Fact]
+        public void HeatTicketCodeLetsThePlayerInAndTheCountdownStartsTrackBuilding()
+        {
+            using (var game = new GameSession())
+            {
+                string code = BuyHeatTicket(game);
+                Assert.NotEqual("", code);
+                string output = game.Play(Commands(EnterHeat,
+                    "set GPE_Interface.authPasswordField.text GP1-0",
+                    "call GPE_Interface.BtnAuthJoinRoom",
+                    "get GPE_Interface.authError.text",
+                    "set GPE_Interface.authPasswordField.text " + code,
+                    "call GPE_Interface.BtnAuthJoinRoom",
+                    "wait 3",
+                    "get PhotonNetwork.CurrentRoom.Name",
+                    "get GPE_Interface.Team_Selection_Panel.activeSelf",
+                    "call GPE_Interface.Btn_Team_Selection 1",
+                    "call GPE_Interface.BtnColorSelection 2",
+                    "set GPE_Interface.GPE_TimmerPanel.GPE_Timmer.timeCounter 0.5",
+                    "frames 60",
+                    "get GPE_Interface.GPE_TimmerPanel.GPE_Timmer.TimmerText.text",
+                    "wait 3",
+                    "get PhotonNetwork.CurrentRoom.CustomProperties",
+                    "get GPE_MultiplayerController.trackBuildingStarted",
+                    "get GPE_MultiplayerTrackBuildingController.trackObj.transform.childCount",
+                    "call GPE_MultiplayerTrackBuildingController.PlaceTrackPiece",
+                    "frames 12",
+                    "get GPE_MultiplayerTrackBuildingController.trackObj.transform.childCount"));
+                Assert.Contains("GPE_Interface.authError.text = Invalid password!", output);
+                Assert.Contains("PhotonNetwork.CurrentRoom.Name = Spring Grand Prix heat 10", output);
+                Assert.Contains("GPE_Interface.Team_Selection_Panel.activeSelf = True", output);
+                Assert.Contains("TimmerText.text = Starting the Race", output);
+                Assert.Contains("C2: -1, C3: 0, C4: -1, C5:", output);
+                Assert.Contains("C6: " + code, output);
+                Assert.Contains("GPE_MultiplayerController.trackBuildingStarted = True", output);
+                Assert.Contains("trackObj.transform.childCount = 3\n", output);
+                Assert.EndsWith("trackObj.transform.childCount = 4\n", output);
+            }
+        }
+
+        [Fact]
+        public void HeatRaceEndsWithCouponAndNextHeatTimerAndTheEmailOpensTheNextHeat()
+        {
+            using (var game = new GameSession())
+            {
+                string code = BuyHeatTicket(game);
+                string output = game.Play(Commands(EnterHeat,
+                    "set GPE_Interface.authPasswordField.text " + code,
+                    "call GPE_Interface.BtnAuthJoinRoom",
+                    "wait 3",
+                    "call GPE_Interface.BtnSelectTrack 0",
+                    "set GPE_Interface.GPE_TimmerPanel.GPE_Timmer.timeCounter 0.5",
+                    "wait 4",
+                    "get GPE_MultiplayerTrackBuildingController.btnPlay.activeSelf",
+                    "call GPE_MultiplayerController.StartGameAfterTrackbuilding",
+                    "wait 8",
+                    "get Communication.InfoControl.sceneIndex",
+                    "get MultiplayerGamePlay.isReady",
+                    "call GalsaBex_CarController.RaceCompleteAction 23",
+                    "wait 3",
+                    "get Communication.InfoControl.GPE_SUB_LVL",
+                    "get GalsaBex_GameController.MyHeatPosition",
+                    "get GalsaBex_GameController.couponCode_messagePanel.transform.1.gameObject.Text.text",
+                    "get GalsaBex_GameController.VictoryPodio_Popup.transform.1.gameObject.Button.interactable",
+                    "get GalsaBex_GameController.VictoryPodio_Popup.GPE_NextHeatTimmer.timeCounter"));
+                Assert.Contains("btnPlay.activeSelf = True", output);
+                Assert.Contains("Communication.InfoControl.sceneIndex = 23", output);
+                Assert.Contains("MultiplayerGamePlay.isReady = True", output);
+                Assert.Contains("Place 1 recorded.", output);
+                Assert.Contains("Communication.InfoControl.GPE_SUB_LVL = 2", output);
+                Assert.Contains("GalsaBex_GameController.MyHeatPosition = 1", output);
+                Assert.Matches(@"you got 40% Coupon Code\n\nPosition: <color=orange>1</color>\nTournament Title: <color=orange>Spring Grand Prix</color>\nRoom Name: <color=orange>Spring Grand Prix heat 1</color>\nCoupon Code: <color=orange>DC40-", output);
+                Assert.Contains("Button.interactable = True", output);
+                Assert.True(float.Parse(Regex.Match(output, @"GPE_NextHeatTimmer.timeCounter = (\S+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) > 120);
+
+                output = game.Play(Commands(EnterHeat,
+                    "get GPE_Interface.authPanel_email.activeSelf",
+                    "set GPE_Interface.authPasswordField_email.text bob@example.com",
+                    "call GPE_Interface.BtnAuthJoinRoom",
+                    "get GPE_Interface.authError_email.text",
+                    "set GPE_Interface.authPasswordField_email.text ann@example.com",
+                    "call GPE_Interface.BtnAuthJoinRoom",
+                    "wait 3",
+                    "get PhotonNetwork.CurrentRoom.Name",
+                    "get GPE_Interface.Team_Selection_Panel.activeSelf"));
+                Assert.Contains("GPE_Interface.authPanel_email.activeSelf = True", output);
+                Assert.Contains("GPE_Interface.authError_email.text = Invalid Email ID!", output);
+                Assert.Contains("PhotonNetwork.CurrentRoom.Name = Spring Grand Prix heat 20", output);
+                Assert.Contains("GPE_Interface.Team_Selection_Panel.activeSelf = True", output);
             }
         }
     }

@@ -5,7 +5,8 @@ namespace Tests.Game
 {
     /// <summary>
     /// TR mode from the main menu's "TR" (race licence bought in the shop) against the game server and
-    /// the in-process Photon stand-in: ticketed rooms, the ticket taken at the start, turn-based building.
+    /// the in-process Photon stand-in: ticketed rooms, the ticket taken at the start, turn-based building,
+    /// the race scene's qualifying, results, podium and sponsor reward, and its licence purchase.
     /// </summary>
     public class TrTests
     {
@@ -26,6 +27,20 @@ namespace Tests.Game
         };
 
         static string[] Then(params string[] commands) => ToLobby.Concat(commands).ToArray();
+
+        static readonly string[] ToRace =
+        {
+            "call TR_MultiplayerController.JoinRoom",
+            "frames 5",
+            "call TR_Interface.BtnSelectTrack 0",
+            "frames 2",
+            "call TR_MultiplayerController.StartMultiplayerGame",
+            "frames 30",
+            "call TR_MultiplayerController.StartGameAfterTrackbuilding",
+            "frames 150"
+        };
+
+        static string[] InRace(params string[] commands) => ToLobby.Concat(ToRace).Concat(commands).ToArray();
 
         [Fact]
         public void RoomTicketAboveTheBalanceIsRefusedAndTheRoomShowsTicketPayoutTeamAndColour()
@@ -107,6 +122,63 @@ namespace Tests.Game
                 Assert.Contains("trackObj.transform.childCount = 4", output);
                 Assert.Contains("trackObj.transform.2.gameObject.tag = Fixed", output);
                 Assert.Contains("trackObj.transform.3.gameObject.tag = Moveable", output);
+            }
+        }
+
+        // The saved track has no waypoints, so the car cannot drive: qualifying runs out its clock and the
+        // laps are reported as the lap line reports them (LapComplete), then the finish as the car does.
+        [Fact]
+        public void RaceRunsQualifyingAndLapsToTheResultsPodiumAndTheSponsorsReward()
+        {
+            using (var game = new GameSession())
+            {
+                string output = game.Play(InRace(
+                    "get Communication.InfoControl.sceneIndex",
+                    "wait 25",
+                    "get TR_GameController.TimetrailPanel.activeSelf",
+                    "call TR_MultiplayerGameplay.SendStartRaceSignal",
+                    "frames 5",
+                    "get Communication.InfoControl.maxLaps",
+                    "call TR_MultiplayerGameplay.LapComplete 40 1",
+                    "call TR_MultiplayerGameplay.LapComplete 80 2",
+                    "call TR_MultiplayerGameplay.LapComplete 120 3",
+                    "call TR_CarController.RaceCompleteAction 21",
+                    "frames 5",
+                    "get TR_GameController.txtResultNames.text",
+                    "get TR_GameController.txtPosName.0.text",
+                    "get TR_GameController.txtPosReward.0.text",
+                    "get PhotonNetwork.LocalPlayer.CustomProperties",
+                    "wait 4",
+                    "call GDManager.Btn_WatchAds false",
+                    "call GDManager.RewardPlayer",
+                    "frames 10",
+                    "get GDManager.messageText.text"));
+                Assert.Contains("Communication.InfoControl.sceneIndex = 19", output);
+                Assert.Contains("TR_GameController.TimetrailPanel.activeSelf = True", output);
+                Assert.Contains("Communication.InfoControl.maxLaps = 4", output);
+                Assert.Contains("TR_GameController.txtResultNames.text = Ann ( ", output);
+                Assert.Contains("TR_GameController.txtPosName.0.text = Ann", output);
+                Assert.Contains("TR_GameController.txtPosReward.0.text = 0 CC", output);
+                Assert.Contains("tt_pos: 1, tt_time:  (time over), r_pos: 1", output);
+                Assert.Contains("Your 20% coupon code is DC20-", output);
+            }
+        }
+
+        [Fact]
+        public void RaceLicenceBoughtInTheRaceIsRefusedWhileOneIsHeld()
+        {
+            using (var game = new GameSession())
+            {
+                string output = game.Play(InRace(
+                    "call TR_GameController.GetLicense",
+                    "call TR_GameController.PurchaseLicense",
+                    "frames 10",
+                    "get TR_GameController.License_Buy_Popup.activeSelf",
+                    "get TR_GameController.License_Buy_Popup.transform.0.0.gameObject.Text.text",
+                    "get Communication.InfoControl.Has_Race_Licence"));
+                Assert.Contains("License_Buy_Popup.activeSelf = True", output);
+                Assert.Contains("<color=#ff0000>You already hold this licence.</color>", output);
+                Assert.Contains("Has_Race_Licence = True", output);
             }
         }
     }

@@ -78,6 +78,43 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void QualifyingOnTheBuiltTrackTimesOutToTheLastStartAndRunningDryIsReported()
+        {
+            using (var game = new GameSession())
+            {
+                string output = game.Play(Join(SignUp, OpenTrackBuilding,
+                    "call TrackBuildingController.playGame",
+                    "wait 8",
+                    "get DS_L6_CarController.IsTimeTrial",
+                    "get InitialSettingsForLevel.TrackTime_Text.text",
+                    "wait 12",
+                    "get Communication.InfoControl.DS_Lap",
+                    "get Communication.InfoControl.PlayerTimeTrialPosition",
+                    "get DS_L6_GameController.End_Panel.transform.0.gameObject.Text.text",
+                    "call DS_L6_CarController.Steering_Btn_Call LeftMirror",
+                    "set DS_L6_CarController.Allowed_Move_Count 0",
+                    "call DS_L6_CarController.Steering_Btn_Call F",
+                    "wait 1",
+                    "get DS_L6_GameController.End_Panel.transform.0.gameObject.Text.text",
+                    "get Communication.InfoControl.gameStats.lap_position",
+                    "scene 0",
+                    "frames 30",
+                    "call MainMenu_Controller.Missions_HallOfFame_Tab 6",
+                    "frames 10",
+                    "get MainMenu_Controller.sessionContainerLvl_7.transform.0.1.gameObject.Text.text"));
+                Assert.Contains("DS_L6_CarController.IsTimeTrial = True", output);
+                Assert.Matches(@"TrackTime_Text.text = \d\.\d\d\n", output);
+                Assert.Contains("Communication.InfoControl.DS_Lap = 1", output);
+                Assert.Contains("Communication.InfoControl.PlayerTimeTrialPosition = 2", output);
+                Assert.Contains("Text.text = TimeTrial Mode is Finished \n Your Start Position 2", output);
+                Assert.Contains("Key: mirrors_touched Value: 1", output);
+                Assert.Contains("Text.text = Out of Race \n You Run Dry", output);
+                Assert.Contains("gameStats.lap_position = 2", output);
+                Assert.Contains("sessionContainerLvl_7.transform.0.1.gameObject.Text.text = Ann", output);
+            }
+        }
+
+        [Fact]
         public void RecordedHeatIsReplayedWithItsTrackFromTheServerOrTheErrorShown()
         {
             using (var game = new GameSession())
@@ -105,6 +142,50 @@ namespace Tests.Game
                 Assert.Contains("Loadding Track Peices: pitPiece", output);
                 Assert.Contains("Replay ended!", output);
                 Assert.Contains("GameSequenceManager.endSequence = True", output);
+            }
+        }
+
+        [Fact]
+        public void EventTicketBoughtThenAHeatPickedOrRejoinedStartsTheEventLobby()
+        {
+            using (var game = new GameSession())
+            {
+                string output = game.Play(Join(SignUp, new[] { "call MainMenu_Controller.ChangeScreenUI SE", "wait 4" },
+                    "get RaceEvents.eventsContainer.1.2.gameObject.Text.text",
+                    "get RaceEvents.eventsContainer.2.3.0.gameObject.Text.text",
+                    "click RaceEvents.eventsContainer.1.3",
+                    "wait 2",
+                    "get RaceEvents.ticketMenu.gameObject.activeSelf",
+                    "click RaceEvents.ticketMenu.2",
+                    "wait 2",
+                    "get RaceEvents.heatsContainer.1.2.gameObject.Text.text",
+                    "get RaceEvents.heatsContainer.1.5.gameObject.Button.interactable",
+                    "get RaceEvents.heatsContainer.2.5.gameObject.Button.interactable",
+                    "click RaceEvents.heatsContainer.1.5",
+                    "wait 3",
+                    "get PhotonNetwork.CurrentLobby.Name",
+                    "get PhotonNetwork.CurrentRoom.CustomProperties",
+                    "call PhotonNetwork.Disconnect",
+                    "frames 5",
+                    "call RaceEvents.BtnRejoin 21 2",
+                    "get RaceEvents.ticketRejoin.3.gameObject.Text.text",
+                    "click RaceEvents.ticketRejoin.2",
+                    "wait 3",
+                    "get Communication.InfoControl.ChaseCredits",
+                    "get Communication.InfoControl.DS_SUB_LVL",
+                    "get PhotonNetwork.CurrentRoom.CustomProperties"));
+                Assert.Contains("eventsContainer.1.2.gameObject.Text.text = Sprint Cup | Copenhagen", output);
+                Assert.Contains("eventsContainer.2.3.0.gameObject.Text.text = Licence", output);
+                Assert.Contains("RaceEvents.ticketMenu.gameObject.activeSelf = True", output);
+                Assert.Contains("heatsContainer.1.2.gameObject.Text.text = Quali", output);
+                Assert.Contains("heatsContainer.1.5.gameObject.Button.interactable = True", output);
+                Assert.Contains("heatsContainer.2.5.gameObject.Button.interactable = False", output);
+                Assert.Contains("PhotonNetwork.CurrentLobby.Name = event 21", output);
+                Assert.Contains("CustomProperties = 5 items: C0: 1,", output);
+                Assert.Contains("ticketRejoin.3.gameObject.Text.text = Price: 200,000 CC", output);
+                Assert.Contains("Communication.InfoControl.ChaseCredits = 9700000", output);
+                Assert.Contains("Communication.InfoControl.DS_SUB_LVL = 2", output);
+                Assert.Contains("CustomProperties = 5 items: C0: 2,", output);
             }
         }
 

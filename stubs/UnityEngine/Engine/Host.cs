@@ -143,7 +143,9 @@ namespace UnityEngine.StandIn
             {
                 if (!typeof(Transform).IsAssignableFrom(type))
                 {
-                    var existing = Runtime.FindObjects(type, true).Cast<Component>().FirstOrDefault(o => o.gameObject.scene.isLoaded && !o.gameObject.placeholder);
+                    // The scene's own object of a script's type; engine parts (Text, AudioSource…) are
+                    // each wired to one of their own.
+                    var existing = type.Assembly == typeof(Engine).Assembly ? null : Runtime.FindObjects(type, true).Cast<Component>().FirstOrDefault(o => o.gameObject.scene.isLoaded && !o.gameObject.placeholder);
                     if (existing != null) return existing;
                     // Components of one object that name the same field share the one placeholder.
                     var sibling = owner.Cast<Transform>().FirstOrDefault(t => t.name == name && t.go.components.Any(type.IsInstanceOfType));

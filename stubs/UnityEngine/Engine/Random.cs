@@ -3,7 +3,8 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static System.Random rng = new System.Random();
+        // The setting UNITY_RANDOM_SEED makes a run repeatable.
+        static System.Random rng = int.TryParse(System.Environment.GetEnvironmentVariable("UNITY_RANDOM_SEED"), out var seed) ? new System.Random(seed) : new System.Random();
 
         public static float value => (float)rng.NextDouble();
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : rng.Next(minInclusive, maxExclusive);

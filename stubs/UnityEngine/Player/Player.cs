@@ -179,7 +179,7 @@ namespace UnityEngine.StandIn
         static bool IsStatic(MemberInfo m) => m is FieldInfo f ? f.IsStatic : m is PropertyInfo p ? (p.GetMethod ?? p.SetMethod).IsStatic : ((MethodInfo)m).IsStatic;
 
         // "Type.a.b": the scene's object of Type (inactive and DontDestroyOnLoad ones too) or Type's static member a, then each member in turn;
-        // on a GameObject a step may also name one of its components (a placeholder hands it out). With set, the last member gets the value and changed structs are written back.
+        // on a GameObject a step may also name one of its components (a placeholder hands it out). With set, the last member gets the value (activeSelf through SetActive) and changed structs are written back.
         // A number steps to that child of a Transform or item of a list.
         static object Follow(string spec, string text, bool set)
         {
@@ -215,6 +215,7 @@ namespace UnityEngine.StandIn
                 var value = Convert(text, f?.FieldType ?? p.PropertyType);
                 if (f != null) f.SetValue(target, value);
                 else if (p.CanWrite) p.SetValue(target, value);
+                else if (target is GameObject g && p.Name == nameof(GameObject.activeSelf)) g.SetActive((bool)value);
                 else throw new CommandError(path[i] + " is read-only");
                 return null;
             }
@@ -238,6 +239,12 @@ namespace UnityEngine.StandIn
                 if (type == typeof(string) || type == typeof(object)) return text;
                 if (text == "null" && (!type.IsValueType || under != type)) return null;
                 if (under.IsEnum) return Enum.Parse(under, text, true);
+                if (typeof(Object).IsAssignableFrom(under))
+                {
+                    var found = Follow(text, null, false);
+                    if (found is Component c && under == typeof(GameObject)) found = c.gameObject;
+                    if (under.IsInstanceOfType(found)) return found;
+                }
                 if (typeof(IConvertible).IsAssignableFrom(under)) return System.Convert.ChangeType(text, under, CultureInfo.InvariantCulture);
             }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException) { }
