@@ -703,7 +703,14 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
 
     public override void OnRoomListUpdate(List<RoomInfo> roomList) //called on each update
 	{
-        roomInfos = roomList;
+        foreach (RoomInfo room in roomList)
+        {
+            roomInfos.RemoveAll(r => r.Name == room.Name);
+            if (!room.RemovedFromList)
+            {
+                roomInfos.Add(room);
+            }
+        }
     }
 
 	public override void OnDisconnected(DisconnectCause cause) //in case we disconnect

@@ -605,7 +605,14 @@ public class GPE_MultiplayerController : MonoBehaviourPunCallbacks
 
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
-        roomInfos = roomList;
+        foreach (RoomInfo room in roomList)
+        {
+            roomInfos.RemoveAll(r => r.Name == room.Name);
+            if (!room.RemovedFromList)
+            {
+                roomInfos.Add(room);
+            }
+        }
         if (isPrivateGame)
         {
             GetComponent<GPE_Interface>().OnRoomListUpdate();

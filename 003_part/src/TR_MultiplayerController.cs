@@ -198,7 +198,14 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 
 	private void UpdateRoomList(List<RoomInfo> rInfos)
 	{
-		roomInfos = rInfos;
+		foreach (RoomInfo room in rInfos)
+		{
+			roomInfos.RemoveAll(r => r.Name == room.Name);
+			if (!room.RemovedFromList)
+			{
+				roomInfos.Add(room);
+			}
+		}
 		foreach (Transform item in roomsListPanel.transform)
 		{
 			if (item.gameObject.activeSelf)

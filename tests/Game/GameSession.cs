@@ -13,6 +13,21 @@ namespace Tests.Game
     public sealed class GameSession : IDisposable
     {
         static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>
+        /// Signs a new player up from the menu as its sign-up panel does.
+        /// </summary>
+        public static readonly string[] SignUp =
+        {
+            "frames 30",
+            "set MainMenu_Controller.SignUp_User_Name.text Ann",
+            "set MainMenu_Controller.SignUp_User_Email.text ann@example.com",
+            "set MainMenu_Controller.SignUp_User_Password.text secret",
+            "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
+            "set Communication.InfoControl.CountryCode DK",
+            "call MainMenu_Controller.SignUp_TermOfUseButton true",
+            "frames 30"
+        };
         readonly Process server;
         readonly string host;
         readonly string data = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));

@@ -10,19 +10,7 @@ namespace Tests.Game
     /// </summary>
     public class MenuTests
     {
-        static readonly string[] SignUp =
-        {
-            "frames 30",
-            "set MainMenu_Controller.SignUp_User_Name.text Ann",
-            "set MainMenu_Controller.SignUp_User_Email.text ann@example.com",
-            "set MainMenu_Controller.SignUp_User_Password.text secret",
-            "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
-            "set Communication.InfoControl.CountryCode DK",
-            "call MainMenu_Controller.SignUp_TermOfUseButton true",
-            "frames 30"
-        };
-
-        static string[] SignedUp(params string[] commands) => SignUp.Concat(commands).ToArray();
+        static string[] SignedUp(params string[] commands) => GameSession.SignUp.Concat(commands).ToArray();
 
         [Fact]
         public void ProfileShowsTheAccountFromTheServerAndSettingsAreSavedAndReachTheAudio()

@@ -9,17 +9,7 @@ namespace Tests.Game
     /// </summary>
     public class MultiplayerTests
     {
-        static readonly string[] SignUp =
-        {
-            "frames 30",
-            "set MainMenu_Controller.SignUp_User_Name.text Ann",
-            "set MainMenu_Controller.SignUp_User_Email.text ann@example.com",
-            "set MainMenu_Controller.SignUp_User_Password.text secret",
-            "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
-            "set Communication.InfoControl.CountryCode DK",
-            "call MainMenu_Controller.SignUp_TermOfUseButton true",
-            "frames 60"
-        };
+        static readonly string[] SignUp = GameSession.SignUp.Concat(new[] { "frames 30" }).ToArray();
 
         static readonly string[] SignUpAndEnterLobby = SignUp.Concat(new[]
         {

@@ -10,18 +10,6 @@ namespace Tests.Game
     /// </summary>
     public class RestTests
     {
-        static readonly string[] SignUp =
-        {
-            "frames 30",
-            "set MainMenu_Controller.SignUp_User_Name.text Ann",
-            "set MainMenu_Controller.SignUp_User_Email.text ann@example.com",
-            "set MainMenu_Controller.SignUp_User_Password.text secret",
-            "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
-            "set Communication.InfoControl.CountryCode DK",
-            "call MainMenu_Controller.SignUp_TermOfUseButton true",
-            "frames 30"
-        };
-
         static string[] After(string[] first, params string[] then)
         {
             var all = new string[first.Length + then.Length];
@@ -35,7 +23,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(After(SignUp,
+                string output = game.Play(After(GameSession.SignUp,
                     "set Communication.InfoControl.DS_LVL 5",
                     "scene 7",
                     "frames 10",
@@ -100,7 +88,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(After(SignUp,
+                string output = game.Play(After(GameSession.SignUp,
                     "set Communication.InfoControl.DS_LVL 6",
                     "scene 9",
                     "frames 10",
@@ -124,7 +112,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(After(SignUp,
+                string output = game.Play(After(GameSession.SignUp,
                     "get AppsFlyer.Events.0.Value",
                     "get Analytics.Events.0.Key",
                     "get Analytics.Events.0.Value",
@@ -170,7 +158,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(After(SignUp,
+                string output = game.Play(After(GameSession.SignUp,
                     "set Communication.InfoControl.DS_LVL 5",
                     "set Communication.InfoControl.DS_Lap 1",
                     "scene 7",

@@ -9,17 +9,7 @@ namespace Tests.Game
     /// </summary>
     public class SchoolTests
     {
-        static readonly string[] SignUp =
-        {
-            "frames 30",
-            "set MainMenu_Controller.SignUp_User_Name.text Ann",
-            "set MainMenu_Controller.SignUp_User_Email.text ann@example.com",
-            "set MainMenu_Controller.SignUp_User_Password.text secret",
-            "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
-            "set Communication.InfoControl.CountryCode DK",
-            "call MainMenu_Controller.SignUp_TermOfUseButton true",
-            "wait 3"
-        };
+        static readonly string[] SignUp = GameSession.SignUp.Concat(new[] { "wait 3" }).ToArray();
 
         static string Play(GameSession game, params string[] commands) => game.Play(SignUp.Concat(commands).ToArray());
 

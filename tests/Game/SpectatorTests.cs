@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -8,16 +9,7 @@ namespace Tests.Game
     /// </summary>
     public class SpectatorTests
     {
-        const string Host = "set MainMenu_Controller.SignUp_User_Name.text Ann|set MainMenu_Controller.SignUp_User_Email.text ann@example.com|set MainMenu_Controller.SignUp_User_Password.text secret|set MainMenu_Controller.SignUp_CityZip_Code.text 8000|set Communication.InfoControl.CountryCode DK|call MainMenu_Controller.SignUp_TermOfUseButton true";
-
-        static string[] SignedUp(params string[] commands)
-        {
-            var all = new System.Collections.Generic.List<string> { "frames 30" };
-            all.AddRange(Host.Split('|'));
-            all.Add("frames 30");
-            all.AddRange(commands);
-            return all.ToArray();
-        }
+        static string[] SignedUp(params string[] commands) => GameSession.SignUp.Concat(commands).ToArray();
 
         [Fact]
         public void SpectatorIsLetInOnceTheHostHasStartedTheRace()

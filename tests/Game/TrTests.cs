@@ -10,21 +10,13 @@ namespace Tests.Game
     /// </summary>
     public class TrTests
     {
-        static readonly string[] ToLobby =
+        static readonly string[] ToLobby = GameSession.SignUp.Concat(new[]
         {
-            "frames 30",
-            "set MainMenu_Controller.SignUp_User_Name.text Ann",
-            "set MainMenu_Controller.SignUp_User_Email.text ann@example.com",
-            "set MainMenu_Controller.SignUp_User_Password.text secret",
-            "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
-            "set Communication.InfoControl.CountryCode DK",
-            "call MainMenu_Controller.SignUp_TermOfUseButton true",
-            "frames 30",
             "call MainMenu_Controller.Shop_Buy_RL_Btn true",
             "frames 20",
             "call MainMenu_Controller.ChangeScreenUI TR",
             "frames 300"
-        };
+        }).ToArray();
 
         static string[] Then(params string[] commands) => ToLobby.Concat(commands).ToArray();
 

@@ -7,18 +7,6 @@ namespace Tests.Game
     /// </summary>
     public class TrackTests
     {
-        static readonly string[] SignUp =
-        {
-            "frames 30",
-            "set MainMenu_Controller.SignUp_User_Name.text Ann",
-            "set MainMenu_Controller.SignUp_User_Email.text ann@example.com",
-            "set MainMenu_Controller.SignUp_User_Password.text secret",
-            "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
-            "set Communication.InfoControl.CountryCode DK",
-            "call MainMenu_Controller.SignUp_TermOfUseButton true",
-            "frames 30"
-        };
-
         static readonly string[] OpenTrackBuilding =
         {
             "set Communication.InfoControl.DS_L7_Lock 1",
@@ -34,7 +22,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(Join(SignUp, OpenTrackBuilding,
+                string output = game.Play(Join(GameSession.SignUp, OpenTrackBuilding,
                     "get TrackBuildingController.txtTurn.text",
                     "get TrackBuildingController.gridTileParent.transform.childCount",
                     "call TrackBuildingController.RotateRight",
@@ -82,7 +70,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(Join(SignUp, OpenTrackBuilding,
+                string output = game.Play(Join(GameSession.SignUp, OpenTrackBuilding,
                     "call TrackBuildingController.playGame",
                     "wait 8",
                     "get DS_L6_CarController.IsTimeTrial",
@@ -119,7 +107,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(Join(SignUp, OpenTrackBuilding,
+                string output = game.Play(Join(GameSession.SignUp, OpenTrackBuilding,
                     "call TrackBuildingController.playGame",
                     "wait 8",
                     "set Communication.InfoControl.ShowDSLVL 1",
@@ -150,7 +138,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(Join(SignUp, new[] { "call MainMenu_Controller.ChangeScreenUI SE", "wait 4" },
+                string output = game.Play(Join(GameSession.SignUp, new[] { "call MainMenu_Controller.ChangeScreenUI SE", "wait 4" },
                     "get RaceEvents.eventsContainer.1.2.gameObject.Text.text",
                     "get RaceEvents.eventsContainer.2.3.0.gameObject.Text.text",
                     "click RaceEvents.eventsContainer.1.3",
