@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Advertisements;
 
 /// <summary>
 /// Rewarded-ad component: the game id and placement id are chosen per platform, and reward or
@@ -30,6 +31,10 @@ public class AdsManager : MonoBehaviour
 
     public void InitializeAds()
     {
+        bool iOS = Application.platform == RuntimePlatform.IPhonePlayer;
+        _gameId = iOS ? _iOSGameId : _androidGameId;
+        rewardAdID = iOS ? iOS_RewardedID : android_RewardedID;
+        Advertisement.Initialize(_gameId, _testMode);
     }
 
     void DebugLog(string log, int lineNo) {
@@ -52,5 +57,12 @@ public class AdsManager : MonoBehaviour
     public void ShowRewardAd()
     {
         DebugLog("Show Reward Ad", GetLineNumber());
+        Advertisement.Show(rewardAdID, result =>
+        {
+            if (result == ShowResult.Finished)
+                OnRewardPlayer.Invoke();
+            else
+                OnAdFail.Invoke();
+        });
     }
 }

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;     // DownloadHandler, UnityWebRequest
+using UnityEngine.Advertisements;
 using System.Collections.Generic;
 
 using static Communication;
@@ -38,6 +39,11 @@ public class GDManager : MonoBehaviour
         // Remembered so RewardPlayer, fired later when the ad completes, knows which reward to
         // grant.
         isGP_Button = isGP;
+        Advertisement.Show("rewardedVideo", result =>
+        {
+            if (result == ShowResult.Finished)
+                RewardPlayer();
+        });
     }
 
     public void Btn_NoThanks() {

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using UnityEngine.Advertisements;
 using static Communication;
 
 /// <summary>
@@ -173,7 +174,7 @@ public class GD_ShopController : MonoBehaviour
 
 
     /// <summary>
-    /// Only reports an already-owned licence. When the player has none, nothing happens.
+    /// Reports an already-owned licence; without one, a watched rewarded ad grants it.
     /// </summary>
     public void Button_License()
     {
@@ -184,7 +185,15 @@ public class GD_ShopController : MonoBehaviour
                 if (InfoControl.Has_Race_Licence)
                 {
                     ShowMessage("License Already Exist", "The player has alrady got Race License.");
-                }                
+                }
+                else
+                {
+                    Advertisement.Show("rewardedVideo", result =>
+                    {
+                        if (result == ShowResult.Finished)
+                            Reward_RaceLicense();
+                    });
+                }
             }
             else
             {
@@ -341,8 +350,12 @@ public class GD_ShopController : MonoBehaviour
         if (InfoControl.isInternet)
         {
             if (InfoControl.IsSignedIn)
-            {                
-                
+            {
+                Advertisement.Show("rewardedVideo", result =>
+                {
+                    if (result == ShowResult.Finished)
+                        Reward_DiscountCupon();
+                });
             }
             else
             {
@@ -361,7 +374,11 @@ public class GD_ShopController : MonoBehaviour
         {
             if (InfoControl.IsSignedIn)
             {
-                
+                Advertisement.Show("rewardedVideo", result =>
+                {
+                    if (result == ShowResult.Finished)
+                        Reward_ChaseCredits();
+                });
             }
             else
             {

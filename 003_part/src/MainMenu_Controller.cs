@@ -1227,6 +1227,7 @@ public class MainMenu_Controller : MonoBehaviour
                                       if (parsedS["status"].Value == "success")
                                       {
                                           string message = parsedS["messages"].Value;
+                                          gpet_temp.Clear();
                                           foreach (JSONNode data in parsedS["data"].Values)
                                           {
                                               gpet_temp.Add(data);

@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine.SceneManagement;
+using UnityEngine.Purchasing;
 using static Communication;
 
 public class Purchaser : MonoBehaviour {
@@ -33,7 +34,7 @@ public class Purchaser : MonoBehaviour {
 
 
     /// <summary>
-    /// Only read in the ticket success log, where it is printed next to the response.
+    /// The room of the ticket bought in the store, also printed next to the response.
     /// </summary>
     int GPET_RoomID = 0;
     string _temp;
@@ -68,8 +69,12 @@ public class Purchaser : MonoBehaviour {
     }
 
     public void InitializePurchasing() {
+        InAppStore.Initialize(Products());
+    }
 
-
+    string[] Products()
+    {
+        return new[] { raceLicense, GPET, CC3M, CC3M_20DC, CC6M, CC6M_20DC, TeamShare, TeamShare_20DC, TeamShare_30DC, TeamShare_40DC, AllStratparts, AllStratparts_20DC, AllStratparts_30DC, AllStratparts_40DC };
     }
 
     /// <summary>
@@ -80,10 +85,36 @@ public class Purchaser : MonoBehaviour {
         return false;
     }
 
+    /// <summary>
+    /// A paid licence or ticket is granted through the server; any other product raises its event.
+    /// </summary>
     public void BuyConsumable_IAP(string iap, int roomID = 0)
     {
-        
-
+        string[] codes = { "rl", "gpet", "3m", "3m20", "6m", "6m20", "ts", "ts20", "ts30", "ts40", "sp", "sp20", "sp30", "sp40" };
+        UnityEngine.Events.UnityEvent[] paidEvents = { null, null, CC3M_Event, CC3M_20DC_Event, CC6M_Event, CC6M_20DC_Event, TeamShare_Event, TeamShare_20DC_Event, TeamShare_30DC_Event, TeamShare_40DC_Event, AllStratparts_Event, AllStratparts_20DC_Event, AllStratparts_30DC_Event, AllStratparts_40DC_Event };
+        pIndex = Array.IndexOf(codes, iap);
+        GPET_RoomID = roomID;
+        string product = Products()[pIndex];
+        InAppStore.Purchase(product, paid =>
+        {
+            if (!paid)
+            {
+                PurchaseFail(product + " was not paid.");
+                Message_Handler(true, "Purchase Fail", "The store purchase was not completed.");
+            }
+            else if (iap == "rl")
+            {
+                InfoControl.webAPIServives.PurchaseLicense(false, PurchaseSuccess, PurchaseFail);
+            }
+            else if (iap == "gpet")
+            {
+                InfoControl.webAPIServives.AfterPayment_Buy_GPET(0, GPET_RoomID.ToString(), GPET_Service_Success, GPET_Service_Fail);
+            }
+            else
+            {
+                paidEvents[pIndex].Invoke();
+            }
+        });
     }
 
 

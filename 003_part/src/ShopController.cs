@@ -79,6 +79,7 @@ public class ShopController : MonoBehaviour
                         {
                             loadingPanel.SetActive(true);
 
+                            _purchaser.TeamShare_Event.RemoveAllListeners();
                             _purchaser.TeamShare_Event.AddListener(() =>
                             {
                                 Communication.InfoControl.webAPIServives.Shop_TeamShare(0, "0", (string response) =>
@@ -185,6 +186,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 20% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -199,6 +201,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.TeamShare_20DC_Event.RemoveAllListeners();
                                         _purchaser.TeamShare_20DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_TeamShare(0, "0", (string response) =>
@@ -277,6 +280,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 30% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -291,6 +295,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.TeamShare_30DC_Event.RemoveAllListeners();
                                         _purchaser.TeamShare_30DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_TeamShare(0, "0", (string response) =>
@@ -368,6 +373,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 40% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -382,6 +388,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.TeamShare_40DC_Event.RemoveAllListeners();
                                         _purchaser.TeamShare_40DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_TeamShare(0, "0", (string response) =>
@@ -476,6 +483,7 @@ public class ShopController : MonoBehaviour
                             responseTitle = "Buy All Stratparts";
                             loadingPanel.SetActive(true);
 
+                            _purchaser.AllStratparts_Event.RemoveAllListeners();
                             _purchaser.AllStratparts_Event.AddListener(() =>
                             {
                                 loadingPanel.SetActive(true);
@@ -597,6 +605,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 20% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -611,6 +620,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.AllStratparts_20DC_Event.RemoveAllListeners();
                                         _purchaser.AllStratparts_20DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_AllStratparts(0, "0", (string response) =>
@@ -697,6 +707,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 30% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -711,6 +722,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.AllStratparts_30DC_Event.RemoveAllListeners();
                                         _purchaser.AllStratparts_30DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_AllStratparts(0, "0", (string response) =>
@@ -797,6 +809,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 40% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -811,6 +824,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.AllStratparts_40DC_Event.RemoveAllListeners();
                                         _purchaser.AllStratparts_40DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_AllStratparts(0, "0", (string response) =>
@@ -921,6 +935,7 @@ public class ShopController : MonoBehaviour
                             /////Buy IAP
                             loadingPanel.SetActive(true);
                             responseTitle = "Buy 3 million ChaseCredits";
+                            _purchaser.CC3M_Event.RemoveAllListeners();
                             _purchaser.CC3M_Event.AddListener(() =>
                             {
                                 Communication.InfoControl.webAPIServives.Shop_ChaseCredits(0, "0", (string response) =>
@@ -973,6 +988,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 20% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -985,6 +1001,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.CC3M_20DC_Event.RemoveAllListeners();
                                         _purchaser.CC3M_20DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_ChaseCredits(0, "0", (string response) =>
@@ -1063,6 +1080,7 @@ public class ShopController : MonoBehaviour
                         {
                             loadingPanel.SetActive(true);
                             responseTitle = "Buy 6 Million ChaseCredits";
+                            _purchaser.CC6M_Event.RemoveAllListeners();
                             _purchaser.CC6M_Event.AddListener(() =>
                             {
                                 Communication.InfoControl.webAPIServives.Shop_ChaseCredits(1, "0", (string response) =>
@@ -1115,6 +1133,7 @@ public class ShopController : MonoBehaviour
                             couponCode_InputField.text = "";
                             couponCodePanelHeading.text = responseTitle;
                             couponCodePanelDescription.text = "Kindly enter the coupon code of 20% you've below to proceed discounted in app purchase.";
+                            couponCodePanelConfirmButton.onClick.RemoveAllListeners();
                             couponCodePanelConfirmButton.onClick.AddListener(() =>
                             {
                                 string _code = couponCode_InputField.text.Trim();
@@ -1127,6 +1146,7 @@ public class ShopController : MonoBehaviour
                                         couponCodePanel.SetActive(false);
                                         loadingPanel.SetActive(true);
                                         /////Buy IAP
+                                        _purchaser.CC6M_20DC_Event.RemoveAllListeners();
                                         _purchaser.CC6M_20DC_Event.AddListener(() =>
                                         {
                                             Communication.InfoControl.webAPIServives.Shop_ChaseCredits(1, "0", (string response) =>

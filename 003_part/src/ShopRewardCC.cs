@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Advertisements;
 using static Communication;
 
 /// <summary>
@@ -23,6 +24,11 @@ public class ShopRewardCC : MonoBehaviour
     public void Btn_WatchAds()
     {
         Debug.Log("Watch Ad button Clicked");
+        Advertisement.Show("rewardedVideo", result =>
+        {
+            if (result == ShowResult.Finished)
+                RewardPlayer();
+        });
     }
 
     System.Collections.IEnumerator waitForAd() {

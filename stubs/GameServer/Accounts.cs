@@ -154,7 +154,10 @@ namespace GameServer
             On("/record_transaction", (u, r) =>
             {
                 double income = r.Num("income");
-                if (income > 0) Credit(u, income, r["title"]);
+                // A ChaseCredits pack is credited by /shop_chase_credits; its record only names it.
+                Transaction pack = u.Transactions.LastOrDefault(t => t.Description == PackBought && t.Income == income);
+                if (pack != null) pack.Description = r["title"];
+                else if (income > 0) Credit(u, income, r["title"]);
                 else u.Transactions.Add(new Transaction { Description = r["title"], Consume = r.Num("consume") });
                 return Success(r["title"] + " recorded.", "total_balance", u.Balance);
             });

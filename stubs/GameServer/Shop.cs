@@ -29,6 +29,7 @@ namespace GameServer
         static readonly Dictionary<string, Coupon> coupons = new Dictionary<string, Coupon>();
         static readonly List<GiftOrder> giftOrders = new List<GiftOrder>();
         static readonly HashSet<string> shopSessions = new HashSet<string>();
+        const string PackBought = "ChaseCredits bought";
 
         static Coupon NewCoupon(User u, int percent)
         {
@@ -91,7 +92,7 @@ namespace GameServer
             {
                 int op = r.Int("op");
                 if (op >= 2) return CouponOp(u, r, () => J("total_balance", u.Balance));
-                Credit(u, op == 0 ? 3000000 : 6000000, "ChaseCredits bought");
+                Credit(u, op == 0 ? 3000000 : 6000000, PackBought);
                 return Success("ChaseCredits added.", "total_balance", u.Balance);
             });
             // op 0: bought in the app store, 1: bought for ChaseCredits, 2/3: check/use a coupon.

@@ -143,7 +143,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void TimeTrialRankingThenTurnBasedLapsToThePodiumAndTheServerEnd()
+        public void TimeTrialRankingThenTurnBasedLapsToThePodiumTheServerEndAndTheHeatStandings()
         {
             string[] lap = Enumerable.Repeat(new[] { "call GalsaBex_CarController.Steering_Btn_Call F", "frames 20" }, 15).SelectMany(c => c)
                 .Concat(new[] { "trigger GalsaBex_CarController allowlap exit", "trigger GalsaBex_CarController upgradelap exit" }).ToArray();
@@ -180,6 +180,11 @@ namespace Tests.Game
                         "call MultiplayerGamePlayRPCs.GameEnded 1",
                         "frames 30"
                     }).ToArray());
+                string lobby = game.Play(SignUpAndEnterLobby.Skip(SignUp.Length).Prepend("frames 60").Concat(new[]
+                    {
+                        "get Communication.InfoControl.DS_SUB_LVL",
+                        "get MultiplayerController.IsTicketPurchased"
+                    }).ToArray());
                 Assert.Contains("TimetrailPanel.transform.0.gameObject.Text.text = 1\t: Ann\t:\t (time over)", output);
                 Assert.Contains("C3: 2", output);
                 Assert.Contains("Time trial position 1.", output);
@@ -189,6 +194,9 @@ namespace Tests.Game
                 Assert.Contains("VictoryPodio_Popup.activeSelf = True", output);
                 Assert.Contains("txtPosName.0.text = Ann", output);
                 Assert.Contains("No reward for this game.", output);
+                Assert.Contains("SubLevel: 1", lobby);
+                Assert.Contains("Communication.InfoControl.DS_SUB_LVL = 2", lobby);
+                Assert.Contains("MultiplayerController.IsTicketPurchased = True", lobby);
             }
         }
     }

@@ -13,6 +13,61 @@ namespace Tests.Game
 
         static string Play(GameSession game, params string[] commands) => game.Play(SignUp.Concat(commands).ToArray());
 
+        static string[] Move(string button, string waypoint) => new[]
+        {
+            "call DS_16_CarController.Steering_Btn_Call " + button,
+            "trigger DS_16_CarController.Path." + waypoint + ".gameObject.DS_16_WpDetector wp",
+            "frames 30"
+        };
+
+        [Fact]
+        public void TutorialStepsThroughItsFirstLessonMove()
+        {
+            using (var game = new GameSession())
+            {
+                var commands = new[]
+                {
+                    "call MainMenu_Controller.DS_Level_Btn 1",
+                    "call MainMenu_Controller.DS_SubLevel_Button 0",
+                    "wait 2",
+                    "frames 100",
+                    "set DS_16_CarController.Gear_Multiplyer 1",
+                    "set DS_16_CarPathFollow.MaxDistanceToGoal 0.04",
+                    "call DS_16_CarController.Steering_Btn_Call F",
+                    "get DS_16_CarController.Speed",
+                    "call DS_16_Sequence.SequenceComplete",
+                    "get DS_16_CarController.Path.WP_F_1.gameObject.DS_16_WpDetector",
+                    "frames 1"
+                }.Concat(Move("F", "WP_F_1")).Concat(new[] { "get DS_16_Sequence.index" })
+                    .Concat(Move("L2", "WP_L_1")).Concat(Move("F", "WP_F_1")).Concat(Move("F", "WP_F_1"))
+                    .Concat(Move("L2", "WP_L_1")).Concat(Move("R2", "WP_R_1")).Concat(Move("R1", "WP_R_1"))
+                    .Concat(new[]
+                    {
+                        "call DS_16_CarController.Steering_Btn_Call F",
+                        "get DS_16_CarPathFollow.IsMoving",
+                        "call DS_16_CarController.Steering_Btn_Call S",
+                        "get DS_16_GameController.HUD_Gear_Txt.text",
+                        "get DS_16_Sequence.index"
+                    })
+                    .Concat(Move("L1", "WP_LF_1"))
+                    .Concat(new[]
+                    {
+                        "get DS_16_Sequence.index",
+                        "get DS_16_GameController.HUD_Speedometer_text.text",
+                        "get DS_16_GameController.Fuel_Indicator_Text.text"
+                    });
+                string output = Play(game, commands.ToArray());
+                Assert.Contains("DS_16_CarController.Speed = 0", output);
+                Assert.Contains("DS_16_Sequence.index = 4", output);
+                Assert.Contains("DS_16_CarPathFollow.IsMoving = False", output);
+                Assert.Contains("DS_16_GameController.HUD_Gear_Txt.text = 2", output);
+                Assert.Contains("DS_16_Sequence.index = 15", output);
+                Assert.Contains("DS_16_Sequence.index = 17", output);
+                Assert.Contains("DS_16_GameController.HUD_Speedometer_text.text = 111", output);
+                Assert.Contains("DS_16_GameController.Fuel_Indicator_Text.text = 56", output);
+            }
+        }
+
         [Fact]
         public void LessonMoveGearSectorAndFinishUnlockLevelTwoWhoseCrashEndsAndRetries()
         {

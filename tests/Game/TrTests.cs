@@ -142,7 +142,6 @@ namespace Tests.Game
                     "get PhotonNetwork.LocalPlayer.CustomProperties",
                     "wait 4",
                     "call GDManager.Btn_WatchAds false",
-                    "call GDManager.RewardPlayer",
                     "frames 10",
                     "get GDManager.messageText.text"));
                 Assert.Contains("Communication.InfoControl.sceneIndex = 19", output);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity Ads SDK (stubs/Sdks/UnityAds): every ad is recorded as shown; a rewarded ad is reported watched to the end.
+// Stand-in for the Unity Ads SDK (stubs/Sdks/UnityAds): the game id is kept; every ad is recorded as shown; a rewarded ad is reported watched to the end.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +14,9 @@ namespace UnityEngine.Advertisements
     public static class Advertisement
     {
         public static readonly List<string> Shown = new List<string>();
+        public static string GameId;
+
+        public static void Initialize(string gameId, bool testMode) => GameId = gameId;
 
         public static void Show(string placementId) => Shown.Add(placementId);
 

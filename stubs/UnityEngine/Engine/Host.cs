@@ -109,6 +109,12 @@ namespace UnityEngine.StandIn
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) is Object o && o) continue;
                     var type = f.FieldType;
+                    // A scene's UnityEvent field always holds an event, empty when nothing is wired.
+                    if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type))
+                    {
+                        if (f.GetValue(c) == null && !type.IsAbstract) f.SetValue(c, Activator.CreateInstance(type));
+                        continue;
+                    }
                     var isList = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
                     if (type.IsArray || isList)
                     {
