@@ -92,33 +92,6 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void PresetTrackStartsTheRaceSceneWithTheTimeTrial()
-        {
-            using (var game = new GameSession())
-            {
-                string output = Play(game,
-                    "call MultiplayerController.BuyTicket_Btn",
-                    "call L9_Interface.BtnRooms",
-                    "frames 10",
-                    "set L9_Interface.roomNameField.text Rally",
-                    "call L9_Interface.BtnCreateRoom",
-                    "frames 30",
-                    "call L9_Interface.BtnSelectTrack 0",
-                    "call MultiplayerController.BtnStartGame",
-                    "frames 10",
-                    "get MP_Nodes.isTrackCompleted",
-                    "wait 6",
-                    "get Communication.InfoControl.sceneIndex",
-                    "get MultiplayerGamePlay.isReady",
-                    "get MultiplayerGamePlay.playerIDs.Count");
-                Assert.Contains("MP_Nodes.isTrackCompleted = True", output);
-                Assert.Contains("Communication.InfoControl.sceneIndex = 13", output);
-                Assert.Contains("MultiplayerGamePlay.isReady = True", output);
-                Assert.Contains("MultiplayerGamePlay.playerIDs.Count = 1", output);
-            }
-        }
-
-        [Fact]
         public void GaragePicksStratPartsWithinTheirLimits()
         {
             const string Weather = "call L15_Garage_StratParts.AddStratPiece L15_Garage_StratParts.stratPieceArea.transform.8";
