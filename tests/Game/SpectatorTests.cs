@@ -12,7 +12,7 @@ namespace Tests.Game
         static string[] SignedUp(params string[] commands) => GameSession.SignUp.Concat(commands).ToArray();
 
         [Fact]
-        public void SpectatorIsLetInOnceTheHostHasStartedTheRace()
+        public void SpectatorIsLetInOnceTheHostHasStartedTheRaceAndWinsTheBetOnTheWinner()
         {
             using (var game = new GameSession())
             {
@@ -52,6 +52,8 @@ namespace Tests.Game
                     "set L9_Interface.roomNameField.text R1",
                     "call L9_Interface.BtnCreateRoom",
                     "wait 3",
+                    "call L9_Interface.BtnSelectTrack 0",
+                    "wait 2",
                     "call MultiplayerController.BtnStartGame",
                     "wait 2",
                     "call L9_Interface.BtnLeaveRoom",
@@ -69,14 +71,38 @@ namespace Tests.Game
                     "get Communication.InfoControl.IsSpectatorAllowed",
                     "get PhotonNetwork.CurrentRoom.Name",
                     "get PhotonNetwork.CurrentRoom.CustomProperties",
-                    "get PhotonNetwork.LocalPlayer.CustomProperties"));
+                    "get PhotonNetwork.LocalPlayer.CustomProperties",
+                    // The master's player-ID list sends the spectator to the race view; the bet goes on driver 1 (this account)
+                    "call MultiplayerRPCs.UpdatePlayerIDs 1",
+                    "wait 5",
+                    "get Communication.InfoControl.sceneIndex",
+                    "get Communication.InfoControl.ChaseCredits",
+                    "call L9_SpectatorRPCs.PlaceBetOnPlayer 1 1 L9_SpectatorRPCs.ttRow.transform.5.gameObject.Button",
+                    "wait 2",
+                    "get Communication.InfoControl.ChaseCredits",
+                    "call L9_SpectatorRPCs.GameEnded 1",
+                    "wait 2",
+                    "get L9_SpectatorRPCs.msgTxt.text",
+                    // The driver's client reports the end of game 4 (the room's C7) with driver 1 the winner
+                    "call Communication.InfoControl.webAPIServives.EndGame 0 4 1 1 null null",
+                    "wait 2",
+                    "call L9_SpectatorRPCs.GameEnded 1",
+                    "wait 2",
+                    "get L9_SpectatorRPCs.msgTxt.text"));
                 Assert.Contains("L9_Interface.availableTicketsSpectator = 0", output);
                 Assert.Contains("Communication.InfoControl.IsSpectatorAllowed = False", output);
                 Assert.Contains("L9_Interface.isSpectatorMode = False", output);
                 Assert.Contains("Communication.InfoControl.IsSpectatorAllowed = True", output);
                 Assert.Contains("PhotonNetwork.CurrentRoom.Name = R1", output);
                 Assert.Contains("C2: -1", output);
+                Assert.Contains("C7: 4", output);
                 Assert.Matches("LocalPlayer.CustomProperties = .*type: 2", output);
+                Assert.Contains("Communication.InfoControl.sceneIndex = 17", output);
+                Assert.Contains("Adjusting Sectors on preloaded track", output);
+                Assert.Contains("is Bet Placed: True", output);
+                Assert.Contains("Communication.InfoControl.ChaseCredits = 9900000\nCommunication.InfoControl.ChaseCredits = 9800000", Regex.Replace(output, "^(?!Communication.InfoControl.ChaseCredits).*\n", "", RegexOptions.Multiline));
+                Assert.Contains("msgTxt.text = Unfortunately your player lost the race.", output);
+                Assert.Contains("You won 200000 CC in race on winning player.", output);
             }
         }
 

@@ -239,6 +239,13 @@ namespace UnityEngine.StandIn
                 if (type == typeof(string) || type == typeof(object)) return text;
                 if (text == "null" && (!type.IsValueType || under != type)) return null;
                 if (under.IsEnum) return Enum.Parse(under, text, true);
+                if (under.IsArray)
+                {
+                    var words = text.Split(',');
+                    var array = Array.CreateInstance(under.GetElementType(), words.Length);
+                    for (int i = 0; i < words.Length; i++) array.SetValue(Convert(words[i], under.GetElementType()), i);
+                    return array;
+                }
                 if (typeof(Object).IsAssignableFrom(under))
                 {
                     var found = Follow(text, null, false);
