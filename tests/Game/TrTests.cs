@@ -117,40 +117,70 @@ namespace Tests.Game
             }
         }
 
-        // The saved track has no waypoints, so the car cannot drive: qualifying runs out its clock and the
-        // laps are reported as the lap line reports them (LapComplete), then the finish as the car does.
+        // Moves are steered and the lap line, boundary and garage are touched as the engine would raise it;
+        // a lap counts after 15 moves, and the fourth crossing finishes the race.
         [Fact]
         public void RaceRunsQualifyingAndLapsToTheResultsPodiumAndTheSponsorsReward()
         {
+            string[] lapLine = { "trigger TR_CarController allowlap exit", "trigger TR_CarController upgradelap exit" };
+            string[] lap = Enumerable.Repeat(new[] { "call TR_CarController.Steering_Btn_Call F", "frames 20" }, 15).SelectMany(c => c).Concat(lapLine).ToArray();
             using (var game = new GameSession())
             {
-                string output = game.Play(InRace(
-                    "get Communication.InfoControl.sceneIndex",
-                    "wait 25",
-                    "get TR_GameController.TimetrailPanel.activeSelf",
-                    "call TR_MultiplayerGameplay.SendStartRaceSignal",
-                    "frames 5",
-                    "get Communication.InfoControl.maxLaps",
-                    "call TR_MultiplayerGameplay.LapComplete 40 1",
-                    "call TR_MultiplayerGameplay.LapComplete 80 2",
-                    "call TR_MultiplayerGameplay.LapComplete 120 3",
-                    "call TR_CarController.RaceCompleteAction 21",
-                    "frames 5",
-                    "get TR_GameController.txtResultNames.text",
-                    "get TR_GameController.txtPosName.0.text",
-                    "get TR_GameController.txtPosReward.0.text",
-                    "get PhotonNetwork.LocalPlayer.CustomProperties",
-                    "wait 4",
-                    "call GDManager.Btn_WatchAds false",
-                    "frames 10",
-                    "get GDManager.messageText.text"));
+                string output = game.Play(InRace(new[]
+                    {
+                        "get Communication.InfoControl.sceneIndex",
+                        "wait 25",
+                        "get TR_GameController.TimetrailPanel.activeSelf",
+                        "call TR_MultiplayerGameplay.SendStartRaceSignal",
+                        "frames 10",
+                        "get Communication.InfoControl.maxLaps",
+                        "call Countdown_UI.Counter_Expire",
+                        "call TR_CarController.Steering_Btn_Call S"
+                    }.Concat(lapLine).Concat(new[]
+                    {
+                        // A move whose forward probe finds the track, into the boundary: crash, then a new heading
+                        "call TR_CarController.Steering_Btn_Call F",
+                        "trigger TR_CarController.Path.WP_F_1.gameObject.TR_WP_Detector wp",
+                        "frames 1",
+                        "trigger TR_CarController boundry",
+                        "get TR_CarController.CrashCount",
+                        "get TR_GameController.Crash_Massage_Txt.text",
+                        "call TR_GameController.Rotate_After_Crash f",
+                        "frames 5",
+                        "get Time.timeScale",
+                        "trigger TR_CarController garage",
+                        "get TR_GameController.PitStopUI.activeSelf",
+                        "trigger TR_CarController garage exit",
+                        "call TR_StratParts.StratPieceAction WEATHER"
+                    }).Concat(lap).Concat(lap).Concat(lap).Concat(new[]
+                    {
+                        "frames 30",
+                        "get TR_CarController.MyCurrentLap",
+                        "get TR_CarController.Allowed_Move_Count",
+                        "get TR_GameController.txtResultNames.text",
+                        "get TR_GameController.txtPosName.0.text",
+                        "get TR_GameController.txtPosReward.0.text",
+                        "get PhotonNetwork.LocalPlayer.CustomProperties",
+                        "wait 4",
+                        "call GDManager.Btn_WatchAds false",
+                        "frames 10",
+                        "get GDManager.messageText.text"
+                    }).ToArray()));
                 Assert.Contains("Communication.InfoControl.sceneIndex = 19", output);
                 Assert.Contains("TR_GameController.TimetrailPanel.activeSelf = True", output);
                 Assert.Contains("Communication.InfoControl.maxLaps = 4", output);
                 Assert.Contains("TR_GameController.txtResultNames.text = Ann ( ", output);
                 Assert.Contains("TR_GameController.txtPosName.0.text = Ann", output);
                 Assert.Contains("TR_GameController.txtPosReward.0.text = 0 CC", output);
+                Assert.Contains("TR_CarController.CrashCount = 1", output);
+                Assert.Contains("Crash_Massage_Txt.text = You've lost the ability to Speed Up when using Lane Shift", output);
+                Assert.Contains("Time.timeScale = 1", output);
+                Assert.Contains("TR_GameController.PitStopUI.activeSelf = True", output);
+                Assert.Contains("Key: weather_part Value: 1", output);
+                Assert.Contains("TR_CarController.MyCurrentLap = 4", output);
+                Assert.Contains("TR_CarController.Allowed_Move_Count = 9", output);
                 Assert.Contains("tt_pos: 1, tt_time:  (time over), r_pos: 1", output);
+                Assert.Contains("total_moves: 46", output);
                 Assert.Contains("Your 20% coupon code is DC20-", output);
             }
         }
