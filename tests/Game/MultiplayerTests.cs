@@ -143,7 +143,23 @@ namespace Tests.Game
                         "call MultiplayerGamePlayRPCs.UseWeatherStratPart 1 2 1",
                         "get GalsaBex_GameController.WeatherNo",
                         "call GalsaBex_CarController.Steering_Btn_Call S"
-                    }.Concat(lap.Skip(30)).Concat(lap).Concat(lap).Concat(lap).Concat(new[]
+                    }.Concat(lap.Skip(30)).Concat(new[]
+                    {
+                        // A move whose forward probe finds the track, into the boundary: crash, then a new heading
+                        "call GalsaBex_CarController.Steering_Btn_Call F",
+                        "trigger GalsaBex_CarController.Path.WP_F_1.gameObject.GalsaBex_WP_Detector wp",
+                        "frames 1",
+                        "trigger GalsaBex_CarController boundry",
+                        "get GalsaBex_CarController.CrashCount",
+                        "get GalsaBex_GameController.Crash_Massage_Txt.text",
+                        "call GalsaBex_GameController.Rotate_After_Crash f",
+                        "frames 5",
+                        "get Time.timeScale",
+                        "trigger GalsaBex_CarController garage",
+                        "get GalsaBex_GameController.PitStopUI.activeSelf",
+                        "trigger GalsaBex_CarController garage exit",
+                        "call GalsaBex_StratParts.StratPieceAction WEATHER"
+                    }).Concat(lap).Concat(lap).Concat(lap).Concat(new[]
                     {
                         "frames 30",
                         "get GalsaBex_CarController.MyCurrentLap",
@@ -162,8 +178,13 @@ namespace Tests.Game
                 Assert.Contains("C3: 2", output);
                 Assert.Contains("Time trial position 1.", output);
                 Assert.Contains("GalsaBex_GameController.WeatherNo = 1", output);
+                Assert.Contains("GalsaBex_CarController.CrashCount = 1", output);
+                Assert.Contains("Crash_Massage_Txt.text = You've lost the ability to Speed Up when using Lane Shift", output);
+                Assert.Contains("Time.timeScale = 1", output);
+                Assert.Contains("GalsaBex_GameController.PitStopUI.activeSelf = True", output);
+                Assert.Contains("Key: weather_part Value: 1", output);
                 Assert.Contains("GalsaBex_CarController.MyCurrentLap = 4", output);
-                Assert.Contains("GalsaBex_CarController.Allowed_Move_Count = 10", output);
+                Assert.Contains("GalsaBex_CarController.Allowed_Move_Count = 9", output);
                 Assert.Contains("VictoryPodio_Popup.activeSelf = True", output);
                 Assert.Contains("txtPosName.0.text = Ann", output);
                 Assert.Contains("No reward for this game.", output);
