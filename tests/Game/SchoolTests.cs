@@ -173,7 +173,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void PitStopCountdownFuelTyresForTheWeatherAndTheWinUnlockLevelSix()
+        public void PitStopCountdownFuelTyresForTheWeatherRepairDriveOutAndTheWinUnlockLevelSix()
         {
             using (var game = new GameSession())
             {
@@ -194,6 +194,8 @@ namespace Tests.Game
                     "trigger DS_L5_CarController.Path.WP_F_1.gameObject.DS_L5_WP_Detector wp",
                     "frames 30",
                     "get DS_L5_CarController.Allowed_Move_Count",
+                    "trigger DS_L5_CarController garage",
+                    "get DS_L5_GameController.PitStopUI.activeSelf",
                     "set DS_L5_CarController.Gear_Multiplyer 3",
                     "set DS_L5_CarController.CG 3",
                     "set DS_L5_GameController.WeatherNo 3",
@@ -204,6 +206,15 @@ namespace Tests.Game
                     "get DS_L5_CarController.Gear_Multiplyer",
                     "call DS_L5_GameController.PitStop_Btn fuel",
                     "get DS_L5_CarController.Allowed_Move_Count",
+                    "set DS_L5_CarController.CrashCount 2",
+                    "call DS_L5_GameController.PitStop_Btn engine",
+                    "get DS_L5_CarController.CrashCount",
+                    "call DS_L5_GameController.PitStop_Btn drive",
+                    "trigger DS_L5_CarController.Path.WP_R_1.gameObject.DS_L5_WP_Detector wp",
+                    "frames 30",
+                    "get DS_L5_CarController.Path.Points.1.name",
+                    "trigger DS_L5_CarController garage exit",
+                    "get DS_L5_GameController.PitStopUI.activeSelf",
                     "trigger DS_L5_CarController allowlap exit",
                     "trigger DS_L5_CarController upgradelap exit",
                     "trigger DS_L5_CarController allowlap exit",
@@ -218,6 +229,10 @@ namespace Tests.Game
                 Assert.Contains("DS_L5_CarController.Gear_Multiplyer = 3", output);
                 Assert.Contains("DS_L5_CarController.Gear_Multiplyer = 4", output);
                 Assert.Contains("DS_L5_CarController.Allowed_Move_Count = 55", output);
+                Assert.Contains("DS_L5_GameController.PitStopUI.activeSelf = True", output);
+                Assert.Contains("DS_L5_CarController.CrashCount = 0", output);
+                Assert.Contains("DS_L5_CarController.Path.Points.1.name = WP_R_1", output);
+                Assert.Contains("DS_L5_GameController.PitStopUI.activeSelf = False", output);
                 Assert.Contains("Communication.InfoControl.DS_L6_Lock = 1", output);
             }
         }
