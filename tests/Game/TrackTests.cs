@@ -66,7 +66,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void QualifyingOnTheBuiltTrackTimesOutToTheLastStartAndRunningDryIsReported()
+        public void QualifyingOnTheBuiltTrackRecordsAMoveTimesOutToTheLastStartAndRunningDryIsReported()
         {
             using (var game = new GameSession())
             {
@@ -75,6 +75,15 @@ namespace Tests.Game
                     "wait 8",
                     "get DS_L6_CarController.IsTimeTrial",
                     "get InitialSettingsForLevel.TrackTime_Text.text",
+                    "set DS_L6_CarController.Gear_Multiplyer 1",
+                    "set DS_L6_CarPathFollow.MaxDistanceToGoal 0.04",
+                    "get DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector",
+                    "frames 1",
+                    "call DS_L6_CarController.Steering_Btn_Call F",
+                    "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
+                    "frames 30",
+                    "get Communication.InfoControl.gameSequence.param",
+                    "get Communication.InfoControl.gameStats",
                     "wait 12",
                     "get Communication.InfoControl.DS_Lap",
                     "get Communication.InfoControl.PlayerTimeTrialPosition",
@@ -92,6 +101,8 @@ namespace Tests.Game
                     "get MainMenu_Controller.sessionContainerLvl_7.transform.0.1.gameObject.Text.text"));
                 Assert.Contains("DS_L6_CarController.IsTimeTrial = True", output);
                 Assert.Matches(@"TrackTime_Text.text = \d\.\d\d\n", output);
+                Assert.Matches(@"gameSequence.param = 1 items: [\d.]+: 1 items: GameParams", output);
+                Assert.Contains("lapInfo=1 items: 1: 2 items: driving_straight: 1, moves_per_lab: 1", output);
                 Assert.Contains("Communication.InfoControl.DS_Lap = 1", output);
                 Assert.Contains("Communication.InfoControl.PlayerTimeTrialPosition = 2", output);
                 Assert.Contains("Text.text = TimeTrial Mode is Finished \n Your Start Position 2", output);

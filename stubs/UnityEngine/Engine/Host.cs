@@ -126,6 +126,10 @@ namespace UnityEngine.StandIn
                         Array.Copy(items, value, size);
                         f.SetValue(c, type.IsArray ? (object)value : Activator.CreateInstance(type, value));
                     }
+                    // The engine's serializer always holds an instance of a game's [Serializable] class.
+                    else if (!typeof(Object).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract && !type.IsGenericType && type.Assembly == c.GetType().Assembly
+                        && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null && f.GetValue(c) == null)
+                        f.SetValue(c, Activator.CreateInstance(type));
                     else if (typeof(Object).IsAssignableFrom(type))
                         f.SetValue(c, type == typeof(GameObject) ? built.LastOrDefault(o => o != null && o.name == f.Name && o.scene.isLoaded) ?? Blank(type, f.Name, c.transform) : Blank(type, f.Name, c.transform));
                 }
