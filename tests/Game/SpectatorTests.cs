@@ -76,6 +76,13 @@ namespace Tests.Game
                     "call MultiplayerRPCs.UpdatePlayerIDs 1",
                     "wait 5",
                     "get Communication.InfoControl.sceneIndex",
+                    "call L9_SpectatorRPCs.SectorRecordUpdate 1 12.5 1 0",
+                    "call L9_SpectatorRPCs.SectorRecordUpdate 1 14 1 0",
+                    "get L9_SpectatorRPCs.s1_sectorRecord_Text.text",
+                    "call L9_SpectatorRPCs.TimetrialTime 1 30",
+                    "wait 3.5",
+                    "get L9_SpectatorRPCs.timeTrialDialog.activeSelf",
+                    "get L9_SpectatorRPCs.betCurrentTime",
                     "get Communication.InfoControl.ChaseCredits",
                     "call L9_SpectatorRPCs.PlaceBetOnPlayer 1 1 L9_SpectatorRPCs.ttRow.transform.5.gameObject.Button",
                     "wait 2",
@@ -99,6 +106,9 @@ namespace Tests.Game
                 Assert.Matches("LocalPlayer.CustomProperties = .*type: 2", output);
                 Assert.Contains("Communication.InfoControl.sceneIndex = 17", output);
                 Assert.Contains("Adjusting Sectors on preloaded track", output);
+                Assert.Contains("L9_SpectatorRPCs.s1_sectorRecord_Text.text = 12.50", output);
+                Assert.Contains("L9_SpectatorRPCs.timeTrialDialog.activeSelf = True", output);
+                Assert.Matches("L9_SpectatorRPCs.betCurrentTime = 5[78]\n", output);
                 Assert.Contains("is Bet Placed: True", output);
                 Assert.Contains("Communication.InfoControl.ChaseCredits = 9900000\nCommunication.InfoControl.ChaseCredits = 9800000", Regex.Replace(output, "^(?!Communication.InfoControl.ChaseCredits).*\n", "", RegexOptions.Multiline));
                 Assert.Contains("msgTxt.text = Unfortunately your player lost the race.", output);
