@@ -121,6 +121,13 @@ namespace Tests.Game
                 string output = game.Play(Join(GameSession.SignUp, OpenTrackBuilding,
                     "call TrackBuildingController.playGame",
                     "wait 8",
+                    "set DS_L6_CarController.Gear_Multiplyer 1",
+                    "set DS_L6_CarPathFollow.MaxDistanceToGoal 0.04",
+                    "get DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector",
+                    "frames 1",
+                    "call DS_L6_CarController.Steering_Btn_Call F",
+                    "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
+                    "frames 30",
                     "set Communication.InfoControl.ShowDSLVL 1",
                     "call LoadingScreenManager.LoadScene 11",
                     "wait 8",
@@ -131,16 +138,24 @@ namespace Tests.Game
                     "call Communication.InfoControl.webAPIServives.SyncMoveHistory null null",
                     "frames 30",
                     "call LoadingScreenManager.LoadScene 11",
-                    "wait 8",
+                    "wait 2",
                     "get GameSequenceManager.isReady",
-                    "get GameSequenceManager.endSequence"));
+                    // The move recorded about 7 s into the heat plays after 1 s and before 3 s at triple speed
+                    "set GameSequenceManager.Speed_ScrollBar.value 1",
+                    "call GameSequenceManager.SpeedScrollCall true",
+                    "wait 1",
+                    "get GameSequenceManager.endSequence",
+                    "wait 2",
+                    "get GameSequenceManager.endSequence",
+                    "get GameSequenceManager.endPanel.transform.1.gameObject.Text.text"));
                 Assert.Contains("Error: No recorded race for this heat.", output);
                 Assert.Contains("GameSequenceManager.isReady = False", output);
                 Assert.Contains("GameSequenceManager.endPanel.activeSelf = True", output);
                 Assert.Contains("Track: 1\n", output);
                 Assert.Contains("Loadding Track Peices: pitPiece", output);
-                Assert.Contains("Replay ended!", output);
-                Assert.Contains("GameSequenceManager.endSequence = True", output);
+                Assert.Contains("\\\"act\\\":\\\"F\\\"", output);
+                Assert.Contains("GameSequenceManager.isReady = True\nGameSequenceManager.endSequence = False\nReplay ended!\nGameSequenceManager.endSequence = True", output);
+                Assert.Contains("Text.text = Move history completed!", output);
             }
         }
 
