@@ -65,7 +65,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void PublicHeatStartsTrackBuildingWherePiecesArePlacedInTurns()
+        public void PublicHeatStartsTrackBuildingWherePiecesArePlacedInTurnsThenTheTrackIsSavedForTheRace()
         {
             using (var game = new GameSession())
             {
@@ -82,12 +82,18 @@ namespace Tests.Game
                     "get MultiplayerTrackBuildingController.trackObj.transform.childCount",
                     "call MultiplayerRPCs.UndoRequest 3",
                     "frames 12",
-                    "get MultiplayerTrackBuildingController.trackObj.transform.childCount");
+                    "get MultiplayerTrackBuildingController.trackObj.transform.childCount",
+                    "call MultiplayerController.StartGameAfterTrackbuilding",
+                    "wait 8",
+                    "get Communication.InfoControl.sceneIndex",
+                    "get PhotonNetwork.CurrentRoom.CustomProperties");
                 Assert.Contains("C0: 1, C1: team, C5:", output);
                 Assert.Contains("C8: 1, C9: 0", output);
                 Assert.Contains("MultiplayerController.trackBuildingStarted = True", output);
                 Assert.Contains("trackObj.transform.childCount = 4\n", output);
-                Assert.EndsWith("trackObj.transform.childCount = 3\n", output);
+                Assert.Contains("trackObj.transform.childCount = 3\n", output);
+                Assert.Contains("Communication.InfoControl.sceneIndex = 13", output);
+                Assert.Contains("C9: 0, C2: 1", output);
             }
         }
 
