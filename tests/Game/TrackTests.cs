@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Tests.Game
@@ -14,6 +15,20 @@ namespace Tests.Game
             "call MainMenu_Controller.DS_SubLevel_Button 0",
             "wait 8"
         };
+
+        /// <summary>Plays the built track and drives one move of its qualifying.</summary>
+        static readonly string[] RaceWithAMove = OpenTrackBuilding.Concat(new[]
+        {
+            "call TrackBuildingController.playGame",
+            "wait 8",
+            "set DS_L6_CarController.Gear_Multiplyer 1",
+            "set DS_L6_CarPathFollow.MaxDistanceToGoal 0.04",
+            "get DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector",
+            "frames 1",
+            "call DS_L6_CarController.Steering_Btn_Call F",
+            "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
+            "frames 30",
+        }).ToArray();
 
         const string Piece = "TrackBuildingController.PlayerMovePeice.Moveable_Peice";
 
@@ -70,18 +85,9 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(Join(GameSession.SignUp, OpenTrackBuilding,
-                    "call TrackBuildingController.playGame",
-                    "wait 8",
+                string output = game.Play(Join(GameSession.SignUp, RaceWithAMove,
                     "get DS_L6_CarController.IsTimeTrial",
                     "get InitialSettingsForLevel.TrackTime_Text.text",
-                    "set DS_L6_CarController.Gear_Multiplyer 1",
-                    "set DS_L6_CarPathFollow.MaxDistanceToGoal 0.04",
-                    "get DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector",
-                    "frames 1",
-                    "call DS_L6_CarController.Steering_Btn_Call F",
-                    "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
-                    "frames 30",
                     "get Communication.InfoControl.gameSequence.param",
                     "get Communication.InfoControl.gameStats",
                     "wait 12",
@@ -118,16 +124,7 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
-                string output = game.Play(Join(GameSession.SignUp, OpenTrackBuilding,
-                    "call TrackBuildingController.playGame",
-                    "wait 8",
-                    "set DS_L6_CarController.Gear_Multiplyer 1",
-                    "set DS_L6_CarPathFollow.MaxDistanceToGoal 0.04",
-                    "get DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector",
-                    "frames 1",
-                    "call DS_L6_CarController.Steering_Btn_Call F",
-                    "trigger DS_L6_CarController.Path.WP_F_1.gameObject.DS_L6_WP_Detector wp",
-                    "frames 30",
+                string output = game.Play(Join(GameSession.SignUp, RaceWithAMove,
                     "set Communication.InfoControl.ShowDSLVL 1",
                     "call LoadingScreenManager.LoadScene 11",
                     "wait 8",
