@@ -56,9 +56,13 @@ namespace Xilium.CefGlue
             });
         }
 
+        /// <summary>
+        /// Waits for a paint or load end in progress; a closed browser delivers none after it.
+        /// </summary>
         public void CloseBrowser(bool forceClose)
         {
-            browser.IsClosed = true;
+            lock (browser)
+                browser.IsClosed = true;
         }
     }
 
@@ -107,17 +111,22 @@ namespace Xilium.CefGlue
             {
                 return;
             }
-            CefRenderHandler render = browser.Client.GetRenderHandler();
-            if (render != null)
+            lock (browser)
             {
-                render.GetViewRect(browser, out CefRectangle rect);
-                int size = rect.Width * rect.Height * 4;
-                IntPtr buffer = Marshal.AllocHGlobal(size);
-                Marshal.Copy(new byte[size], 0, buffer, size);
-                render.OnPaint(browser, CefPaintElementType.View, new[] { rect }, buffer, rect.Width, rect.Height);
-                Marshal.FreeHGlobal(buffer);
+                if (browser.IsClosed)
+                    return;
+                CefRenderHandler render = browser.Client.GetRenderHandler();
+                if (render != null)
+                {
+                    render.GetViewRect(browser, out CefRectangle rect);
+                    int size = rect.Width * rect.Height * 4;
+                    IntPtr buffer = Marshal.AllocHGlobal(size);
+                    Marshal.Copy(new byte[size], 0, buffer, size);
+                    render.OnPaint(browser, CefPaintElementType.View, new[] { rect }, buffer, rect.Width, rect.Height);
+                    Marshal.FreeHGlobal(buffer);
+                }
+                browser.Client.GetLoadHandler()?.OnLoadEnd(browser, this, status);
             }
-            browser.Client.GetLoadHandler()?.OnLoadEnd(browser, this, status);
         }
 
         static string Redirect(string url)

@@ -36,6 +36,16 @@ namespace Tests.FentaVia
         }
 
         [Fact]
+        public void ANewEndDropsWhatAnEarlierRunLeftInTheQueue()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            using (var earlierRun = CefEventSender.Create(id, 1000))
+                Assert.True(earlierRun.Send(Packet("stale"), 10));
+            using (var reciever = CefEventReciever.Create(id, 1000))
+                Assert.Null(reciever.Recieve(10));
+        }
+
+        [Fact]
         public void OnlyEncodedParametersDecode()
         {
             var parameters = new CefParameters { Width = 3, Height = 2, InitialUrl = "http://localhost/", MemoryFileID = "m", CefEventRecieverID = "r", CefEventSenderID = "s" };

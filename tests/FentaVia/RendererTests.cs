@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using FentaVia;
 using Renterix.Cef;
 using Xilium.CefGlue;
@@ -141,6 +142,23 @@ namespace Tests.FentaVia
             Send(BrowserEventTypes.Shutdown, "");
             instance.CheckForEvents();
             Assert.False(instance.IsRunning);
+        }
+
+        [Fact]
+        public void ShutdownDuringALoadDisposesWithNoLatePaintOrStatus()
+        {
+            Assert.Equal("200", NextStatus());
+            Send(BrowserEventTypes.NavigateToUrl, web.Address + "slow");
+            Send(BrowserEventTypes.Shutdown, "");
+            instance.CheckForEvents();
+            instance.CheckForEvents();
+            Assert.False(instance.IsRunning);
+            // Disposed as Main disposes them after its loop, while the page is still loading.
+            cef.Dispose();
+            textureWriter.Dispose();
+            eventSender.Dispose();
+            Thread.Sleep(1000);
+            Assert.Null(fromRenderer.Recieve(0));
         }
     }
 }

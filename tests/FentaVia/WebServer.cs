@@ -7,7 +7,8 @@ using System.Threading;
 namespace Tests.FentaVia
 {
     /// <summary>
-    /// A local web server for the renderer's page loads: "/" and "/page" exist, anything else is 404.
+    /// A local web server for the renderer's page loads: "/" and "/page" exist, "/slow" answers after
+    /// half a second, anything else is 404.
     /// </summary>
     public sealed class WebServer : IDisposable
     {
@@ -34,7 +35,9 @@ namespace Tests.FentaVia
                 try { context = listener.GetContext(); }
                 catch (Exception) { return; }
                 string path = context.Request.Url.AbsolutePath;
-                context.Response.StatusCode = path == "/" || path == "/page" ? 200 : 404;
+                if (path == "/slow")
+                    Thread.Sleep(500);
+                context.Response.StatusCode = path == "/" || path == "/page" || path == "/slow" ? 200 : 404;
                 byte[] body = Encoding.UTF8.GetBytes("<html><body>" + path + "</body></html>");
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();

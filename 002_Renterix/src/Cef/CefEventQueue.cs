@@ -25,6 +25,9 @@ namespace Renterix.Cef
             Capacity = capacity;
             file = SharedMemory.Open(id, HeaderSize + capacity);
             view = file.CreateViewAccessor();
+            // Each end starts the queue empty, so nothing is left over from an earlier run.
+            Written = 0;
+            Read = 0;
         }
 
         protected long Written
@@ -81,9 +84,6 @@ namespace Renterix.Cef
     {
         CefEventSender(string id, long capacity) : base(id, capacity)
         {
-            // The sender starts the queue empty, so nothing is left over from an earlier run.
-            Written = 0;
-            Read = 0;
         }
 
         public static CefEventSender Create(string id, long capacity)
