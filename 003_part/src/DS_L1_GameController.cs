@@ -245,6 +245,34 @@ public class DS_L1_GameController : MonoBehaviour
         Winner_Popup.SetActive(IsWinner);
     }
 
+    /// <summary>
+    /// Retries the lesson on its own scene.
+    /// </summary>
+    public void Repeat_Btn()
+    {
+        LoadingScreenManager.LoadScene(15);
+    }
+
+    public void Winner_Next_Level_Btn(int i)
+    {
+        Time.timeScale = 1;
+        InfoControl.DS_Lap = 1;
+        InfoControl.DS_LVL = 1;
+        LoadingScreenManager.LoadScene(i);
+    }
+
+    public void Back_Btn()
+    {
+        InfoControl.gameTesterDP.GT_Datapoint_Call(87);
+        LoadingScreenManager.LoadScene(0);
+    }
+
+    public void Main_Menu_Btn()
+    {
+        Time.timeScale = 1;
+        LoadingScreenManager.LoadScene(0);
+    }
+
     public void UpdateSectorRecords()
     {
         SectorRecord.GetComponent<TextMesh>().text = TrackRecord.ToString("00.00");

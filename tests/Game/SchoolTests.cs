@@ -13,6 +13,20 @@ namespace Tests.Game
 
         static string Play(GameSession game, params string[] commands) => game.Play(SignUp.Concat(commands).ToArray());
 
+        /// <summary>
+        /// Each part is found in the output after the one before it.
+        /// </summary>
+        static void InOrder(string output, params string[] parts)
+        {
+            int at = 0;
+            foreach (string part in parts)
+            {
+                int found = output.IndexOf(part, at, System.StringComparison.Ordinal);
+                Assert.True(found >= 0, part + " is not in the output after position " + at);
+                at = found + part.Length;
+            }
+        }
+
         static string[] Move(string button, string waypoint) => new[]
         {
             "call DS_16_CarController.Steering_Btn_Call " + button,
@@ -69,7 +83,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void LessonMoveGearSectorAndFinishUnlockLevelTwoWhoseCrashEndsAndRetries()
+        public void LessonRetriesAfterACrashThenMoveGearSectorAndFinishLeadToLevelTwoWhoseMoveAndCrashRetry()
         {
             using (var game = new GameSession())
             {
@@ -77,6 +91,14 @@ namespace Tests.Game
                     "call MainMenu_Controller.DS_Level_Btn 15",
                     "wait 2",
                     "frames 100",
+                    "trigger DS_L1_CarController boundry",
+                    "wait 4",
+                    "get DS_L1_GameController.End_Panel.activeSelf",
+                    "call DS_L1_GameController.Repeat_Btn",
+                    "wait 2",
+                    "frames 100",
+                    "get Communication.InfoControl.sceneIndex",
+                    "get DS_L1_GameController.End_Panel.activeSelf",
                     "set DS_L1_CarController.Gear_Multiplyer 1",
                     "set DS_L1_CarPathFollow.MaxDistanceToGoal 0.04",
                     "get DS_L1_CarController.Path.WP_F_1.gameObject.DS_L1_WpDetector",
@@ -95,12 +117,20 @@ namespace Tests.Game
                     "frames 30",
                     "get Communication.InfoControl.DS_LVL",
                     "get Communication.InfoControl.DS_L2_Lock",
-                    "scene 0",
-                    "frames 60",
-                    "call MainMenu_Controller.DS_Level_Btn 2",
-                    "call MainMenu_Controller.DS_SubLevel_Button 0",
+                    "call DS_L1_GameController.Winner_Next_Level_Btn 3",
                     "wait 2",
                     "frames 100",
+                    "get Communication.InfoControl.sceneIndex",
+                    "set DS_L2_CarController.Gear_Multiplyer 1",
+                    "set DS_L2_CarPathFollow.MaxDistanceToGoal 0.04",
+                    "get DS_L2_CarController.Path.WP_F_1.gameObject.DS_L2_WpDetector",
+                    "frames 1",
+                    "call DS_L2_CarController.Steering_Btn_Call F",
+                    "trigger DS_L2_CarController.Path.WP_F_1.gameObject.DS_L2_WpDetector wp",
+                    "frames 30",
+                    "get DS_L2_CarController.Speed",
+                    "call DS_L2_CarController.Steering_Btn_Call S",
+                    "get DS_L2_CarController.Gear_Multiplyer",
                     "trigger DS_L2_CarController boundry",
                     "wait 3",
                     "get DS_L2_GameController.End_Panel.activeSelf",
@@ -109,21 +139,29 @@ namespace Tests.Game
                     "frames 100",
                     "get Communication.InfoControl.sceneIndex",
                     "get DS_L2_GameController.End_Panel.activeSelf");
-                Assert.Contains("DS_L1_CarPathFollow.IsMoving = False", output);
-                Assert.Contains("DS_L1_CarController.Speed = 100", output);
-                Assert.Contains("DS_L1_CarController.Allowed_Move_Count = 55", output);
-                Assert.Contains("DS_L1_CarController.Gear_Multiplyer = 2", output);
-                Assert.Contains("YourRecord.TextMesh.text = 62.50", output);
-                Assert.Contains("Communication.InfoControl.DS_LVL = 1", output);
-                Assert.Contains("Communication.InfoControl.DS_L2_Lock = 1", output);
-                Assert.Contains("DS_L2_GameController.End_Panel.activeSelf = True", output);
-                Assert.Contains("Communication.InfoControl.sceneIndex = 3", output);
-                Assert.EndsWith("DS_L2_GameController.End_Panel.activeSelf = False\n", output);
+                Assert.DoesNotContain("Exception", output);
+                InOrder(output,
+                    "DS_L1_GameController.End_Panel.activeSelf = True",
+                    "Communication.InfoControl.sceneIndex = 15",
+                    "DS_L1_GameController.End_Panel.activeSelf = False",
+                    "DS_L1_CarPathFollow.IsMoving = False",
+                    "DS_L1_CarController.Speed = 100",
+                    "DS_L1_CarController.Allowed_Move_Count = 55",
+                    "DS_L1_CarController.Gear_Multiplyer = 2",
+                    "YourRecord.TextMesh.text = 62.50",
+                    "Communication.InfoControl.DS_LVL = 1",
+                    "Communication.InfoControl.DS_L2_Lock = 1",
+                    "Communication.InfoControl.sceneIndex = 3",
+                    "DS_L2_CarController.Speed = 100",
+                    "DS_L2_CarController.Gear_Multiplyer = 2",
+                    "DS_L2_GameController.End_Panel.activeSelf = True",
+                    "Communication.InfoControl.sceneIndex = 3",
+                    "DS_L2_GameController.End_Panel.activeSelf = False");
             }
         }
 
         [Fact]
-        public void RaceMovesPayCreditsPerSevenCleanMovesAndThreeLapsWinLevelFour()
+        public void ThreeGearUpsReachGearThreeSevenCleanPressesPayABoundaryMoveCrashesAndThreeLapsWinLevelFour()
         {
             using (var game = new GameSession())
             {
@@ -133,23 +171,32 @@ namespace Tests.Game
                     "call MainMenu_Controller.DS_SubLevel_Button 0",
                     "wait 2",
                     "frames 100",
-                    "set DS_L3_CarController.Gear_Multiplyer 1",
                     "set DS_L3_CarPathFollow.MaxDistanceToGoal 0.04",
                     "get DS_L3_CarController.Path.WP_F_1.gameObject.DS_L3_WP_Detector",
-                    "frames 1",
+                    "call DS_L3_CarController.Steering_Btn_Call F",
+                    "frames 30",
+                    "call DS_L3_CarController.Steering_Btn_Call S",
                     "call DS_L3_CarController.Steering_Btn_Call F",
                     "trigger DS_L3_CarController.Path.WP_F_1.gameObject.DS_L3_WP_Detector wp",
                     "frames 30",
                     "get DS_L3_CarPathFollow.IsMoving",
+                    "call DS_L3_CarController.Steering_Btn_Call S",
+                    "call DS_L3_CarController.Steering_Btn_Call F",
+                    "trigger DS_L3_CarController.Path.WP_F_2.gameObject.DS_L3_WP_Detector wp",
+                    "frames 30",
+                    "call DS_L3_CarController.Steering_Btn_Call S",
+                    "get DS_L3_CarController.Gear_Multiplyer",
+                    "get Communication.InfoControl.ChaseCredits",
+                    "call DS_L3_CarController.Steering_Btn_Call F",
+                    "get Communication.InfoControl.ChaseCredits",
+                    "get DS_L3_GameController.Crash_Panel.activeSelf",
+                    "set DS_L3_CarController.Path.WP_F_3.position.x 5",
+                    "call DS_L3_CarController.Steering_Btn_Call F",
+                    "trigger DS_L3_CarController.Path.WP_F_3.gameObject.DS_L3_WP_Detector boundry",
+                    "wait 3",
                     "get DS_L3_CarController.CrashCount",
-                    "call DS_L3_CarController.Steering_Btn_Call F",
-                    "call DS_L3_CarController.Steering_Btn_Call F",
-                    "call DS_L3_CarController.Steering_Btn_Call F",
-                    "call DS_L3_CarController.Steering_Btn_Call F",
-                    "call DS_L3_CarController.Steering_Btn_Call F",
-                    "get Communication.InfoControl.ChaseCredits",
-                    "call DS_L3_CarController.Steering_Btn_Call F",
-                    "get Communication.InfoControl.ChaseCredits",
+                    "get DS_L3_GameController.Crash_Panel.activeSelf",
+                    "get DS_L3_GameController.Winner_Popup.activeSelf",
                     "trigger DS_L3_CarController allowlap exit",
                     "trigger DS_L3_CarController upgradelap exit",
                     "trigger DS_L3_CarController upgradelap exit",
@@ -162,13 +209,18 @@ namespace Tests.Game
                     "trigger DS_L3_CarController upgradelap exit",
                     "get Communication.InfoControl.DS_L4_Lock",
                     "get DS_L3_GameController.Winner_Popup.activeSelf");
-                Assert.Contains("DS_L3_CarPathFollow.IsMoving = False", output);
-                Assert.Contains("DS_L3_CarController.CrashCount = 0", output);
-                Assert.Contains("Communication.InfoControl.ChaseCredits = 1E+07", output);
-                Assert.Contains("Communication.InfoControl.ChaseCredits = 1.00006E+07", output);
-                Assert.Contains("DS_L3_CarController.MyCurrentLap = 0", output);
-                Assert.Contains("Communication.InfoControl.DS_L4_Lock = 1", output);
-                Assert.Contains("DS_L3_GameController.Winner_Popup.activeSelf = True", output);
+                InOrder(output,
+                    "DS_L3_CarPathFollow.IsMoving = False",
+                    "DS_L3_CarController.Gear_Multiplyer = 3",
+                    "Communication.InfoControl.ChaseCredits = 1E+07",
+                    "Communication.InfoControl.ChaseCredits = 1.00006E+07",
+                    "DS_L3_GameController.Crash_Panel.activeSelf = False",
+                    "DS_L3_CarController.CrashCount = 1",
+                    "DS_L3_GameController.Crash_Panel.activeSelf = True",
+                    "DS_L3_GameController.Winner_Popup.activeSelf = False",
+                    "DS_L3_CarController.MyCurrentLap = 0",
+                    "Communication.InfoControl.DS_L4_Lock = 1",
+                    "DS_L3_GameController.Winner_Popup.activeSelf = True");
             }
         }
 
@@ -193,7 +245,10 @@ namespace Tests.Game
                     "call DS_L5_CarController.Steering_Btn_Call F",
                     "trigger DS_L5_CarController.Path.WP_F_1.gameObject.DS_L5_WP_Detector wp",
                     "frames 30",
+                    "wait 2",
+                    "get AIController.allBotsDone",
                     "get DS_L5_CarController.Allowed_Move_Count",
+                    "get DS_L5_GameController.PitStopUI.activeSelf",
                     "trigger DS_L5_CarController garage",
                     "get DS_L5_GameController.PitStopUI.activeSelf",
                     "set DS_L5_CarController.Gear_Multiplyer 3",
@@ -229,10 +284,14 @@ namespace Tests.Game
                 Assert.Contains("DS_L5_CarController.Gear_Multiplyer = 3", output);
                 Assert.Contains("DS_L5_CarController.Gear_Multiplyer = 4", output);
                 Assert.Contains("DS_L5_CarController.Allowed_Move_Count = 55", output);
-                Assert.Contains("DS_L5_GameController.PitStopUI.activeSelf = True", output);
-                Assert.Contains("DS_L5_CarController.CrashCount = 0", output);
-                Assert.Contains("DS_L5_CarController.Path.Points.1.name = WP_R_1", output);
-                Assert.Contains("DS_L5_GameController.PitStopUI.activeSelf = False", output);
+                Assert.Contains("AIController.allBotsDone = True", output);
+                Assert.DoesNotContain("DivideByZeroException", output);
+                InOrder(output,
+                    "DS_L5_GameController.PitStopUI.activeSelf = False",
+                    "DS_L5_GameController.PitStopUI.activeSelf = True",
+                    "DS_L5_CarController.CrashCount = 0",
+                    "DS_L5_CarController.Path.Points.1.name = WP_R_1",
+                    "DS_L5_GameController.PitStopUI.activeSelf = False");
                 Assert.Contains("Communication.InfoControl.DS_L6_Lock = 1", output);
             }
         }
@@ -264,7 +323,9 @@ namespace Tests.Game
                     "frames 10",
                     "get L6_StratParts.myStratParts",
                     "get DS_L6_GameController.WeatherNo",
+                    "get DS_L6_GameController.License_Buy_Popup.activeSelf",
                     "call DS_L6_GameController.GetLicense",
+                    "get DS_L6_GameController.License_Buy_Popup.activeSelf",
                     "call DS_L6_GameController.PurchaseLicense",
                     "frames 30",
                     "get Communication.InfoControl.Has_Race_Licence",
@@ -275,7 +336,7 @@ namespace Tests.Game
                 Assert.Contains("L6_StratParts.myStratParts = 2 items: WEATHER: 1, EXTRA_FUEL: 1", output);
                 Assert.Contains("DS_L6_GameController.WeatherNo = 1", output);
                 Assert.Contains("Communication.InfoControl.Has_Race_Licence = True", output);
-                Assert.Contains("License_Buy_Popup.activeSelf = False", output);
+                InOrder(output, "License_Buy_Popup.activeSelf = False", "License_Buy_Popup.activeSelf = True", "License_Buy_Popup.activeSelf = False");
                 Assert.Contains("\"error\":\"You already hold this licence.\"", output);
             }
         }

@@ -66,12 +66,12 @@ namespace UnityEngine.StandIn
                     if (line.Length == 0 || line.StartsWith("#")) continue;
                     var colon = line.IndexOf(':');
                     var sized = line.Split('=');
-                    if (colon < 0 && sized.Length == 2 && sized[0].Split('.').Length == 2 && int.TryParse(sized[1].Trim(), out var size))
+                    if (colon < 0 && sized.Length == 2 && sized[0].Split('.').Length == 2 && int.TryParse(sized[1].Trim(), out var size) && IsList(sized[0].Trim().Split('.')))
                     {
                         Engine.ArraySizes[sized[0].Trim()] = size;
                         continue;
                     }
-                    if (sized.Length >= 2 && !sized[0].Contains(":") && sized[0].Split('.').Length > 2)
+                    if (sized.Length >= 2 && !sized[0].Contains(":") && sized[0].Split('.').Length >= 2)
                     {
                         settings.Add(new KeyValuePair<string, string>(sized[0].Trim(), line.Substring(line.IndexOf('=') + 1).Trim()));
                         continue;
@@ -99,6 +99,11 @@ namespace UnityEngine.StandIn
                     catch (CommandError e) { Console.WriteLine("error: Scenes.txt: " + s.Key + ": " + e.Message); }
             };
         }
+
+        /// <summary>
+        /// "Type.field = N" sizes the field when it is an array or list; any other field takes N as its value.
+        /// </summary>
+        static bool IsList(string[] key) => FindType(key[0]) is Type t && Member(t, key[1]) is FieldInfo f && typeof(IList).IsAssignableFrom(f.FieldType);
 
         /// <summary>
         /// A root object of the table: "[Name[#tag]=]Type+Type…", named after its first type unless named.
