@@ -1034,7 +1034,7 @@ public class MainMenu_Controller : MonoBehaviour
                                 float totalBalance = float.Parse(parsed["TotalBalance"].Value);
 
                                 Communication.InfoControl.Has_Race_Licence = true;
-                                Communication.InfoControl.ChaseCredits -= Communication.InfoControl.Race_Licence_Price;
+                                Communication.InfoControl.ChaseCredits = totalBalance;
                                 Communication.InfoControl.Save();
                                 Shop_Message_UI(true, "Buy Race License Success", "Congratulations!\nYou have bought Race License.\nPlayer Account Balance: " + Communication.InfoControl.FormatLargeNumber(Communication.InfoControl.ChaseCredits) + " cc");
                             }

@@ -1323,7 +1323,7 @@ public class ShopController : MonoBehaviour
                                 {
                                     float _balance = float.Parse(parserNode["TotalBalance"].Value);
                                     Communication.InfoControl.Has_Race_Licence = true;
-                                    Communication.InfoControl.ChaseCredits -= Communication.InfoControl.Race_Licence_Price;
+                                    Communication.InfoControl.ChaseCredits = _balance;
                                     Communication.InfoControl.Save();
                                     ShowMessage("Buy Race License Success", "Congratulations!\nYou have bought Race License." +
                                         "\nPlayer Account Balance: " + Communication.InfoControl.FormatLargeNumber(Communication.InfoControl.ChaseCredits) + " cc");

@@ -246,7 +246,6 @@ public class TrackBuildingController : MonoBehaviour
 
             if (!Nodes.isTrackCompleted)
             {
-                CreateGridLanePieces();
                 Debug.Log("Spawn_Lane_Piece: ? Timmer Expire");
                 StartCoroutine(SpawnLanePiece());
             }

@@ -51,15 +51,17 @@ namespace GameServer
                 Id = 2, Format = 3, Title = "Summer Grand Prix", Description = "Four rounds to the final.", Start = hour.AddDays(1), End = hour.AddDays(5),
                 Prizes = new Dictionary<string, int[]> { { "Qualification", new[] { 100000, 50000, 25000 } }, { "1/4 Final", new[] { 250000, 125000, 60000 } }, { "Semi Final", new[] { 500000, 250000, 100000 } }, { "Final", new[] { 5000000, 2500000, 1000000 } } }
             });
+            // One heat a round, at the levels the game looks for each format's heats: 1-3, 4-6, 15-18, 10-14.
+            var firstLevel = new Dictionary<int, int> { { 1, 1 }, { 2, 4 }, { 3, 15 }, { 4, 10 } };
             int roomId = 1;
             foreach (Tournament t in tournaments)
             {
-                for (int level = 1; level <= 3; level++)
+                for (int heat = 1; heat <= t.Prizes.Count; heat++)
                 {
                     gpRooms.Add(new GpRoom
                     {
-                        Id = roomId++, TournamentId = t.Id, Level = level, Title = t.Title + " heat " + level, Message = "Heat " + level + " of " + t.Title + ".",
-                        Start = t.Start.AddMinutes(30 * (level - 1)), Prizes = new[] { 300000 * level, 150000 * level, 75000 * level }
+                        Id = roomId++, TournamentId = t.Id, Level = firstLevel[t.Format] + heat - 1, Title = t.Title + " heat " + heat, Message = "Heat " + heat + " of " + t.Title + ".",
+                        Start = t.Start.AddMinutes(30 * (heat - 1)), Prizes = new[] { 300000 * heat, 150000 * heat, 75000 * heat }
                     });
                 }
             }

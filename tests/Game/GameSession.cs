@@ -77,6 +77,20 @@ namespace Tests.Game
             }
         }
 
+        /// <summary>
+        /// Each part is found in the output after the one before it.
+        /// </summary>
+        public static void InOrder(string output, params string[] parts)
+        {
+            int at = 0;
+            foreach (string part in parts)
+            {
+                int found = output.IndexOf(part, at, StringComparison.Ordinal);
+                Xunit.Assert.True(found >= 0, part + " is not in the output after position " + at);
+                at = found + part.Length;
+            }
+        }
+
         public void Dispose()
         {
             server.StandardInput.Close();

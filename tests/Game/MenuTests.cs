@@ -17,6 +17,12 @@ namespace Tests.Game
         {
             using (var game = new GameSession())
             {
+                string signedOut = game.Play(
+                    "call MainMenu_Controller.PlayerProfile_UI 1",
+                    "wait 2",
+                    "get MainMenu_Controller.vouchersContainer.1.gameObject.Text.text");
+                Assert.Contains("vouchersContainer.1.gameObject.Text.text = <color=red>No Active Gift Cards found!</color>", signedOut);
+
                 string output = game.Play(SignedUp(
                     "call GD_ShopController.Button_StratParts 8",
                     "wait 1",
@@ -82,21 +88,28 @@ namespace Tests.Game
                     "get MainMenu_Controller.mainMenu_VP.url",
                     "call MainMenu_Controller.mainMenu_VP.RaiseLoopPointReached",
                     "get MainMenu_Controller.mainMenu_VP.url",
-                    "set Communication.InfoControl.IsEnglish false",
-                    "call MainMenu_Controller.DS_SubMenu_Video 2",
+                    "call MainMenu_Controller.DS_SubMenu_Video 3",
                     "get MainMenu_Controller.DS_SubLvl_Video_Player.url",
+                    "set Communication.InfoControl.IsEnglish false",
+                    "call MainMenu_Controller.DS_SubMenu_Video 7",
+                    "get MainMenu_Controller.DS_SubLvl_Video_Player.url",
+                    "set Communication.InfoControl.DS_LVL 6",
+                    "scene 9",
+                    "get DrivingSchoolVideos.vp.url",
                     "set Communication.InfoControl.DS_LVL 7",
                     "scene 9",
                     "get DrivingSchoolVideos.vp.url",
                     "get DrivingSchoolVideos.InformationText.text");
                 Assert.Contains("videosMainMenu/intro_1.mp4, ", output);
                 Assert.Contains("videosMainMenu/intro_2.mp4\n", output);
-                Assert.Contains("videosDSTutorial/dk/level_2.mp4\n", output);
+                Assert.Matches(@"dkVidsDownloadedPath = 7 items: \S+/videosDSTutorial/dk/level_\d\.mp4, ", output);
                 Assert.Contains("mainMenu_VP.url = https://admin.videoportal.example/video/intro/intro_1.mp4\n"
                     + "Playing downloaded Video: https://admin.videoportal.example/video/intro/intro_2.mp4\n", output);
                 Assert.Contains("Playing downloaded Video: https://admin.videoportal.example/video/intro/intro_1.mp4\n"
                     + "MainMenu_Controller.mainMenu_VP.url = https://admin.videoportal.example/video/intro/intro_1.mp4", output);
-                Assert.Contains("DS_SubLvl_Video_Player.url = https://admin.videoportal.example/video/tutorial/dk/level_2.mp4", output);
+                Assert.Contains("DS_SubLvl_Video_Player.url = https://admin.videoportal.example/video/tutorial/en/level_3.mp4", output);
+                Assert.Contains("DS_SubLvl_Video_Player.url = https://admin.videoportal.example/video/tutorial/dk/level_7.mp4", output);
+                Assert.Matches(@"DrivingSchoolVideos\.vp\.url = \S+/videosDrivingSchool/dk/level_7\.mp4\n", output);
                 Assert.Matches(@"DrivingSchoolVideos\.vp\.url = \S+/videosDrivingSchool/dk/level_8\.mp4\n", output);
                 Assert.Contains("DrivingSchoolVideos.InformationText.text = Sådan kører du bane 8.", output);
 
@@ -201,21 +214,21 @@ namespace Tests.Game
             using (var game = new GameSession())
             {
                 string output = game.Play(
-                    "set GameTesterUI.pin.text 1234",
+                    "set GameTesterUI.pin.text 12a4",
                     "call GameTesterUI.ButtonPinSubmitted",
                     "wait 1",
                     "get GameTesterUI.messagePanel.activeSelf",
-                    "set GameTesterUI.devToken dev-token",
+                    "set GameTesterUI.pin.text 1234",
                     "call GameTesterUI.ButtonPinSubmitted",
                     "wait 1",
                     "get GameTesterUI.loginSuccess.activeSelf",
-                    "set Communication.InfoControl.gameTesterDP.totalDP 3",
                     "set Communication.InfoControl.gameTesterDP.sequenceCount 2",
                     "call MainMenu_Controller.PlayerProfile_UI 1",
                     "call MainMenu_Controller.PlayerProfile_UI 1",
                     "call MainMenu_Controller.PlayerProfile_UI 3",
                     "wait 1",
                     "get Canvas.transform.0.0.gameObject.Text.text",
+                    "set Communication.InfoControl.gameTesterDP.totalDP 3",
                     "call MainMenu_Controller.PlayerProfile_UI 2",
                     "wait 1",
                     "get Communication.InfoControl.gameTesterDP.datapoints",
@@ -223,10 +236,10 @@ namespace Tests.Game
                     "click Canvas.transform.0.1.0.gameObject",
                     "frames 2",
                     "get Canvas.transform.childCount");
-                Assert.Contains("GameTester auth: 200 {\"code\":2,\"message\":\"Invalid developer token\"}", output);
+                Assert.Contains("GameTester auth: 200 {\"code\":3,\"message\":\"Invalid player pin\"}", output);
                 Assert.Contains("GameTesterUI.messagePanel.activeSelf = True", output);
                 Assert.Contains("GameTesterUI.loginSuccess.activeSelf = True", output);
-                Assert.Contains("Text.text = GT Test\n67%", output);
+                Assert.Contains("Text.text = GT Test\n2%", output);
                 Assert.Contains("datapoints = 3 items: 68, 67, 66", output);
                 Assert.Contains("Test Unloacked Success", output);
                 Assert.Contains("Canvas.transform.0.1.gameObject.activeSelf = True", output);

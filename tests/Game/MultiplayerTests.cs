@@ -148,7 +148,9 @@ namespace Tests.Game
                         "call Countdown_UI.Counter_Expire",
                         "call MultiplayerGamePlayRPCs.UseWeatherStratPart 1 2 1",
                         "get GalsaBex_GameController.WeatherNo",
-                        "call GalsaBex_CarController.Steering_Btn_Call S"
+                        "call GalsaBex_CarController.Steering_Btn_Call S",
+                        "call GalsaBex_CarController.Steering_Btn_Call R2",
+                        "frames 20"
                     }.Concat(lap.Skip(30)).Concat(new[]
                     {
                         // A move whose forward probe finds the track, into the boundary: crash, then a new heading
@@ -172,6 +174,7 @@ namespace Tests.Game
                         "get GalsaBex_CarController.Allowed_Move_Count",
                         "get GalsaBex_GameController.VictoryPodio_Popup.activeSelf",
                         "get GalsaBex_GameController.txtPosName.0.text",
+                        "get Information_PopUp.Message_txt.text",
                         "call MultiplayerGamePlayRPCs.GameEnded 1",
                         "frames 30"
                     }).ToArray());
@@ -190,7 +193,8 @@ namespace Tests.Game
                 Assert.Contains("GalsaBex_GameController.PitStopUI.activeSelf = True", output);
                 Assert.Contains("Key: weather_part Value: 1", output);
                 Assert.Contains("GalsaBex_CarController.MyCurrentLap = 4", output);
-                Assert.Contains("GalsaBex_CarController.Allowed_Move_Count = 9", output);
+                Assert.Contains("GalsaBex_CarController.Allowed_Move_Count = 8", output);
+                Assert.Matches(@"Information_PopUp.Message_txt.text = [^\n]*Ann (completed lap \d|reached finish line)", output);
                 Assert.Contains("VictoryPodio_Popup.activeSelf = True", output);
                 Assert.Contains("txtPosName.0.text = Ann", output);
                 Assert.Contains("No reward for this game.", output);

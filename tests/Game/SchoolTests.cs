@@ -13,20 +13,6 @@ namespace Tests.Game
 
         static string Play(GameSession game, params string[] commands) => game.Play(SignUp.Concat(commands).ToArray());
 
-        /// <summary>
-        /// Each part is found in the output after the one before it.
-        /// </summary>
-        static void InOrder(string output, params string[] parts)
-        {
-            int at = 0;
-            foreach (string part in parts)
-            {
-                int found = output.IndexOf(part, at, System.StringComparison.Ordinal);
-                Assert.True(found >= 0, part + " is not in the output after position " + at);
-                at = found + part.Length;
-            }
-        }
-
         static string[] Move(string button, string waypoint) => new[]
         {
             "call DS_16_CarController.Steering_Btn_Call " + button,
@@ -140,7 +126,7 @@ namespace Tests.Game
                     "get Communication.InfoControl.sceneIndex",
                     "get DS_L2_GameController.End_Panel.activeSelf");
                 Assert.DoesNotContain("Exception", output);
-                InOrder(output,
+                GameSession.InOrder(output,
                     "DS_L1_GameController.End_Panel.activeSelf = True",
                     "Communication.InfoControl.sceneIndex = 15",
                     "DS_L1_GameController.End_Panel.activeSelf = False",
@@ -209,7 +195,7 @@ namespace Tests.Game
                     "trigger DS_L3_CarController upgradelap exit",
                     "get Communication.InfoControl.DS_L4_Lock",
                     "get DS_L3_GameController.Winner_Popup.activeSelf");
-                InOrder(output,
+                GameSession.InOrder(output,
                     "DS_L3_CarPathFollow.IsMoving = False",
                     "DS_L3_CarController.Gear_Multiplyer = 3",
                     "Communication.InfoControl.ChaseCredits = 1E+07",
@@ -286,7 +272,7 @@ namespace Tests.Game
                 Assert.Contains("DS_L5_CarController.Allowed_Move_Count = 55", output);
                 Assert.Contains("AIController.allBotsDone = True", output);
                 Assert.DoesNotContain("DivideByZeroException", output);
-                InOrder(output,
+                GameSession.InOrder(output,
                     "DS_L5_GameController.PitStopUI.activeSelf = False",
                     "DS_L5_GameController.PitStopUI.activeSelf = True",
                     "DS_L5_CarController.CrashCount = 0",
@@ -336,7 +322,7 @@ namespace Tests.Game
                 Assert.Contains("L6_StratParts.myStratParts = 2 items: WEATHER: 1, EXTRA_FUEL: 1", output);
                 Assert.Contains("DS_L6_GameController.WeatherNo = 1", output);
                 Assert.Contains("Communication.InfoControl.Has_Race_Licence = True", output);
-                InOrder(output, "License_Buy_Popup.activeSelf = False", "License_Buy_Popup.activeSelf = True", "License_Buy_Popup.activeSelf = False");
+                GameSession.InOrder(output, "License_Buy_Popup.activeSelf = False", "License_Buy_Popup.activeSelf = True", "License_Buy_Popup.activeSelf = False");
                 Assert.Contains("\"error\":\"You already hold this licence.\"", output);
             }
         }

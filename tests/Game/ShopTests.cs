@@ -110,8 +110,6 @@ namespace Tests.Game
                     "click MainMenu_Controller.Shop_Buy_GPET_Panel.transform.3.0.0.3.6",
                     "frames 20",
                     "get MainMenu_Controller.Shop_Messege_Panel.transform.3.gameObject.TMP_Text.text",
-                    "call MainMenu_Controller.ChangeScreenUI GalsaBex",
-                    "frames 20",
                     "call ShopController.Button_BuyRaceLicense false",
                     "get Communication.InfoControl.Has_Race_Licence",
                     "call ShopController.Button_BuyRaceLicense true",

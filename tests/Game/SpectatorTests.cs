@@ -127,6 +127,7 @@ namespace Tests.Game
                     "get Communication.InfoControl.sceneIndex",
                     "call MainMenu_Controller.Shop_Buy_RL_Btn true",
                     "wait 2",
+                    "get Communication.InfoControl.ChaseCredits",
                     "call MainMenu_Controller.ChangeScreenUI GPE",
                     "wait 4",
                     "call GPE_MultiplayerController.BuyTicket_Btn",
@@ -136,7 +137,12 @@ namespace Tests.Game
                     "wait 3",
                     "get Communication.InfoControl.sceneIndex",
                     "get GPE_Interface.GPE_Room_Name",
-                    "get GPE_Interface.GPE_LevelNo"));
+                    "get GPE_Interface.GPE_LevelNo",
+                    "call GPE_Interface.tournamentListPanel.transform.1.gameObject.GPE_Tournament_Obj.EnterButton",
+                    "wait 3",
+                    "get GPE_Interface.roomsListPanel.transform.1.0.gameObject.Text.text"));
+                Assert.Contains("Communication.InfoControl.ChaseCredits = 9000000", output);
+                Assert.Contains("roomsListPanel.transform.1.0.gameObject.Text.text = Summer Grand Prix heat 1", output);
                 Assert.Contains("Communication.InfoControl.sceneIndex = 0", output);
                 Assert.Contains("Communication.InfoControl.sceneIndex = 22", output);
                 Assert.Contains("GPE_Interface.GPE_Room_Name = 3 items: Spring Grand Prix heat 1, Spring Grand Prix heat 2, Spring Grand Prix heat 3", output);
@@ -197,6 +203,16 @@ namespace Tests.Game
                     "get GPE_MultiplayerTrackBuildingController.trackObj.transform.childCount",
                     "call GPE_MultiplayerTrackBuildingController.PlaceTrackPiece",
                     "frames 12",
+                    "get GPE_MultiplayerTrackBuildingController.trackObj.transform.childCount",
+                    "call GPE_MultiplayerTrackBuildingController.PlaceTrackPiece",
+                    "frames 12",
+                    "call GPE_MultiplayerTrackBuildingController.PlaceTrackPiece",
+                    "frames 12",
+                    "get GPE_MultiplayerTrackBuildingController.trackObj.transform.childCount",
+                    "call GPE_MultiplayerTrackBuildingController.UndoAction",
+                    "frames 2",
+                    "tap GPE_MultiplayerTrackBuildingController.trackObj.transform.3",
+                    "frames 30",
                     "get GPE_MultiplayerTrackBuildingController.trackObj.transform.childCount"));
                 Assert.Contains("GPE_Interface.authError.text = Invalid password!", output);
                 Assert.Contains("PhotonNetwork.CurrentRoom.Name = Spring Grand Prix heat 10", output);
@@ -205,8 +221,13 @@ namespace Tests.Game
                 Assert.Contains("C2: -1, C3: 0, C4: -1, C5:", output);
                 Assert.Contains("C6: " + code, output);
                 Assert.Contains("GPE_MultiplayerController.trackBuildingStarted = True", output);
-                Assert.Contains("trackObj.transform.childCount = 3\n", output);
-                Assert.EndsWith("trackObj.transform.childCount = 4\n", output);
+                // Placed pieces 4 and 5, then a tap on piece 4 in undo mode takes them back.
+                GameSession.InOrder(output,
+                    "trackObj.transform.childCount = 3\n",
+                    "trackObj.transform.childCount = 4\n",
+                    "trackObj.transform.childCount = 6\n",
+                    "Going for Undo",
+                    "trackObj.transform.childCount = 4\n");
             }
         }
 

@@ -160,6 +160,7 @@ namespace Tests.Game
                         "get TR_GameController.txtResultNames.text",
                         "get TR_GameController.txtPosName.0.text",
                         "get TR_GameController.txtPosReward.0.text",
+                        "get Information_PopUp.Message_txt.text",
                         "get PhotonNetwork.LocalPlayer.CustomProperties",
                         "wait 4",
                         "call GDManager.Btn_WatchAds false",
@@ -179,6 +180,7 @@ namespace Tests.Game
                 Assert.Contains("Key: weather_part Value: 1", output);
                 Assert.Contains("TR_CarController.MyCurrentLap = 4", output);
                 Assert.Contains("TR_CarController.Allowed_Move_Count = 9", output);
+                Assert.Matches(@"Information_PopUp.Message_txt.text = [^\n]*Ann (completed lap \d|reached finish line)", output);
                 Assert.Contains("tt_pos: 1, tt_time:  (time over), r_pos: 1", output);
                 Assert.Contains("total_moves: 46", output);
                 Assert.Contains("Your 20% coupon code is DC20-", output);

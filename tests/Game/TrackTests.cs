@@ -33,13 +33,16 @@ namespace Tests.Game
         const string Piece = "TrackBuildingController.PlayerMovePeice.Moveable_Peice";
 
         [Fact]
-        public void TrackIsBuiltInTurnsAgainstTheAiSavedOnPlayAndLoadedBack()
+        public void TrackIsBuiltInTurnsAgainstTheAiUndoneByATapSavedOnPlayAndLoadedBack()
         {
             using (var game = new GameSession())
             {
                 string output = game.Play(Join(GameSession.SignUp, OpenTrackBuilding,
                     "get TrackBuildingController.txtTurn.text",
                     "get TrackBuildingController.gridTileParent.transform.childCount",
+                    "wait 11",
+                    "get TrackBuildingController.txtTurn.text",
+                    "get TrackBuildingController.trackObj.transform.childCount",
                     "call TrackBuildingController.RotateRight",
                     "get TrackBuildingController.CurrentPiece.transform.eulerAngles",
                     "trigger " + Piece + " gridLanePiece",
@@ -48,24 +51,34 @@ namespace Tests.Game
                     "wait 5",
                     "get TrackBuildingController.txtTurn.text",
                     "get TrackBuildingController.trackObj.transform.childCount",
-                    "call TrackBuildingController.UndoAt 4",
+                    "call TrackBuildingController.UndoAction",
+                    "frames 2",
+                    "tap TrackBuildingController.trackObj.transform.4",
                     "frames 30",
                     "get TrackBuildingController.trackObj.transform.childCount",
+                    "get TrackBuildingController.txtTurn.text",
                     "get TrackBuildingController.CurrentPiece.tag",
                     "call TrackBuildingController.playGame",
                     "frames 5",
                     "get Communication.InfoControl.trackID",
                     "wait 8",
                     "get Communication.InfoControl.sceneIndex"));
-                Assert.Contains("txtTurn.text = Turn: You", output);
-                Assert.Contains("gridTileParent.transform.childCount = 3", output);
-                Assert.Contains("CurrentPiece.transform.eulerAngles = (0.00, 60.00, 0.00)", output);
-                Assert.Contains("txtTurn.text = Turn: AI", output);
-                Assert.Contains("trackObj.transform.childCount = 5", output);
-                Assert.Contains("trackObj.transform.childCount = 4", output);
-                Assert.Contains("CurrentPiece.tag = Moveable", output);
-                Assert.Contains("Communication.InfoControl.trackID = 1", output);
-                Assert.Contains("Communication.InfoControl.sceneIndex = 10", output);
+                // The player's time runs out and the AI takes one turn; after the player's piece and
+                // the AI's, a tap in undo mode takes the track back to before the tapped piece.
+                GameSession.InOrder(output,
+                    "txtTurn.text = Turn: You",
+                    "gridTileParent.transform.childCount = 3",
+                    "txtTurn.text = Turn: You",
+                    "trackObj.transform.childCount = 4",
+                    "CurrentPiece.transform.eulerAngles = (0.00, 60.00, 0.00)",
+                    "txtTurn.text = Turn: AI",
+                    "txtTurn.text = Turn: You",
+                    "trackObj.transform.childCount = 6",
+                    "trackObj.transform.childCount = 5",
+                    "txtTurn.text = Turn: AI",
+                    "CurrentPiece.tag = Moveable",
+                    "Communication.InfoControl.trackID = 1",
+                    "Communication.InfoControl.sceneIndex = 10");
 
                 output = game.Play(Join(new[] { "frames 30" }, OpenTrackBuilding,
                     "call TrackBuildingController.LoadMyTrack",

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Input (stubs/UnityEngine): no device is attached; only the host presses keys (down one frame, up the next).
+// Stand-in for the Unity engine's Input (stubs/UnityEngine): no device is attached; only the host presses keys (down one frame, up the next) and taps (the left button released at a screen point).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -22,11 +22,24 @@ namespace UnityEngine
     public static class Input
     {
         static readonly Dictionary<KeyCode, int> pressed = new Dictionary<KeyCode, int>();
+        static int tapFrame = -1;
+        static Vector3 pointer;
 
         /// <summary>The key goes down in the next frame and up in the one after.</summary>
         internal static void Press(KeyCode key) => pressed[key] = Time.frames + 1;
-        internal static void Reset() => pressed.Clear();
-        public static Vector3 mousePosition => Vector3.zero;
+        /// <summary>The pointer moves to that screen point and the left button is released there in the next frame.</summary>
+        internal static void Tap(Vector3 screenPoint)
+        {
+            pointer = screenPoint;
+            tapFrame = Time.frames + 1;
+        }
+        internal static void Reset()
+        {
+            pressed.Clear();
+            tapFrame = -1;
+            pointer = Vector3.zero;
+        }
+        public static Vector3 mousePosition => pointer;
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
@@ -34,7 +47,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => pressed.TryGetValue(key, out var frame) && frame + 1 == Time.frames;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButtonUp(int button) => button == 0 && tapFrame == Time.frames;
         public static float GetAxis(string axisName) => 0f;
     }
 }

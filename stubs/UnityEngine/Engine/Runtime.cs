@@ -116,8 +116,9 @@ namespace UnityEngine
 
         internal static Component AddComponent(GameObject go, Type t, bool wired = false)
         {
+            // A placeholder keeps the Transform it may have handed out already (a RectTransform only when asked for one).
             foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
-                if (!go.components.Exists(r.m_Type0.IsInstanceOfType) && CanAdd(r.m_Type0)) AddComponent(go, r.m_Type0, wired);
+                if (!go.components.Exists(r.m_Type0.IsInstanceOfType) && CanAdd(r.m_Type0) && !(go.placeholder && typeof(Transform).IsAssignableFrom(r.m_Type0))) AddComponent(go, r.m_Type0, wired);
             var c = Create(go, t);
             if (wired && filling.Add(t))
                 try { StandIn.Engine.Fill(c); }

@@ -125,7 +125,7 @@ namespace UnityEngine.StandIn
             var words = line.Split(Blanks, 3, StringSplitOptions.RemoveEmptyEntries);
             var arg = words.Length > 1 ? words[1] : null;
             var rest = words.Length > 2 ? words[2].Trim() : "";
-            if (!new[] { "frames", "wait", "scene", "get", "set", "call", "click", "trigger", "key" }.Contains(words[0])) throw new CommandError("unknown command " + words[0]);
+            if (!new[] { "frames", "wait", "scene", "get", "set", "call", "click", "trigger", "key", "tap" }.Contains(words[0])) throw new CommandError("unknown command " + words[0]);
             if (arg == null && words[0] != "frames") throw new CommandError(words[0] + " needs " + (words[0] == "wait" ? "seconds" : words[0] == "scene" ? "an index" : "Type.member"));
             switch (words[0])
             {
@@ -142,6 +142,19 @@ namespace UnityEngine.StandIn
                 case "click": Act(() => Click(arg)); break;
                 case "key":
                     Input.Press((KeyCode)Convert(arg, typeof(KeyCode)));
+                    Engine.RunFrames(2);
+                    break;
+                case "tap":
+                    var tapped = Follow(arg, null, false);
+                    var collider = ((tapped as Component)?.gameObject ?? tapped as GameObject)?.GetComponent<Collider>() ?? throw new CommandError(arg + " has no collider");
+                    // A scene's camera sees what is tapped; a blank one is put above it, looking down.
+                    var camera = Camera.main;
+                    if (camera.gameObject.placeholder)
+                    {
+                        camera.transform.position = collider.transform.position + Vector3.up;
+                        camera.transform.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
+                    }
+                    Input.Tap(camera.WorldToScreenPoint(collider.transform.position));
                     Engine.RunFrames(2);
                     break;
                 case "trigger":

@@ -1,6 +1,8 @@
 // Stand-in for Unity UI's Graphic, Text, Image and RawImage (stubs/UnityEngine/UI): what they show, held as data; nothing is drawn.
 namespace UnityEngine.UI
 {
+    /// <summary>Sits on a RectTransform, as every UI element does.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class Graphic : MonoBehaviour
     {
         public Color color { get; set; } = Color.white;
