@@ -45,15 +45,15 @@ namespace FentaVia
             {
                 try
                 {
-                    // Any exception here is swallowed and leaves IsRunning true, so the loop keeps
-                    // calling this every pass.
+                    // Any exception here is swallowed, but IsRunning is still cleared so the loop
+                    // stops.
                     cefInstance.Shutdown();
                     textureWriter.Dispose();
                     cefEventReciever.Dispose();
                     cefEventSender.Dispose();
                     IsRunning = false;
                 }
-                catch { }
+                catch { IsRunning = false; }
             }
         }
 
