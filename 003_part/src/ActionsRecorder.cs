@@ -168,7 +168,7 @@ public class ActionsRecorder : MonoBehaviour
 			}
 			
 			neighbour = aiController.neighborAt(currentNode, 1, normalizeAngle(transform.eulerAngles.y+60.0f));
-			if(neighbour != null) {
+			if(neighbour != null && Gear > 0) {
 				if(Gear > 2) {
 					next = aiController.neighborAt(neighbour, Gear-2, transform.eulerAngles.y);
 					if(next != null) {
@@ -212,7 +212,7 @@ public class ActionsRecorder : MonoBehaviour
 			}
 			
 			neighbour = aiController.neighborAt(currentNode, 1, normalizeAngle(transform.eulerAngles.y-60.0f));
-			if(neighbour != null) {
+			if(neighbour != null && Gear > 0) {
 				if(Gear > 2) {
 					next = aiController.neighborAt(neighbour, Gear-2, transform.eulerAngles.y);
 					if(next != null) {
