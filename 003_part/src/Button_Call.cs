@@ -7,6 +7,7 @@ using UnityEngine;
 public class Button_Call : MonoBehaviour
 {
     public string Button_Name;
+    private int pressedFinger = -1;
     void OnMouseEnter()
     {
     }
@@ -26,16 +27,32 @@ public class Button_Call : MonoBehaviour
     }
     void Update()
     {
-        // Only the first touch is checked, so whenever that touch ends, every instance resets the
-        // steering, whether or not it touched this button.
+        // The steering is reset only when the touch that began on this button ends.
         if (Input.touchCount > 0)
         {
-            if (Input.GetTouch(0).phase == TouchPhase.Ended)
+            for (int i = 0; i < Input.touchCount; i++)
             {
-                CarController.ins.Steering_Btn_Normal_Mat();
-                CarController.ins.Steering_Btn_Call("ResetMirror");
+                Touch t = Input.GetTouch(i);
+                if (t.phase == TouchPhase.Began && HitsThis(t.position))
+                {
+                    pressedFinger = t.fingerId;
+                }
+                else if (t.phase == TouchPhase.Ended && t.fingerId == pressedFinger)
+                {
+                    pressedFinger = -1;
+                    CarController.ins.Steering_Btn_Normal_Mat();
+                    CarController.ins.Steering_Btn_Call("ResetMirror");
+                }
             }
         }
+    }
+    private bool HitsThis(Vector2 screenPos)
+    {
+        Camera cam = Camera.main;
+        if (cam == null) return false;
+        Collider col = GetComponent<Collider>();
+        RaycastHit hit;
+        return col != null && col.Raycast(cam.ScreenPointToRay(screenPos), out hit, Mathf.Infinity);
     }
 
 

@@ -10,6 +10,13 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         internal virtual Vector3 ClosestPoint(Vector3 p) => transform.position;
         internal virtual float? Hit(Ray ray) => null;
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            var d = Hit(ray);
+            hitInfo = d.HasValue && d.Value <= maxDistance ? new RaycastHit { collider = this, distance = d.Value, point = ray.GetPoint(d.Value) } : default;
+            return hitInfo.collider != null;
+        }
     }
 
     public class BoxCollider : Collider
