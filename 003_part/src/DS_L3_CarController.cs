@@ -870,6 +870,7 @@ public class DS_L3_CarController : MonoBehaviour
             // and the view toggle, ends the race once fuel reaches zero at level 3 and above.
             if (DS_Level >= 3 && Allowed_Move_Count <= 0)
             {
+                if (IsGameEnd) return;
                 EndGame_Message = "Out of Race \n You Run Dry";
                 EndGame();
                 Communication.InfoControl.gameStats.AddRunDry(ActualLap);

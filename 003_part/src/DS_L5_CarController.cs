@@ -1069,6 +1069,10 @@ public class DS_L5_CarController : MonoBehaviour
             {
                 if (Allowed_Move_Count <= 0)
                 {
+                    if (IsGameEnd)
+                    {
+                        return;
+                    }
                     EndGame_Message = "Out of Race \n You Run Dry";
                     EndGame();
                     Communication.InfoControl.gameStats.AddRunDry(ActualLap);

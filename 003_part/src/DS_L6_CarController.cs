@@ -1088,6 +1088,8 @@ public class DS_L6_CarController : MonoBehaviour
             // The stats record position 6 on level 7 and above, and 2 otherwise.
             if (DS_Level >= 4 && Allowed_Move_Count <= 0)
             {
+                if (IsGameEnd)
+                    return;
                 InfoControl.PlayerTimeTrialPosition = TrackBuildingController.OPPONENTS_COUNT + 1;
                 EndGame_Message = "Out of Race \n You Run Dry";
                 EndGame();

@@ -1163,7 +1163,7 @@ public class GalsaBex_CarController : MonoBehaviour
                     GalsaBex_GameController.ins.TimetrailPanel.SetActive(true);
                     InfoControl.DS_Lap = 1;
                 }
-                else
+                else if (!IsGameEnd)
                 {
                     EndGame_Message = "Out of Race \n You Run Dry";
                     EndGame();

@@ -1037,7 +1037,7 @@ public class TR_CarController : MonoBehaviour
 					TR_GameController.ins.TimetrailPanel.SetActive(true);
 					Communication.InfoControl.DS_Lap = 1;
 				}
-				else
+				else if (!IsGameEnd)
 				{
 					EndGame_Message = "Out of Race \n You Run Dry";
 					EndGame ();

@@ -113,6 +113,9 @@ namespace Tests.Game
                     "wait 1",
                     "get DS_L6_GameController.End_Panel.transform.0.gameObject.Text.text",
                     "get Communication.InfoControl.gameStats.lap_position",
+                    // A second press after the race has ended for running dry ends nothing more
+                    "call DS_L6_CarController.Steering_Btn_Call F",
+                    "get Communication.InfoControl.gameStats",
                     "scene 0",
                     "frames 30",
                     "call MainMenu_Controller.Missions_HallOfFame_Tab 6",
@@ -128,6 +131,8 @@ namespace Tests.Game
                 Assert.Contains("Key: mirrors_touched Value: 1", output);
                 Assert.Contains("Text.text = Out of Race \n You Run Dry", output);
                 Assert.Contains("gameStats.lap_position = 2", output);
+                Assert.Contains("running_dry: 1", output);
+                Assert.DoesNotContain("running_dry: 2", output);
                 Assert.Contains("sessionContainerLvl_7.transform.0.1.gameObject.Text.text = Ann", output);
             }
         }
