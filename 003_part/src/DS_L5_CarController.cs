@@ -1086,7 +1086,7 @@ public class DS_L5_CarController : MonoBehaviour
                 if (DS_L5_GameController.ins.AI.allBotsDone == false)
                     return;
 
-                DS_L5_GameController.ins.ChaseCredits_Txt.text = "dslvl : " + DS_Level + " AMC : " + Allowed_Move_Count;
+                Debug.Log("dslvl : " + DS_Level + " AMC : " + Allowed_Move_Count);
 
                 switch (ButtonName)
                 {

@@ -1110,7 +1110,7 @@ public class DS_L6_CarController : MonoBehaviour
                 DS_L6_GameController.ins.FuelText(Allowed_Move_Count.ToString());
                 return;
             }
-            DS_L6_GameController.ins.ChaseCredits_Txt.text = "dslvl : " + DS_Level.ToString() + " AMC : " + Allowed_Move_Count.ToString();
+            Debug.Log("dslvl : " + DS_Level.ToString() + " AMC : " + Allowed_Move_Count.ToString());
 
             switch (ButtonName)
             {

@@ -1180,7 +1180,7 @@ public class GalsaBex_CarController : MonoBehaviour
 
             var selectedStratPart = GalsaBex_StratParts.self.selectedStratPart;
 
-            GalsaBex_GameController.ins.ChaseCredits_Txt.text = "dslvl : " + DS_Level.ToString() + " AMC : " + Allowed_Move_Count.ToString();
+            Debug.Log("dslvl : " + DS_Level.ToString() + " AMC : " + Allowed_Move_Count.ToString());
             switch (ButtonName)
             {
                 case "LeftMirror":
