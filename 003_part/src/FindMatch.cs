@@ -29,13 +29,17 @@ public class FindMatch : MonoBehaviourPunCallbacks
 
         // Photon only matches clients that use the same game version.
         PhotonNetwork.GameVersion = Communication.InfoControl.buildVersion;
-        PhotonNetwork.JoinLobby();
 
         if (PhotonNetwork.IsConnectedAndReady)
         {
             Debug.Log("connected");
         }
 
+    }
+
+    public override void OnConnectedToMaster()
+    {
+        PhotonNetwork.JoinLobby();
     }
 
     public override void OnJoinedLobby()
@@ -47,7 +51,14 @@ public class FindMatch : MonoBehaviourPunCallbacks
     }
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
-        roomInfos = roomList;
+        foreach (RoomInfo info in roomList)
+        {
+            roomInfos.RemoveAll(r => r.Name == info.Name);
+            if (!info.RemovedFromList)
+            {
+                roomInfos.Add(info);
+            }
+        }
         }
 
     public override void OnLeftLobby()
@@ -106,6 +117,16 @@ public class FindMatch : MonoBehaviourPunCallbacks
         // Reached when the random join fails; the new room uses the options from Start, with up to
         // 4 players.
         PhotonNetwork.CreateRoom("room2", room, TypedLobby.Default);
+    }
+
+    public override void OnCreateRoomFailed(short returnCode, string message)
+    {
+        Debug.Log("create failed: " + message);
+        if (returnCode == ErrorCode.GameIdAlreadyExists)
+        {
+            // Let the server pick a unique room name.
+            PhotonNetwork.CreateRoom(null, room, TypedLobby.Default);
+        }
     }
     public override void OnJoinedRoom()
     {

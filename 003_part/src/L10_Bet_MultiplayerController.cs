@@ -411,7 +411,10 @@ public class L10_Bet_MultiplayerController : MonoBehaviourPunCallbacks {
     }
 
     public override void OnRoomListUpdate(List<RoomInfo> roomList) {
-        roomInfos = roomList;
+        foreach (RoomInfo room in roomList) {
+            roomInfos.RemoveAll(r => r.Name == room.Name);
+            if (!room.RemovedFromList) roomInfos.Add(room);
+        }
         if (isPrivateGame) GetComponent<L9_Interface>().OnRoomListUpdate();
     }
 

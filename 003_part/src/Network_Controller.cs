@@ -77,7 +77,14 @@ public class Network_Controller : MonoBehaviourPunCallbacks
 
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
-        roomInfos = roomList;
+        foreach (RoomInfo room in roomList)
+        {
+            roomInfos.RemoveAll(r => r.Name == room.Name);
+            if (!room.RemovedFromList)
+            {
+                roomInfos.Add(room);
+            }
+        }
     }
 
     public override void OnDisconnected(DisconnectCause cause)

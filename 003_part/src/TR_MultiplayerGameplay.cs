@@ -975,7 +975,14 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
     }
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
-        roomInfos = roomList;
+        foreach (RoomInfo room in roomList)
+        {
+            roomInfos.RemoveAll(r => r.Name == room.Name);
+            if (!room.RemovedFromList)
+            {
+                roomInfos.Add(room);
+            }
+        }
     }
     public override void OnLeftLobby()
     {

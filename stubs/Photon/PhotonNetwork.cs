@@ -111,7 +111,7 @@ namespace Photon.Pun
             {
                 if (Find(roomName) != null)
                 {
-                    Failed(t => t.OnCreateRoomFailed(32766, "A game with the specified id already exist."));
+                    Failed(t => t.OnCreateRoomFailed(ErrorCode.GameIdAlreadyExists, "A game with the specified id already exist."));
                     return;
                 }
                 Enter(Create(roomName, roomOptions, typedLobby));
@@ -292,9 +292,9 @@ namespace Photon.Pun
 
         private static bool CanJoin(Room room, out short code, out string message)
         {
-            (code, message) = room == null ? ((short)32758, "Game does not exist")
-                : !room.IsOpen ? ((short)32764, "Game closed")
-                : room.MaxPlayers > 0 && room.PlayerCount >= room.MaxPlayers ? ((short)32765, "Game full")
+            (code, message) = room == null ? (ErrorCode.GameDoesNotExist, "Game does not exist")
+                : !room.IsOpen ? (ErrorCode.GameClosed, "Game closed")
+                : room.MaxPlayers > 0 && room.PlayerCount >= room.MaxPlayers ? (ErrorCode.GameFull, "Game full")
                 : ((short)0, null);
             return code == 0;
         }

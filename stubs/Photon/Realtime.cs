@@ -58,6 +58,15 @@ namespace Photon.Realtime
         }
     }
 
+    /// <summary>The operation codes a failed room operation reports.</summary>
+    public static class ErrorCode
+    {
+        public const short GameDoesNotExist = 32758;
+        public const short GameClosed = 32764;
+        public const short GameFull = 32765;
+        public const short GameIdAlreadyExists = 32766;
+    }
+
     public class RoomInfo
     {
         public string Name { get; internal set; }
