@@ -556,7 +556,7 @@ public class DS_L6_GameController : MonoBehaviour
         {
             // float.Parse throws if TotalBalance is missing or not a number, and that stops before
             // the licence flag is set.
-            float TotalBalance = float.Parse(reader["TotalBalance"].Value);
+            float TotalBalance = float.Parse(reader["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
             Communication.InfoControl.Has_Race_Licence = true;
             Lisence_Purchase_Dialog.SetActive(false);
             License_Buy_Popup.SetActive(false);

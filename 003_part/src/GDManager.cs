@@ -83,7 +83,7 @@ public class GDManager : MonoBehaviour
                     // Coupon and balance are stored only on a success status; the server's
                     // total_balance replaces the local ChaseCredits rather than adding to it.
                     InfoControl.CouponCodes.Add(couponCode);
-                    InfoControl.ChaseCredits = float.Parse(balance);
+                    InfoControl.ChaseCredits = float.Parse(balance, System.Globalization.CultureInfo.InvariantCulture);
                     InfoControl.Save();
 
                 } else {

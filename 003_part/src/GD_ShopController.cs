@@ -498,7 +498,7 @@ public class GD_ShopController : MonoBehaviour
                                 // failed purchase never uses up the limit.
                                 MyStratpartsPaid[selectedPiece] = MyStratpartsPaid[selectedPiece] + 1;
 
-                                float totalBalance = float.Parse(result["TotalBalance"].Value);
+                                float totalBalance = float.Parse(result["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                 ShowMessage("Purchase Success", pieceName + " stratpart is Successfully bought in " + price.ToString() + "cc.\nRemaing Account balance: " + InfoControl.FormatLargeNumber(totalBalance) + " cc");
 
                                 // The server's balance replaces the local one, because the server
@@ -533,7 +533,7 @@ public class GD_ShopController : MonoBehaviour
                             // which the ContainsKey check above rules out.
                             MyStratpartsPaid.Add(selectedPiece, 1);
 
-                            float totalBalance = float.Parse(result["TotalBalance"].Value);
+                            float totalBalance = float.Parse(result["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                             ShowMessage("Purchase Success", pieceName + " stratpart is Successfully bought in " + price.ToString() + "cc.\nRemaing Account balance: " + InfoControl.FormatLargeNumber(totalBalance) + " cc");
 
                             InfoControl.ChaseCredits = totalBalance;
@@ -571,7 +571,7 @@ public class GD_ShopController : MonoBehaviour
             JSONNode result = JSON.Parse(response);
             if (result["status"].Value == "True")
             {
-                float totalBalance = float.Parse(result["TotalBalance"].Value);
+                float totalBalance = float.Parse(result["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                 ShowMessage("Race Licence Rewarded!", "Congreatulations you have been rewarded Race License Successfully");
                 InfoControl.Has_Race_Licence = true;
                 InfoControl.Save();

@@ -679,7 +679,7 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
                 Debug.Log("BuySpectatorTicket: "+roomToJoin);
                 GPE_MultiplayerController.self.JoinRoomByName(roomToJoin, true);
                 availableTicketsSpectator = int.Parse(root["tickets"].Value);
-                float remainBalance = float.Parse(root["remaining_balance"].Value);
+                float remainBalance = float.Parse(root["remaining_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                 InfoControl.ChaseCredits = remainBalance;
             }
             else

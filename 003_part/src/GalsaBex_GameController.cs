@@ -510,7 +510,7 @@ public class GalsaBex_GameController : MonoBehaviour {
         // The server reports success as the string "True", not a JSON boolean.
         if (respData["status"].Value == "True")
         {
-            float fTotalBalance = float.Parse(respData["TotalBalance"].Value);
+            float fTotalBalance = float.Parse(respData["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
             Communication.InfoControl.Has_Race_Licence = true;
             Lisence_Purchase_Dialog.SetActive(false);
             License_Buy_Popup.SetActive(false);

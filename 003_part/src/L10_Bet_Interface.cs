@@ -241,7 +241,7 @@ public class L10_Bet_Interface : MonoBehaviourPunCallbacks
 
                     MultiplayerController.self.JoinRoomByName(roomToJoin, true);
 
-                    float remaining_balance = float.Parse(resp["remaining_balance"].Value);
+                    float remaining_balance = float.Parse(resp["remaining_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                     Communication.InfoControl.ChaseCredits = remaining_balance;
                 }
                 else

@@ -130,7 +130,7 @@ public class L8_GPController : MonoBehaviour
 		}
 		// The server balance replaces the cached ChaseCredits, so this response always wins over
 		// the value shown in Start.
-		myBalance = float.Parse(N["TotalBalance"].Value);
+		myBalance = float.Parse(N["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 		InfoControl.ChaseCredits = myBalance;
 		txtMyBalance.text = myBalance.ToString("F0");
 		loadingScreen.SetActive(false);
@@ -390,7 +390,7 @@ public class L8_GPController : MonoBehaviour
 		var N = JSON.Parse(response);
 		if(N["status"].Value == "True")
 		{
-			float livery = float.Parse(N["TotalBalance"].Value);
+			float livery = float.Parse(N["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			txtMyBalance.text = livery.ToString("F0");
 			Shop_Message_UI (true, "GrandPrix Purchase Success", "Congratulations you have purchased GP License Successfully");
 			crLogo.SetActive(true);
@@ -474,7 +474,7 @@ public class L8_GPController : MonoBehaviour
 		var N = JSON.Parse(response);
 		if(N["status"].Value == "True")
 		{
-			float livery = float.Parse(N["TotalBalance"].Value);
+			float livery = float.Parse(N["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			txtMyBalance.text = livery.ToString("F0");
 			InfoControl.Has_Race_Licence = true;
 			Shop_Message_UI (true, "Race License Purchase Success", "Congratulations you have purchased Race License Successfully");

@@ -334,7 +334,7 @@ public class L9_Interface : MonoBehaviour
 				availableTicketsSpectator = int.Parse(JSONdata["tickets"].Value);
 				MultiplayerController.self.JoinRoomByName(roomToJoin, true);
 
-				float remaining_balance = float.Parse(JSONdata["remaining_balance"].Value);
+				float remaining_balance = float.Parse(JSONdata["remaining_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 				InfoControl.ChaseCredits = remaining_balance;
 
 			}

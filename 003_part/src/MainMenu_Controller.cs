@@ -982,7 +982,7 @@ public class MainMenu_Controller : MonoBehaviour
             Shop_BuyDiscCoupon_MessegeUI("success", messg);
 
             Communication.InfoControl.CouponCodes.Add(cc);
-            Communication.InfoControl.ChaseCredits = float.Parse(p_balance);
+            Communication.InfoControl.ChaseCredits = float.Parse(p_balance, System.Globalization.CultureInfo.InvariantCulture);
             Communication.InfoControl.Save();
         }
         else
@@ -1031,7 +1031,7 @@ public class MainMenu_Controller : MonoBehaviour
                             var parsed = JSON.Parse(response);
                             if (parsed["status"].Value == "True")
                             {
-                                float totalBalance = float.Parse(parsed["TotalBalance"].Value);
+                                float totalBalance = float.Parse(parsed["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
                                 Communication.InfoControl.Has_Race_Licence = true;
                                 Communication.InfoControl.ChaseCredits = totalBalance;
@@ -1099,7 +1099,7 @@ public class MainMenu_Controller : MonoBehaviour
         var parsed = JSON.Parse(response);
         if (parsed["status"].Value == "True")
         {
-            float totalBal = float.Parse(parsed["TotalBalance"].Value);
+            float totalBal = float.Parse(parsed["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
             Communication.InfoControl.Has_Race_Licence = true;
             Communication.InfoControl.Save();
@@ -1128,7 +1128,7 @@ public class MainMenu_Controller : MonoBehaviour
         var parsed = JSON.Parse(response);
         if (parsed["status"].Value == "True")
         {
-            float totalBal = float.Parse(parsed["TotalBalance"].Value);
+            float totalBal = float.Parse(parsed["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
         else
         {
@@ -2864,7 +2864,7 @@ public class MainMenu_Controller : MonoBehaviour
             }
 
             Check_DS_Txt_Color();
-            float.TryParse(parsed["total_balance"].Value, out Communication.InfoControl.ChaseCredits);
+            float.TryParse(parsed["total_balance"].Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Communication.InfoControl.ChaseCredits);
             Communication.InfoControl.Save();
         }
     }
@@ -3390,7 +3390,7 @@ public class MainMenu_Controller : MonoBehaviour
             {
                 JSONNode data = parsed["transaction"];
 
-                float tb = float.Parse(parsed["total_balance"].Value);
+                float tb = float.Parse(parsed["total_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
                 foreach (JSONNode item in data["data"].Values)
                 {

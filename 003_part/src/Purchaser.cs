@@ -161,7 +161,7 @@ public class Purchaser : MonoBehaviour {
         var res = JSON.Parse(response);
         if (res["status"].Value == "True")
         {
-            float TotalBalance = float.Parse(res["TotalBalance"].Value);
+            float TotalBalance = float.Parse(res["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
             Message_Handler(true, "Race Licence Purchase Success", "Congratulation you have purchased Race License Successfully");
             // The licence flag is saved at once so it lasts after a restart.
             Communication.InfoControl.Has_Race_Licence = true;
@@ -189,7 +189,7 @@ public class Purchaser : MonoBehaviour {
         if (res["status"].Value == "True")
         {
             // The balance is parsed, and it throws on bad input, but it is not shown.
-            float TotalBalance = float.Parse(res["TotalBalance"].Value);            
+            float TotalBalance = float.Parse(res["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);            
             Message_Handler(true, "GrandPrix Purchase Success", "Congratulation you have purchased GP License Successfully");
         }
         else
@@ -242,7 +242,7 @@ public class Purchaser : MonoBehaviour {
             string Balance = res["balance"].Value;
             float _Balance = 0;
             // TryParse leaves 0 on bad input, so a malformed balance shows as 0.
-            float.TryParse(Balance, out _Balance);
+            float.TryParse(Balance, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _Balance);
             string data = "Purchase Successful \n" + message + " \n <color=lime>Total Account Balance: </color>" + AbbrevationUtility.AbbreviateNumber(_Balance);
             Message_Handler(true, "CONGRATULATIONS", data);
             Debug.Log("<color=lime>Purchase Successful</color>");

@@ -388,7 +388,7 @@ public class RaceEvents : MonoBehaviour
                     float chase = Communication.InfoControl.ChaseCredits;
                     // If the balance can't be parsed, TryParse still overwrites chase with 0, and
                     // that 0 is stored.
-                    float.TryParse(parseNode["remaining_balance"].Value, out chase);
+                    float.TryParse(parseNode["remaining_balance"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out chase);
                     Communication.InfoControl.ChaseCredits = chase;
                 }
                 else if (parseNode["status"].Value == "error")

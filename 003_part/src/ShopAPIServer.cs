@@ -116,7 +116,7 @@ public class ShopAPIServer : MonoBehaviour
             try
             {
 
-                Communication.InfoControl.ChaseCredits = float.Parse(jsonData["balance"].Value);
+                Communication.InfoControl.ChaseCredits = float.Parse(jsonData["balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
                 Communication.InfoControl.webAPIServives.LoadMyOrders(delegate (string respSuccess)
                 {

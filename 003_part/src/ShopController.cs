@@ -135,7 +135,7 @@ public class ShopController : MonoBehaviour
                                     if (parserNode["status"].Value == "success")
                                     {
                                         int _teamShare = int.Parse(parserNode["team_share"].Value);
-                                        float _cc = float.Parse(parserNode["total_balance"].Value);
+                                        float _cc = float.Parse(parserNode["total_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                         Communication.InfoControl.teamShare = _teamShare;
                                         Communication.InfoControl.ChaseCredits = _cc;
                                         Communication.InfoControl.Save();
@@ -557,7 +557,7 @@ public class ShopController : MonoBehaviour
                                         Communication.MyStratpartsPaid[StratPiece_Paid.TURBO_GEAR] = 1;
                                         Communication.MyStratpartsPaid[StratPiece_Paid.TURBO_SPEED] = 1;
                                         Communication.MyStratpartsPaid[StratPiece_Paid.WEATHER] = 6;
-                                        float _cc = float.Parse(parserNode["total_balance"].Value);
+                                        float _cc = float.Parse(parserNode["total_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                         Communication.InfoControl.ChaseCredits = _cc;
                                         Communication.InfoControl.Save();
 
@@ -943,7 +943,7 @@ public class ShopController : MonoBehaviour
                                     JSONNode parserNode = JSON.Parse(response);
                                     if (parserNode["status"].Value == "success")
                                     {
-                                        float _cc = float.Parse(parserNode["total_balance"].Value);
+                                        float _cc = float.Parse(parserNode["total_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                         Communication.InfoControl.ChaseCredits = _cc;
                                         Communication.InfoControl.Save();
                                         string notifDesp = "Successfully Purchased 3 Million ChaseCredits\n\nTotal Available Baclance: " + _cc.ToString();
@@ -1009,7 +1009,7 @@ public class ShopController : MonoBehaviour
                                                 JSONNode parserNode = JSON.Parse(response);
                                                 if (parserNode["status"].Value == "success")
                                                 {
-                                                    float _cc = float.Parse(parserNode["total_balance"].Value);
+                                                    float _cc = float.Parse(parserNode["total_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                                     Communication.InfoControl.ChaseCredits = _cc;
                                                     Communication.InfoControl.Save();
                                                     string notifDesp = "Successfully Purchased 3 Million ChaseCredits with Code: " + _code + "\n\nTotal Available Baclance: " + Communication.InfoControl.FormatLargeNumber(_cc);
@@ -1088,7 +1088,7 @@ public class ShopController : MonoBehaviour
                                     JSONNode parserNode = JSON.Parse(response);
                                     if (parserNode["status"].Value == "success")
                                     {
-                                        float _cc = float.Parse(parserNode["total_balance"].Value);
+                                        float _cc = float.Parse(parserNode["total_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                         Communication.InfoControl.ChaseCredits = _cc;
                                         Communication.InfoControl.Save();
                                         string notifDesp = "Successfully Purchased 6 Million ChaseCredits\n\nTotal Available Baclance: " + Communication.InfoControl.FormatLargeNumber(_cc);
@@ -1154,7 +1154,7 @@ public class ShopController : MonoBehaviour
                                                 JSONNode parserNode = JSON.Parse(response);
                                                 if (parserNode["status"].Value == "success")
                                                 {
-                                                    float _cc = float.Parse(parserNode["total_balance"].Value);
+                                                    float _cc = float.Parse(parserNode["total_balance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                                     Communication.InfoControl.ChaseCredits = _cc;
                                                     Communication.InfoControl.Save();
                                                     string notifDesp = "Successfully Purchased 6 Million ChaseCredits with Code: " + _code + "\n\nTotal Availabke Baclance: " + Communication.InfoControl.FormatLargeNumber(_cc);
@@ -1321,7 +1321,7 @@ public class ShopController : MonoBehaviour
                                 JSONNode parserNode = JSON.Parse(response);
                                 if (parserNode["status"].Value == "True")
                                 {
-                                    float _balance = float.Parse(parserNode["TotalBalance"].Value);
+                                    float _balance = float.Parse(parserNode["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                     Communication.InfoControl.Has_Race_Licence = true;
                                     Communication.InfoControl.ChaseCredits = _balance;
                                     Communication.InfoControl.Save();
@@ -1515,7 +1515,7 @@ public class ShopController : MonoBehaviour
 
                         ShowMessage("success", _messages);
                         Communication.InfoControl.CouponCodes.Add(_coupon_code);
-                        Communication.InfoControl.ChaseCredits = float.Parse(_CC_balance);
+                        Communication.InfoControl.ChaseCredits = float.Parse(_CC_balance, System.Globalization.CultureInfo.InvariantCulture);
                         Communication.InfoControl.Save();
                     }
                     else
@@ -1728,7 +1728,7 @@ public class ShopController : MonoBehaviour
             JSONNode parserNode = JSON.Parse(response);
             if (parserNode["status"].Value == "True")
             {
-                float _balance = float.Parse(parserNode["TotalBalance"].Value);
+                float _balance = float.Parse(parserNode["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
                 ShowMessage("Race Licence Rewarded!", "Congreatulations you have been rewarded Race License Successfully");
                 Communication.InfoControl.Has_Race_Licence = true;
                 Communication.InfoControl.Save();
@@ -1761,7 +1761,7 @@ public class ShopController : MonoBehaviour
 
                 ShowMessage("DiscountCupon Rewarded!", "Congratulations, You have been rewarded with 20% Discount Coupon Successfully.\n" + _messages);
                 Communication.InfoControl.CouponCodes.Add(_coupon_code);
-                Communication.InfoControl.ChaseCredits = float.Parse(_CC_balance);
+                Communication.InfoControl.ChaseCredits = float.Parse(_CC_balance, System.Globalization.CultureInfo.InvariantCulture);
                 Communication.InfoControl.Save();
             }
             else

@@ -330,7 +330,7 @@ public class TR_GameController : MonoBehaviour
         {
             // Parsed before the licence is recorded, so a missing or non-numeric TotalBalance
             // throws and leaves Has_Race_Licence unchanged.
-            var TotalBalance = float.Parse(json["TotalBalance"].Value);
+            var TotalBalance = float.Parse(json["TotalBalance"].Value, System.Globalization.CultureInfo.InvariantCulture);
             Communication.InfoControl.Has_Race_Licence = true;
             Lisence_Purchase_Dialog.SetActive(false);
             License_Buy_Popup.SetActive(false);
