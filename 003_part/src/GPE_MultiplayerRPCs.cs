@@ -44,7 +44,7 @@ public class GPE_MultiplayerRPCs : MonoBehaviour
         
         if(track >= 0){
             trackBuildingController.isReady = true;
-            GameObject loadTrackObj = Instantiate(Resources.Load("tracks/Track" + (track + 1), typeof(GameObject)) as GameObject);
+            GameObject loadTrackObj = Instantiate(Resources.Load("tracks/GPE_Track" + (track + 1), typeof(GameObject)) as GameObject);
             GameObject moveableTrackObj = GameObject.Find("Track");
             loadTrackObj.transform.position = moveableTrackObj.transform.position;
             loadTrackObj.name = "Track";
