@@ -1518,12 +1518,19 @@ public class GPE_MultiplayerTrackBuildingController : MonoBehaviour
         }
         else
         {
-            NewLanePiece();
-            CurrentPiece.transform.position = new Vector3(x, 0, z);
-            CurrentPiece.transform.eulerAngles = new Vector3(0, angle, 0);
+            StartCoroutine(FixNewPiece(x, z, angle));
             Debug.LogError("No current piece");
+            return;
         }
 
+        PlaceTrackPiece();
+    }
+
+    private IEnumerator FixNewPiece(float x, float z, float angle)
+    {
+        yield return StartCoroutine(SpawnLanePiece());
+        CurrentPiece.transform.position = new Vector3(x, 0, z);
+        CurrentPiece.transform.eulerAngles = new Vector3(0, angle, 0);
         PlaceTrackPiece();
     }
 
@@ -1843,7 +1850,7 @@ public class GPE_MultiplayerTrackBuildingController : MonoBehaviour
         {
             // Only the player whose turn it is relays the undo. Receivers run UndoAt without
             // sending it again, which prevents an endless echo.
-            GPE_MultiplayerController.self.SendUndoRequest(trackNum);
+            GPE_MultiplayerController.self.SendUndoRequest(rand);
         }
 
         // Creating new lane piece
