@@ -335,6 +335,7 @@ public class GPE_Nodes : MonoBehaviour
                         if (uNDOCALL)
                         {
                             Debug.Log("<color=red> UndoAt(); </color>" + TrackBuildingController.turn);
+                            UndoAt();
                             uNDOCALL = false;
                         }
                     }
@@ -735,7 +736,7 @@ public class GPE_Nodes : MonoBehaviour
 
     }
     /// <summary>
-    /// Removes pieces numbered num or higher, but never pieces 1 and 2. The piece before num
+    /// Removes pieces numbered num or higher, but never pieces 1 and 2. The last piece kept
     /// becomes the new fixed end, and the turn passes.
     /// </summary>
     private void UndoAt(int trackNum = -1)
@@ -755,7 +756,7 @@ public class GPE_Nodes : MonoBehaviour
                 child.gameObject.GetComponent<GPE_TrackPieceSettings>().destroyMe();
                 Destroy(child.gameObject);
             }
-            if (child.gameObject.GetComponent<GPE_TrackPieceSettings>().pieceNumber == num - 1)
+            if (child.gameObject.GetComponent<GPE_TrackPieceSettings>().pieceNumber == Mathf.Max(num, 3) - 1)
             {
                 child.tag = "Fixed";
             }

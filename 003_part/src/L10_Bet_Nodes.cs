@@ -664,7 +664,7 @@ public class L10_Bet_Nodes : MonoBehaviour
                 child.gameObject.GetComponent<TrackPieceSettings>().destroyMe();
                 Destroy(child.gameObject);
             }
-            if (child.gameObject.GetComponent<TrackPieceSettings>().pieceNumber == undoNumber - 1)
+            if (child.gameObject.GetComponent<TrackPieceSettings>().pieceNumber == Mathf.Max(undoNumber, 3) - 1)
             {
                 child.tag = "Fixed";
             }

@@ -671,9 +671,8 @@ public class MP_Nodes : MonoBehaviour
                 Destroy(t.gameObject);
             }
 
-            // The piece just before the cut becomes the new fixed end that building continues
-            // from.
-            if (t.gameObject.GetComponent<TrackPieceSettings>().pieceNumber == x - 1)
+            // The last piece kept becomes the new fixed end that building continues from.
+            if (t.gameObject.GetComponent<TrackPieceSettings>().pieceNumber == Mathf.Max(x, 3) - 1)
             {
                 t.tag = "Fixed";
             }

@@ -641,13 +641,13 @@ public class Nodes : MonoBehaviour
         }
         foreach (Transform child in trackList.transform)
         {
-            // Pieces numbered 2 or lower are never removed. Piece r−1 becomes the new Fixed end.
+            // Pieces numbered 2 or lower are never removed. The last piece kept becomes the new Fixed end.
             if (child.gameObject.GetComponent<TrackPieceSettings>().pieceNumber >= r && child.gameObject.GetComponent<TrackPieceSettings>().pieceNumber > 2)
             {
                 child.gameObject.GetComponent<TrackPieceSettings>().destroyMe();
                 Destroy(child.gameObject);
             }
-            if (child.gameObject.GetComponent<TrackPieceSettings>().pieceNumber == (r - 1))
+            if (child.gameObject.GetComponent<TrackPieceSettings>().pieceNumber == Mathf.Max(r, 3) - 1)
             {
                 child.tag = "Fixed";
             }
