@@ -1304,16 +1304,17 @@ public class DS_L6_CarController : MonoBehaviour
                     else if (Gear_Multiplyer == PG && L6_StratParts.self.selectedStratPart == StratPiece.TURBO_BRAKE)
                     {
                         // Braking from the lowest reachable gear with TURBO_BRAKE drops one more
-                        // gear, not below 0. The display shows the number, even when that number
-                        // is 0.
+                        // gear, not below 0. Reaching 0 means reverse, as for a plain brake.
                         Gear_Multiplyer--;
                         if (Gear_Multiplyer < 0)
                         {
                             Gear_Multiplyer = 0;
                         }
-                        Button_Mat.mainTexture = NormalGearButton_Texture;
-                        Button_Mat_Pressed.mainTexture = NormalGearButton_Texture;
-                        DS_L6_GameController.ins.Gear_txt(Gear_Multiplyer.ToString());
+                        bool turboRear = Gear_Multiplyer == 0;
+                        Button_Mat.mainTexture = turboRear ? RearGearButton_Texture : NormalGearButton_Texture;
+                        Button_Mat_Pressed.mainTexture = turboRear ? RearGearButton_Texture : NormalGearButton_Texture;
+                        DS_L6_GameController.ins.Gear_txt(turboRear ? "R" : Gear_Multiplyer.ToString());
+                        IsRearGear = turboRear;
                         Deativate_Steering_Btn(0, false);
                     }
                     StartCoroutine(BrakeLightCall());

@@ -1382,9 +1382,11 @@ public class GalsaBex_CarController : MonoBehaviour
                         {
                             Gear_Multiplyer = 0;
                         }
-                        Button_Mat.mainTexture = NormalGearButton_Texture;
-                        Button_Mat_Pressed.mainTexture = NormalGearButton_Texture;
-                        GalsaBex_GameController.ins.Gear_txt(Gear_Multiplyer.ToString());
+                        bool turboRear = Gear_Multiplyer == 0;
+                        Button_Mat.mainTexture = turboRear ? RearGearButton_Texture : NormalGearButton_Texture;
+                        Button_Mat_Pressed.mainTexture = turboRear ? RearGearButton_Texture : NormalGearButton_Texture;
+                        GalsaBex_GameController.ins.Gear_txt(turboRear ? "R" : Gear_Multiplyer.ToString());
+                        IsRearGear = turboRear;
                         Deativate_Steering_Btn(0, false);
                     }
                     // The brake lights blink bl_freq times, each lasting 2 × bl_delay seconds,

@@ -1240,9 +1240,11 @@ public class TR_CarController : MonoBehaviour
 						if (Gear_Multiplyer < 0) {
 							Gear_Multiplyer = 0;
 						}
-						Button_Mat.mainTexture = NormalGearButton_Texture;
-						Button_Mat_Pressed.mainTexture = NormalGearButton_Texture;
-						TR_GameController.ins.Gear_txt (Gear_Multiplyer + "");
+						bool turboRear = Gear_Multiplyer == 0;
+						Button_Mat.mainTexture = turboRear ? RearGearButton_Texture : NormalGearButton_Texture;
+						Button_Mat_Pressed.mainTexture = turboRear ? RearGearButton_Texture : NormalGearButton_Texture;
+						TR_GameController.ins.Gear_txt (turboRear ? "R" : Gear_Multiplyer + "");
+						IsRearGear = turboRear;
 						Deativate_Steering_Btn (0, false);
 					}
 					StartCoroutine(BrakeLightCall());
