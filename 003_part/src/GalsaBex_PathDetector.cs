@@ -573,9 +573,9 @@ public class GalsaBex_PathDetector : MonoBehaviour
 
             yield return Points[index];
 
-            // A one-element array would yield Points[0] forever, because index never advances and
-            // the loop has no other exit; callers must stop pulling after the first item.
-            if(Points.Length == 1) continue;
+            // A one-element array ends after yielding Points[0], since there is no further slot to
+            // move to.
+            if(Points.Length == 1) yield break;
                 
             if (index <= 0) {
                 direction = 1;
