@@ -389,6 +389,8 @@ public class GameSequenceManager : MonoBehaviour
     {
         Debug.LogError(errorMessage);
         Loading_Panel.SetActive(false);
+        endPanel.transform.GetChild(1).GetComponent<Text>().text = "Error Loading Track!\nPlease try again later.";
+        endPanel.SetActive(true);
     }
 
     public void WeatherUI(int WeatherNo)
