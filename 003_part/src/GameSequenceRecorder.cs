@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using UnityEngine;
 using SimpleJSON;
 
@@ -33,23 +34,23 @@ public class GameParams
 
     /// <summary>
     /// Writes each component rounded to three decimals, e.g. 1.23456 becomes 1.235; the numbers use
-    /// the current culture's format, which Deserialize reads back with float.Parse.
+    /// the invariant culture's format.
     /// </summary>
     public string Serialize()
     {
         string json = "{";
         json += "\"PN\":\"" + this.PN + "\",";
         json += "\"PF\":{";
-            json += "\"x\":" + (Mathf.Round(this.PF.x * 1000)/1000).ToString() + ",\"y\":" + (Mathf.Round(this.PF.y * 1000)/1000).ToString() + ",\"z\":" + (Mathf.Round(this.PF.z * 1000f)/1000).ToString();
+            json += "\"x\":" + (Mathf.Round(this.PF.x * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"y\":" + (Mathf.Round(this.PF.y * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"z\":" + (Mathf.Round(this.PF.z * 1000f)/1000).ToString(CultureInfo.InvariantCulture);
         json += "},";
         json += "\"PT\":{";
-            json += "\"x\":" + (Mathf.Round(this.PT.x * 1000)/1000).ToString() + ",\"y\":" + (Mathf.Round(this.PT.y * 1000)/1000).ToString() + ",\"z\":" + (Mathf.Round(this.PT.z * 1000)/1000).ToString();
+            json += "\"x\":" + (Mathf.Round(this.PT.x * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"y\":" + (Mathf.Round(this.PT.y * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"z\":" + (Mathf.Round(this.PT.z * 1000)/1000).ToString(CultureInfo.InvariantCulture);
         json += "},";
         json += "\"RF\":{";
-            json += "\"x\":" + (Mathf.Round(this.RF.x * 1000)/1000).ToString() + ",\"y\":" + (Mathf.Round(this.RF.y * 1000)/1000).ToString() + ",\"z\":" + (Mathf.Round(this.RF.z * 1000)/1000).ToString() + ",\"w\":" + (Mathf.Round(this.RF.w * 1000)/1000).ToString();
+            json += "\"x\":" + (Mathf.Round(this.RF.x * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"y\":" + (Mathf.Round(this.RF.y * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"z\":" + (Mathf.Round(this.RF.z * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"w\":" + (Mathf.Round(this.RF.w * 1000)/1000).ToString(CultureInfo.InvariantCulture);
         json += "},";
         json += "\"RT\":{";
-            json += "\"x\":" + (Mathf.Round(this.RT.x * 1000)/1000).ToString() + ",\"y\":" + (Mathf.Round(this.RT.y * 1000)/1000).ToString() + ",\"z\":" + (Mathf.Round(this.RT.z * 1000)/1000).ToString() + ",\"w\":" + (Mathf.Round(this.RT.w * 1000)/1000).ToString();
+            json += "\"x\":" + (Mathf.Round(this.RT.x * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"y\":" + (Mathf.Round(this.RT.y * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"z\":" + (Mathf.Round(this.RT.z * 1000)/1000).ToString(CultureInfo.InvariantCulture) + ",\"w\":" + (Mathf.Round(this.RT.w * 1000)/1000).ToString(CultureInfo.InvariantCulture);
         json += "}";
         json += ",\"act\":\"" + this.act + "\"";
         json += ",\"g\":" + this.g.ToString();
@@ -270,7 +271,7 @@ public class GameSequenceRecorder
             foreach (JSONNode playerInitPos in jsonData["initPos"].Values)
             {
                 string key = playerInitPos["key"];
-                Vector3 value = new Vector3(float.Parse(playerInitPos["value"]["x"].Value), float.Parse(playerInitPos["value"]["y"].Value), float.Parse(playerInitPos["value"]["z"].Value));
+                Vector3 value = new Vector3(float.Parse(playerInitPos["value"]["x"].Value, CultureInfo.InvariantCulture), float.Parse(playerInitPos["value"]["y"].Value, CultureInfo.InvariantCulture), float.Parse(playerInitPos["value"]["z"].Value, CultureInfo.InvariantCulture));
                 if (gameSequenceRecorder.initPos.ContainsKey(key))
                 {
                     gameSequenceRecorder.initPos[key] = value;
@@ -284,7 +285,7 @@ public class GameSequenceRecorder
             foreach (JSONNode playerInitRot in jsonData["initRot"].Values)
             {
                 string key = playerInitRot["key"];
-                Quaternion value = new Quaternion(float.Parse(playerInitRot["value"]["x"].Value), float.Parse(playerInitRot["value"]["y"].Value), float.Parse(playerInitRot["value"]["z"].Value), float.Parse(playerInitRot["value"]["w"].Value));
+                Quaternion value = new Quaternion(float.Parse(playerInitRot["value"]["x"].Value, CultureInfo.InvariantCulture), float.Parse(playerInitRot["value"]["y"].Value, CultureInfo.InvariantCulture), float.Parse(playerInitRot["value"]["z"].Value, CultureInfo.InvariantCulture), float.Parse(playerInitRot["value"]["w"].Value, CultureInfo.InvariantCulture));
                 if (gameSequenceRecorder.initRot.ContainsKey(key))
                 {
                     gameSequenceRecorder.initRot[key] = value;
