@@ -1,5 +1,6 @@
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -312,13 +313,14 @@ public class GameStats
     }
     
     /// <summary>
-    /// IncInt adds Gear_No to what is already stored rather than keeping the larger value. Gear 3
-    /// then gear 4 in the same lap store "7".
+    /// Keeps the larger of Gear_No and what is already stored. Gear 3
+    /// then gear 4 in the same lap store "4".
     /// </summary>
     public void AddHighestGearInRace(int lapNum,int Gear_No)
     {
         CheckLap(lapNum);
-        IncInt(lapNum, KEY_HIGHEST_GEAR, Gear_No);
+        if (!lapInfo[lapNum].ContainsKey(KEY_HIGHEST_GEAR) || Gear_No > int.Parse(lapInfo[lapNum][KEY_HIGHEST_GEAR]))
+            lapInfo[lapNum][KEY_HIGHEST_GEAR] = Gear_No.ToString();
     }
     /// <summary>
     /// Running total of strategy parts for the lap. Every specific part method below calls this
@@ -957,10 +959,10 @@ public class GameStats
             +"," +keyVal("SubLevel", SubLevel.ToString())
             +"," + keyVal("trackID", trackID.ToString()) 
             + "," + keyVal("lap_position", lap_position.ToString())
-            + "," + keyVal("level_reward", levelComplete_reward.ToString())
-            + "," + keyVal(KEY_RACE_TIME, Race_Lap_Time.ToString())
-            +"," + keyVal(KEY_FUEL_UNITS_LEFT, Fuel_Units_Left.ToString())
-            + "," + keyVal(KEY_CHASECREDITS_ON_COMPLETE, levelComplete_reward.ToString())
+            + "," + keyVal("level_reward", levelComplete_reward.ToString(CultureInfo.InvariantCulture))
+            + "," + keyVal(KEY_RACE_TIME, Race_Lap_Time.ToString(CultureInfo.InvariantCulture))
+            +"," + keyVal(KEY_FUEL_UNITS_LEFT, Fuel_Units_Left.ToString(CultureInfo.InvariantCulture))
+            + "," + keyVal(KEY_CHASECREDITS_ON_COMPLETE, levelComplete_reward.ToString(CultureInfo.InvariantCulture))
             + "," + keyVal(KEY_BOOTCAMP_POINTS, Communication.InfoControl.bootCampPurchasePoint.ToString())
            + "," + keyVal("token", Communication.InfoControl.UserToken)
             + ",\"lapInfo\":{";
@@ -1019,7 +1021,7 @@ public class GameStats
         // Values that parse as a float are emitted bare as JSON numbers, and everything else is
         // quoted. For example, "12" becomes 12 and "abc" becomes "abc". A numeric-looking token is
         // therefore sent unquoted.
-        if (!float.TryParse(tmpValStr, out _))
+        if (!float.TryParse(tmpValStr, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
         {
             tmpValStr = "\"" + tmpValStr + "\"";
         }
