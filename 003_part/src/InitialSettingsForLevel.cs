@@ -148,9 +148,11 @@ public class InitialSettingsForLevel : MonoBehaviour
                     counter += 1;
                 }
                 PlaceAtPosition(counter, opponentObject);
-                // Every opponent copies the start pit's reversed heading, so this needs pit 0 to
-                // exist.
-                opponentObject.transform.rotation = Quaternion.Euler(startPit.transform.eulerAngles + new Vector3(0f, 180f, 0f));
+                // Every opponent copies the start pit's reversed heading when pit 0 exists.
+                if (startPit != null)
+                {
+                    opponentObject.transform.rotation = Quaternion.Euler(startPit.transform.eulerAngles + new Vector3(0f, 180f, 0f));
+                }
                 opponentObject.GetComponent<BotController>().aiController = aiController;
                 opponentObject.GetComponent<BotController>().isReady = true;
                 // The divisor follows the loop index, not the grid slot, so the values match those
