@@ -71,6 +71,7 @@ public class L10_Bet_Interface : MonoBehaviourPunCallbacks
     string roomPassword = "";
     private List<RoomInfo> roomInfos = new List<RoomInfo>();
     private int availableTicketsSpectator = 0;
+    private bool waitingForGameId = false;
 
     private int updateDelay = 0;
     private int maxDelay = 60;
@@ -209,7 +210,7 @@ public class L10_Bet_Interface : MonoBehaviourPunCallbacks
         foreach (Player p in players)
         {
             // Set Color
-            int ColNo = (int)p.CustomProperties["color"];
+            int ColNo = p.CustomProperties.ContainsKey("color") ? (int)p.CustomProperties["color"] : -1;
             // Hide Color from Color Panel
 
             if (ColNo >= 0)
@@ -265,7 +266,11 @@ public class L10_Bet_Interface : MonoBehaviourPunCallbacks
 
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
-        roomInfos = roomList;
+        foreach (RoomInfo info in roomList)
+        {
+            roomInfos.RemoveAll(r => r.Name == info.Name);
+            if (!info.RemovedFromList) roomInfos.Add(info);
+        }
     }
 
     public override void OnDisconnected(DisconnectCause cause)
@@ -373,6 +378,7 @@ public class L10_Bet_Interface : MonoBehaviourPunCallbacks
 
     public void OnJoinRoom()
     {
+        waitingForGameId = false;
         roomsPanel.SetActive(false);
         mainButtons.SetActive(false);
         playersInHeat.SetActive(true);
@@ -413,6 +419,10 @@ public class L10_Bet_Interface : MonoBehaviourPunCallbacks
             );
         }
         // Add Player In Game If not MasterClient
+        else if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C7") == false)
+        {
+            waitingForGameId = true;
+        }
         else
         {
             Communication.InfoControl.webAPIServives.AddPlayerInGame((int)PhotonNetwork.CurrentRoom.CustomProperties["C7"], isSpectatorMode == true ? 2 : 1,
@@ -666,6 +676,19 @@ public class L10_Bet_Interface : MonoBehaviourPunCallbacks
     private void OnPhotonCustomRoomPropertiesChanged(ExitGames.Client.Photon.Hashtable propertiesThatChanged)
     {
         UpdateTrackImage();
+    }
+
+    public override void OnRoomPropertiesUpdate(ExitGames.Client.Photon.Hashtable propertiesThatChanged)
+    {
+        OnPhotonCustomRoomPropertiesChanged(propertiesThatChanged);
+        if (waitingForGameId && propertiesThatChanged.ContainsKey("C7"))
+        {
+            waitingForGameId = false;
+            Communication.InfoControl.webAPIServives.AddPlayerInGame((int)propertiesThatChanged["C7"], isSpectatorMode == true ? 2 : 1,
+                (string response) => { },
+                (string errorResponse) => { PhotonNetwork.LeaveRoom(); }
+            );
+        }
     }
 
     public void BtnSpectate()

@@ -307,6 +307,7 @@ public class L9_Interface : MonoBehaviour
 
 		foreach (Player p in PhotonNetwork.PlayerListOthers)
 		{
+			if (!p.CustomProperties.ContainsKey("color")) continue;
 			int colorID = (int)p.CustomProperties["color"];
 			if (colorID >= 0)
 			{
@@ -449,7 +450,7 @@ public class L9_Interface : MonoBehaviour
 				}
 			}, null);
 		}
-		else
+		else if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C7"))
 		{
 			
 			InfoControl.webAPIServives.AddPlayerInGame((int)PhotonNetwork.CurrentRoom.CustomProperties["C7"], (isSpectatorMode ? 2 : 1), (string response) => 
