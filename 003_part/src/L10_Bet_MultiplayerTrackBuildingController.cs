@@ -485,8 +485,8 @@ public class L10_Bet_MultiplayerTrackBuildingController : MonoBehaviour
 
         sect.AddComponent<TrackPieceSettings>();
         sect.GetComponent<TrackPieceSettings>().pieceNumber = sett.pieceNumber;
-        // The same settings instance is read again for the second sector, and the pieceNumber of
-        // the first child carries over to both sectors.
+        // Each anchor's settings are read before its sector is made, and the sector keeps that
+        // anchor's pieceNumber.
         Destroy(sett);
         sect.transform.rotation = Quaternion.Euler(0, 0, 0);
         AdjustSectorAngle(sect);
@@ -495,10 +495,10 @@ public class L10_Bet_MultiplayerTrackBuildingController : MonoBehaviour
         //Opponent
         currChild = (currChild * 2) + 1;
         child = trackObj.transform.GetChild(currChild);
+        sett = child.GetComponent<TrackPieceSettings>();
         sect = Instantiate(SectorPieceModel, child.position, child.rotation, trackObj.transform);
         sect.transform.SetSiblingIndex(currChild);
 
-        sett = child.GetComponent<TrackPieceSettings>();
         sect.AddComponent<TrackPieceSettings>();
         sect.GetComponent<TrackPieceSettings>().pieceNumber = sett.pieceNumber;
         Destroy(sett);
@@ -924,8 +924,8 @@ public class L10_Bet_MultiplayerTrackBuildingController : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies a remote or timed placement. If no piece exists, one is spawned, but the spawn
-    /// coroutine's first wait means CurrentPiece is not yet assigned when the position is set.
+    /// Applies a remote or timed placement. If no piece exists, one is spawned and the placement
+    /// is applied once the spawn has finished.
     /// </summary>
     public void FixPiece(float x, float z, float angle)
     {
@@ -933,11 +933,18 @@ public class L10_Bet_MultiplayerTrackBuildingController : MonoBehaviour
             CurrentPiece.transform.position = new Vector3(x, 0, z);
             CurrentPiece.transform.eulerAngles = new Vector3(0, angle, 0);
         } else {
-            NewLanePiece();
-            CurrentPiece.transform.position = new Vector3(x, 0, z);
-            CurrentPiece.transform.eulerAngles = new Vector3(0, angle, 0);
             Debug.LogError("No current piece");
+            StartCoroutine(SpawnAndFixPiece(x, z, angle));
+            return;
         }
+        PlaceTrackPiece();
+    }
+
+    private IEnumerator SpawnAndFixPiece(float x, float z, float angle)
+    {
+        yield return StartCoroutine(SpawnLanePiece());
+        CurrentPiece.transform.position = new Vector3(x, 0, z);
+        CurrentPiece.transform.eulerAngles = new Vector3(0, angle, 0);
         PlaceTrackPiece();
     }
 
@@ -1121,10 +1128,10 @@ public class L10_Bet_MultiplayerTrackBuildingController : MonoBehaviour
             }
         }
 
-        // Only the turn owner sends the request, and it sends the original argument. A random cut
-        // is therefore sent as -1, and each receiver picks its own value.
+        // Only the turn owner sends the request, and it sends the cut that was used, so every
+        // receiver removes the same pieces.
         if (MultiplayerController.self.isMyTurn()) {
-            MultiplayerController.self.SendUndoRequest(trackNum);
+            MultiplayerController.self.SendUndoRequest(limit);
         }
         NewLanePiece();
         try {
