@@ -85,6 +85,8 @@ public class GPE_Nodes : MonoBehaviour
                 {
                     Vector3 nodePos2 = new Vector3(xoffset + nodePosition.position.x + Mathf.Sin((30 + (corners - 1) * (360 / (float)corners)) * Mathf.PI / (float)180) * radius, 0, yoffset +nodePosition.position.z + Mathf.Cos((30 + (corners-1) * (360 / (float)corners)) * Mathf.PI / (float)180) * radius);
                     previousNode = new Node(nodePos2, "", "", 0, 0);
+                    Vector2 snapPos2 = snapPosition(previousNode.Position, 0.01792f, 0.01554489f);
+                    previousNode.Position = new Vector3(snapPos2.x, previousNode.Position.y, snapPos2.y);
                 }
 
 
@@ -227,6 +229,13 @@ public class GPE_Nodes : MonoBehaviour
         if (delayTimer > 0.5f)
         {
             // Targets and occupied track nodes are rebuilt from the scene on every decision.
+            foreach (Node node in targets)
+            {
+                if (node != null && node.nodeName == "target")
+                {
+                    node.nodeName = "";
+                }
+            }
             targets.Clear();
             trackNodes.Clear();
             createTrackNodes(GameObject.Find("Track").transform, false);

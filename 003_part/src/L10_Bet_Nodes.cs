@@ -81,6 +81,8 @@ public class L10_Bet_Nodes : MonoBehaviour
                     float lastX = xoffset + nodePosition.position.x + Mathf.Sin((30 + (corners - 1) * (360 / corners)) * Mathf.Deg2Rad) * i_step;
                     float lastZ = zoffset + nodePosition.position.z + Mathf.Cos((30 + (corners - 1) * (360 / corners)) * Mathf.Deg2Rad) * i_step;
                     lastNode = new Node(new Vector3(lastX, 0, lastZ), "", "", 0, 0);
+                    Vector2 lastPos = snapPosition(lastNode.Position, 0.01792f, 0.01554489f);
+                    lastNode.Position = new Vector3(lastPos.x, lastNode.Position.y, lastPos.y);
                 }
 
                 if (lastNode != null)
@@ -214,6 +216,13 @@ public class L10_Bet_Nodes : MonoBehaviour
         delayTimer += Time.deltaTime;
         if (delayTimer > 0.5f)
         {
+            foreach (Node node in targets)
+            {
+                if (node != null && node.nodeName == "target")
+                {
+                    node.nodeName = "";
+                }
+            }
             targets.Clear();
             trackNodes.Clear();
 

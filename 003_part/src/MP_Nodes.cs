@@ -65,11 +65,13 @@ public class MP_Nodes : MonoBehaviour
                 if (prev == null)
                 {
                     // The first edge of each ring starts from the last corner (330°), so the
-                    // hexagon closes. This start point is not snapped, unlike the other corners.
+                    // hexagon closes. This start point is snapped like the other corners.
                     float prevx = xOffset + nodePosition.position.x + Mathf.Sin(((30 + ((corners - 1) * (360 / corners))) * 0.017453292f)) * radius;
                     float prevz = yOffset + nodePosition.position.z + Mathf.Cos(((30 + ((corners - 1) * (360 / corners))) * 0.017453292f)) * radius;
 
                     prev = new Node(new Vector3(prevx, 0, prevz), "", "", 0, 0);
+                    Vector2 snappedPrev = snapPosition(prev.Position, 0.01792f, 0.01554489f);
+                    prev.Position = new Vector3(snappedPrev.x, prev.Position.y, snappedPrev.y);
                 }
                 if (prev != null)
                 {
@@ -181,6 +183,13 @@ public class MP_Nodes : MonoBehaviour
             {
                 // Targets and track nodes are rebuilt from the Track hierarchy on every tick, so
                 // undone or newly placed pieces are picked up.
+                foreach (Node node in targets)
+                {
+                    if (node != null && node.nodeName == "target")
+                    {
+                        node.nodeName = "";
+                    }
+                }
                 targets.Clear();
                 trackNodes.Clear();
                 createTrackNodes(GameObject.Find("Track").transform, false);

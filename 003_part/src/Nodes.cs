@@ -72,13 +72,15 @@ public class Nodes : MonoBehaviour
                 Vector2 snapded = snapPosition(_node.Position, 0.01792f, 0.01554489f);    //snap to closet Grid
                 _node.Position = new Vector3(snapded.x, _node.Position.y, snapded.y);
 
-                // For the first corner of a ring, the unsnapped last corner (330°) acts as the
-                // previous corner, which closes the hexagon.
+                // For the first corner of a ring, the last corner (330°), snapped the same way, acts
+                // as the previous corner, which closes the hexagon.
                 if (prevNode == null)
                 {
                     float pX = offsetX + nodePosition.position.x + Mathf.Sin((30 + ((corners - 1) * (360 / corners))) * Mathf.Deg2Rad) * f;
                     float pZ = offsetZ + nodePosition.position.z + Mathf.Cos((30 + ((corners - 1) * (360 / corners))) * Mathf.Deg2Rad) * f;
                     prevNode = new Node(new Vector3(pX, 0, pZ), "", "", 0, 0);
+                    Vector2 prevSnapped = snapPosition(prevNode.Position, 0.01792f, 0.01554489f);
+                    prevNode.Position = new Vector3(prevSnapped.x, prevNode.Position.y, prevSnapped.y);
                 }
 
                 if (prevNode != null)
