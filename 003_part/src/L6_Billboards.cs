@@ -39,8 +39,7 @@ public class L6_Billboards : MonoBehaviour
             {
                 try
                 {
-                    // A lap with no key throws here. The catch logs it for every billboard, and
-                    // then the unguarded Length check below throws out of the loop.
+                    // A lap with no key throws here. The catch logs it for every billboard.
                     string billboardText = billboardTexts[PlayerLapNo][i];
 
                     if (billboardText.StartsWith("img"))
@@ -75,7 +74,8 @@ public class L6_Billboards : MonoBehaviour
                 i++;
                 // If there are more billboards than entries, the entries wrap. With 11 entries,
                 // billboard 12 shows entry 0.
-                if (i >= billboardTexts[PlayerLapNo].Length)
+                string[] lapTexts;
+                if (billboardTexts.TryGetValue(PlayerLapNo, out lapTexts) && i >= lapTexts.Length)
                 {
                     i = 0;
                 }
