@@ -46,9 +46,10 @@ public class L9_BillboardViewer : MonoBehaviour
     }
     public void OnMouseDown()
     {
-        // Return rotation is captured at each press, but the return position is fixed once in
-        // Start.
-        prevRot = bannerObj.transform.rotation;
+        // Return rotation is captured at a press made while at rest, but the return position is
+        // fixed once in Start.
+        if (!isMoving)
+            prevRot = bannerObj.transform.rotation;
         isViewing = true;
         isMoving = true;
         bannerObj.transform.GetChild(bannerObj.transform.childCount - 1).gameObject.SetActive(false);
