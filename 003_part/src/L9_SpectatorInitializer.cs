@@ -73,7 +73,6 @@ public class L9_SpectatorInitializer : MonoBehaviour
             {
                 this.shouldLoad = false;
                 LoadTrackWithID(trackID);
-                AfterCreatingTrack();
             }
             else
             {
