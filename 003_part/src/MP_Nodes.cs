@@ -295,6 +295,7 @@ public class MP_Nodes : MonoBehaviour
                                 if (path)
                                 {
                                     Debug.Log("<color=red> UndoAt(); </color>" + TrackBuildingController.turn);
+                                    UndoAt(-1);
 
                                     path = false;
                                 }
