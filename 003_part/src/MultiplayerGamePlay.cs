@@ -173,10 +173,10 @@ public class MultiplayerGamePlay : MonoBehaviourPunCallbacks
                         _lapsCompleted++;
                         continue;
                     }
-                    float seconds = Mathf.Round(lapTime / 60);
-                    float milliSeconds = Mathf.Round(lapTime % 60);
-                    float minutes = Mathf.Round(seconds / 60);
-                    string timeFormatStr = "Time: " + minutes.ToString("F2") + ":" + seconds.ToString("F2") + ":" + milliSeconds.ToString("F2");
+                    float seconds = Mathf.Floor(lapTime % 60);
+                    float milliSeconds = Mathf.Floor((lapTime % 1) * 1000);
+                    float minutes = Mathf.Floor(lapTime / 60);
+                    string timeFormatStr = "Time: " + minutes.ToString("00") + ":" + seconds.ToString("00") + ":" + milliSeconds.ToString("000");
                     if (_lapsCompleted == 0)
                     {
                         lap1Time.text = timeFormatStr;

@@ -208,11 +208,11 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
                         lp++;
                         continue;
                     }
-                    float sec = Mathf.Round(t / 60);
-                    t = Mathf.Round(t % 60);
-                    float min = Mathf.Round(sec / 60);
+                    float sec = Mathf.Floor(t % 60);
+                    float min = Mathf.Floor(t / 60);
+                    t = Mathf.Floor((t % 1) * 1000);
 
-                    string recordStr = "Time: " + min.ToString("00") + ":" + sec.ToString("00") + ":" + t.ToString("00");
+                    string recordStr = "Time: " + min.ToString("00") + ":" + sec.ToString("00") + ":" + t.ToString("000");
                     if (lp == 0)
                     {
                         lap1Time.text = recordStr;
