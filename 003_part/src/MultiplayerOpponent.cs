@@ -55,6 +55,7 @@ public class MultiplayerOpponent : MonoBehaviour
     public string hex_PlayerPosition;
 
     private bool isPit = false;
+    private bool outerHidden = false;
 
 
 
@@ -136,7 +137,8 @@ public class MultiplayerOpponent : MonoBehaviour
         }
         else
         {
-            ShowHide_CarOuter(0);
+            if (isVisible && !outerHidden)
+                ShowHide_CarOuter(0);
             if (infoHexObj != null && !isPit)
             {
                 if (IsOnDestination(0.1f))
@@ -328,6 +330,10 @@ public class MultiplayerOpponent : MonoBehaviour
             {
                 spot.gameObject.SetActive(true);
             }
+            if (brakeLight != null)
+                brakeLight.SetActive(false);
+            if (TyerSmoke != null)
+                TyerSmoke.SetActive(false);
         }
         //On Ourter Car
         if(showID == 1 && transform.GetChild(0).gameObject.activeSelf)
@@ -354,6 +360,7 @@ public class MultiplayerOpponent : MonoBehaviour
 
     public void HideOuter()
     {
+        outerHidden = true;
         if (!transform.GetChild(0).gameObject.activeSelf)
             return;
         foreach (Transform spot in transform)
@@ -364,6 +371,7 @@ public class MultiplayerOpponent : MonoBehaviour
 
     public void ShowOuter()
     {
+        outerHidden = false;
         if (transform.GetChild(0).gameObject.activeSelf)
             return;
         foreach (Transform spot in transform)
@@ -375,6 +383,7 @@ public class MultiplayerOpponent : MonoBehaviour
     public void Show()
     {
         isVisible = true;
+        outerHidden = false;
         foreach (Transform spot in transform)
         {
             spot.gameObject.SetActive(true);
