@@ -1044,7 +1044,7 @@ public class MultiplayerTrackBuildingController : MonoBehaviour
     public void FixPiece(float x, float z, float angle)
     {
         // With no piece to move, one is spawned; the spawn runs as a coroutine, so the position
-        // set below applies to the previous value of CurrentPiece.
+        // is set once the spawn has finished.
         if (CurrentPiece != null)
         {
             CurrentPiece.transform.position = new Vector3(x, 0.0f, z);
@@ -1053,11 +1053,16 @@ public class MultiplayerTrackBuildingController : MonoBehaviour
         }
         else
         {
-            NewLanePiece();
-            CurrentPiece.transform.position = new Vector3(x, 0.0f, z);
-            CurrentPiece.transform.eulerAngles = new Vector3(0.0f, angle, 0.0f);
+            StartCoroutine(SpawnAndPosition(x, z, angle));
             Debug.LogError("No current piece");
         }
+    }
+
+    private System.Collections.IEnumerator SpawnAndPosition(float x, float z, float angle)
+    {
+        yield return StartCoroutine(SpawnLanePiece());
+        CurrentPiece.transform.position = new Vector3(x, 0.0f, z);
+        CurrentPiece.transform.eulerAngles = new Vector3(0.0f, angle, 0.0f);
     }
 
     public void ReadyTrackBuilding()
@@ -1271,7 +1276,7 @@ public class MultiplayerTrackBuildingController : MonoBehaviour
         {
             // Only the player whose turn it is forwards the undo, so the request is not echoed
             // back by every client that replays it.
-            MultiplayerController.self.SendUndoRequest(trackNum);
+            MultiplayerController.self.SendUndoRequest(selectTrack);
         }
 
         NewLanePiece();
