@@ -560,9 +560,11 @@ public class GPE_Nodes : MonoBehaviour
         if (came_from.ContainsKey(current_node))
         {
 
-            // The recursive call has already appended its own node, so the value it returns is
-            // added a second time. This gives duplicate entries.
-            foundPath.Add(reconstruct_path(came_from, came_from[current_node], foundPath));
+            // The recursive call has already appended its own node, so only the start node it
+            // returns at the deepest level is added here.
+            Node output = reconstruct_path(came_from, came_from[current_node], foundPath);
+            if (foundPath.Count == 0)
+                foundPath.Add(output);
             foundPath.Add(current_node);
 
             return current_node;

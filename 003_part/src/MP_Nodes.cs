@@ -490,7 +490,9 @@ public class MP_Nodes : MonoBehaviour
     {
         if (came_from.ContainsKey(current_node))
         {
-            foundPath.Add(reconstruct_path(came_from, came_from[current_node], foundPath));
+            Node output = reconstruct_path(came_from, came_from[current_node], foundPath);
+            if (foundPath.Count == 0)
+                foundPath.Add(output);
             foundPath.Add(current_node);
             return current_node;
         }

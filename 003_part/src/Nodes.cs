@@ -439,7 +439,8 @@ public class Nodes : MonoBehaviour
         if (came_from.ContainsKey(current_node))
         {
             Node output = reconstruct_path(came_from, came_from[current_node], foundPath);
-            foundPath.Add(output);
+            if (foundPath.Count == 0)
+                foundPath.Add(output);
             foundPath.Add(current_node);
             return current_node;
         }
