@@ -38,15 +38,15 @@ public class SectorRotation : MonoBehaviour
         nextAngle = Mathf.RoundToInt(nextAngle);
 
         Vector3 dirVector = nextPiece.transform.position - previousPiece.transform.position;
-        // Vector3.Angle is unsigned, from 0 to 180. It cannot tell a turn to the left from a turn
-        // to the right.
-        tempDirection = Vector3.Angle(previousPiece.transform.forward, dirVector);
+        // Vector3.SignedAngle around the up axis runs from -180 to 180, so a turn to the left is
+        // negative and a turn to the right is positive.
+        tempDirection = Vector3.SignedAngle(previousPiece.transform.forward, dirVector, Vector3.up);
 
         // Snaps to 60° steps: 95° gives 1.58, which rounds to 2, giving 120°. Mathf.Round sends
         // halves to even, so 90° gives 120° and 150° also gives 120°.
         previousPieceDirection = Mathf.Round(tempDirection/60)*60;
 
-        // Sets the world rotation and zeroes x and z. Results are only 0, 60, 120 or 180.
-        sectorPiece.transform.eulerAngles = new Vector3(0, previousPieceDirection, 0);
+        // Sets the world rotation and zeroes x and z. The snapped turn is added to the previous piece's heading.
+        sectorPiece.transform.eulerAngles = new Vector3(0, previousAngle + previousPieceDirection, 0);
     }
 }
