@@ -259,6 +259,13 @@ public class ShopAPI : MonoBehaviour
                 }
             }
         }
+        else
+        {
+            if (respFail != null)
+            {
+                respFail("Authentication failed");
+            }
+        }
     }
 
     public void Order(GoGiftOrderSchema order, ResponseFunction respSuccess = null, ResponseFunction respFail = null)
@@ -329,6 +336,13 @@ public class ShopAPI : MonoBehaviour
                 {
                     respSuccess(www.text);
                 }
+            }
+        }
+        else
+        {
+            if (respFail != null)
+            {
+                respFail("Authentication failed");
             }
         }
     }
@@ -414,6 +428,13 @@ public class ShopAPI : MonoBehaviour
                 {
                     respSuccess(www.text);
                 }
+            }
+        }
+        else
+        {
+            if (respFail != null)
+            {
+                respFail("Authentication failed");
             }
         }
     }
