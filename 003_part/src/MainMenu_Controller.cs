@@ -1855,10 +1855,10 @@ public class MainMenu_Controller : MonoBehaviour
                     string orderID = item["orderId"].Value;
                     string expiry = item["expiresAt"].Value;
                     string vURL = item["giftcardUri"].Value;
-                    int pin = int.Parse(item["pin"].Value);
+                    string pin = item["pin"].Value;
 
                     GameObject i = Instantiate(voucherRow.gameObject, vouchersContainer);
-                    i.transform.GetChild(0).GetComponent<Text>().text = pin.ToString();
+                    i.transform.GetChild(0).GetComponent<Text>().text = pin;
                     i.transform.GetChild(1).GetComponent<Text>().text = expiry.Substring(0, 10);
                     i.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(() =>
                     {

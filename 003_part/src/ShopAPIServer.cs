@@ -55,13 +55,13 @@ public class ShopAPIServer : MonoBehaviour
         switch (usd)
         {
             case 75:
-                usd = 75000000;
+                usd = (int)Mathf.Round(usd * CC_USD);
                 break;
             case 150:
                 usd = 25000000;
                 break;
             case 300:
-                usd = 30000000;
+                usd = (int)Mathf.Round(usd * CC_USD);
                 break;
             default:
                 usd = (int)Mathf.Round(usd * CC_USD);
@@ -129,7 +129,7 @@ public class ShopAPIServer : MonoBehaviour
                             string orderId = l["orderId"].Value;
                             string expiryDate = l["expiresAt"].Value;
                             string redeemURL = l["giftcardUri"].Value;
-                            int pinCode = int.Parse(l["pin"].Value);
+                            string pinCode = l["pin"].Value;
 
                             string msg = "Available Balance: <color=orange><b>" + FormatNumber(Communication.InfoControl.ChaseCredits) + "</b></color>CC\nPurchased GlobalGiftCard" + usdAmount.ToString() + "USD" + "\nOrder ID: " + orderId + "\nExpiry Date: " + expiryDate.Substring(0, 10);
                             
@@ -154,7 +154,8 @@ public class ShopAPIServer : MonoBehaviour
                 }, delegate (string respFail)
                 {
 
-                    Debug.LogError(response);
+                    Debug.LogError(respFail);
+                    ShowMessage("ERROR: connecting to gogift server\n" + respFail);
 
                 });
             }
