@@ -1684,9 +1684,7 @@ public class DS_L6_CarController : MonoBehaviour
                         tokenDisplacement = 1;
                     }
                     int levelToBeSync = InfoControl.DS_LVL + 1;
-                    // Here the time trial ends when MyCurrentLap is 0 or 1. The line-trigger path
-                    // only ends it at exactly 1.
-                    if (MyCurrentLap <= 1 && InfoControl.DS_Lap == 0) // time trial check
+                    if (MyCurrentLap == 1 && InfoControl.DS_Lap == 0) // time trial check
                     {
                         TimeTrialCompleteAction();
                     }

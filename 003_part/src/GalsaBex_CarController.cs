@@ -1729,7 +1729,7 @@ public class GalsaBex_CarController : MonoBehaviour
                     }
                     int syncLevel = InfoControl.DS_LVL + 1;
 
-                    if (MyCurrentLap <= 1 && InfoControl.DS_Lap == 0)
+                    if (MyCurrentLap == 1 && InfoControl.DS_Lap == 0)
                     {
                         TimeTrialCompleteAction();
                     }

@@ -1052,7 +1052,7 @@ public class TR_CarController : MonoBehaviour
 			}
 
 			var selStratPie = TR_StratParts.self.selectedStratPart;
-			TR_GameController.ins.ChaseCredits_Txt.text = "dslvl : " + DS_Level + " AMC : " + Allowed_Move_Count;
+			TR_GameController.ins.ChaseCredits_Txt.text = "Chase Credits : " + Communication.InfoControl.ChaseCredits;
 			switch (ButtonName) {
 
                 case "LeftMirror":
@@ -1570,7 +1570,7 @@ public class TR_CarController : MonoBehaviour
 					}
 
 					int DsSyncSequenceLvl = Communication.InfoControl.DS_LVL + 1;
-                    if (MyCurrentLap <= 1 && Communication.InfoControl.DS_Lap == 0)
+                    if (MyCurrentLap == 1 && Communication.InfoControl.DS_Lap == 0)
                     {
 						TimeTrialCompleteAction ();
                     }
