@@ -471,6 +471,8 @@ public class TR_Interface : MonoBehaviour
 
         foreach (Player p in PhotonNetwork.PlayerListOthers)
         {
+            // Players who have not chosen a colour yet hide nothing.
+            if (!p.CustomProperties.ContainsKey("color")) continue;
             int ColorNo = (int)p.CustomProperties["color"];
 
             // Negative colour values hide nothing.
