@@ -150,7 +150,7 @@ public class TR_MultiplayerGameplayRPCs : MonoBehaviour
 
                 if (PhotonNetwork.IsMasterClient && tournamentId > 0)
                 {
-                    int rank = TR_MultiplayerGameplay.self.reachOrder.Count + 1;
+                    int rank = TR_MultiplayerGameplay.self.reachOrder.IndexOf(PhotonNetwork.LocalPlayer.ActorNumber) + 1;
                     int tournamentId1 = InfoControl.GPE_TournamentID;
                     InfoControl.webAPIServives.EndGame(tournamentId1, tournamentId, rank, TR_MultiplayerGameplay.self.winnerID, response =>
                     {
@@ -291,7 +291,7 @@ public class TR_MultiplayerGameplayRPCs : MonoBehaviour
                 }
                 else if(tournamentId > 0)
 				{
-					int rank = TR_MultiplayerGameplay.self.reachOrder.Count + 1;
+					int rank = TR_MultiplayerGameplay.self.reachOrder.IndexOf(PhotonNetwork.LocalPlayer.ActorNumber) + 1;
 					int tournamentId1 = InfoControl.GPE_TournamentID;
 					InfoControl.webAPIServives.EndGame(tournamentId1, tournamentId, rank, TR_MultiplayerGameplay.self.winnerID, response =>
 					{
