@@ -84,6 +84,10 @@ public class TR_MultiplayerOpponent : MonoBehaviour
         else
         {
             Show();
+            if (isInnerView)
+            {
+                HideOuter();
+            }
         }
     }
 
