@@ -190,6 +190,7 @@ public class TR_StratPartButton : MonoBehaviour
                     {
                         if (TR_CarController.ins.IsInnerView)
                         {
+                            TR_StratParts.self.topViewArea.SetActive(true);
                             transform.parent = TR_StratParts.self.topViewArea.transform;
                             TR_StratParts.self.TopView_UI_OnSP(false);
                         }
