@@ -1080,12 +1080,19 @@ public class TR_Trackbuilding : MonoBehaviour
         }
         else
         {
-            NewLanePiece();
-            CurrentPiece.transform.position = new Vector3(x, 0, z);
-            CurrentPiece.transform.eulerAngles = new Vector3(0, angle, 0);
             Debug.LogError("No current piece");
+            StartCoroutine(FixPieceAfterSpawn(x, z, angle));
+            return;
         }
 
+        PlaceTrackPiece();
+    }
+
+    private IEnumerator FixPieceAfterSpawn(float x, float z, float angle)
+    {
+        yield return StartCoroutine(SpawnLanePiece());
+        CurrentPiece.transform.position = new Vector3(x, 0, z);
+        CurrentPiece.transform.eulerAngles = new Vector3(0, angle, 0);
         PlaceTrackPiece();
     }
 
@@ -1317,7 +1324,7 @@ public class TR_Trackbuilding : MonoBehaviour
         // random count.
         if (TR_MultiplayerController.self.isMyTurn() == true)
         {
-            TR_MultiplayerController.self.SendUndoRequest(trackNum);
+            TR_MultiplayerController.self.SendUndoRequest(targetCount);
         }
 
         NewLanePiece();
