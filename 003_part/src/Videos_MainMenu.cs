@@ -51,6 +51,7 @@ public class Videos_MainMenu : MonoBehaviour
         videoURLs.Clear();
         videoTitles.Clear();
         newVideoTitles.Clear();
+        newsVideoTitles.Clear();
         newsVideoURLs.Clear();
 
         Communication.InfoControl.webAPIServives.MainMenu_Videos(
@@ -67,7 +68,7 @@ public class Videos_MainMenu : MonoBehaviour
 
                  foreach (SimpleJSON.JSONNode data in jsonResponse["news"].Values)
                  {
-                     newVideoTitles.Add(data["title"].Value);
+                     newsVideoTitles.Add(data["title"].Value);
                      newsVideoURLs.Add(data["url"].Value);
                  }
 
@@ -169,11 +170,12 @@ public class Videos_MainMenu : MonoBehaviour
 
     IEnumerator DownloadMainMenuVideos(string vTitle, string vURL)
     {
-        // The file name comes from the server, so the full path is checked to be inside folderPath
-        // before any request is sent.
-        string vFullPathName = folderPath + "/" + vTitle;
+        // The file name comes from the server, so the full path is checked to be inside the target
+        // folder before any request is sent.
+        string targetFolder = (newNewsVideoTitles.Contains(vTitle) && newsVideoURLs.Contains(vURL)) ? newsFolderPath : folderPath;
+        string vFullPathName = targetFolder + "/" + vTitle;
 
-        if (!IsInsideFolder(folderPath, vFullPathName))
+        if (!IsInsideFolder(targetFolder, vFullPathName))
         {
             Debug.Log("Invalid video title: " + vTitle);
             yield break;

@@ -113,9 +113,11 @@ namespace Tests.Game
                 Assert.Matches(@"DrivingSchoolVideos\.vp\.url = \S+/videosDrivingSchool/dk/level_8\.mp4\n", output);
                 Assert.Contains("DrivingSchoolVideos.InformationText.text = Sådan kører du bane 8.", output);
 
-                string restarted = game.Play("wait 2", "get Communication.InfoControl.videos_MainMenu.isDownloaded");
+                string restarted = game.Play("wait 2", "get Communication.InfoControl.videos_MainMenu.isDownloaded",
+                    "get Communication.InfoControl.videos_MainMenu.downloadedNewsVideoPath");
                 Assert.DoesNotContain("New Video", restarted);
                 Assert.Contains("videos_MainMenu.isDownloaded = True", restarted);
+                Assert.Contains("videosNews/news_1.mp4", restarted);
             }
         }
 
