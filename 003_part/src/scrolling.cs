@@ -8,6 +8,7 @@ using System.Collections;
      public Renderer rend2;
      private float xMod;
      private float yMod;
+     private Vector2 drift;
      // Use this for initialization
      void Start()
      {
@@ -31,10 +32,11 @@ using System.Collections;
      void LateUpdate()
      {
 
-         float offset = Time.time * scrollSpeed;
-         rend.material.SetTextureOffset("_MainTex", new Vector2(offset * xMod, offset * yMod));
+         float offset = Time.deltaTime * scrollSpeed;
+         drift += new Vector2(offset * xMod, offset * yMod);
+         rend.material.SetTextureOffset("_MainTex", drift);
          // The offsets are negated so the second texture moves opposite to the first.
-         rend2.material.SetTextureOffset("_MainTex", new Vector2(-offset * xMod, -offset * yMod));
+         rend2.material.SetTextureOffset("_MainTex", -drift);
 
 
      }
