@@ -99,55 +99,55 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 			roomName = RandomString(8);
 		}
 		Debug.Log("Room Name: " + roomName);
-		int num = UnityEngine.Random.Range(0, boudaryParent.childCount);
-		Debug.Log("Bound: " + num);
-		Toggle toggle = userInterface.raceTicket.ActiveToggles().First();
-		string text = toggle.transform.GetChild(0).GetChild(1).GetComponent<Text>().text.Replace("K\nCC", "")
+		int bound = UnityEngine.Random.Range(0, boudaryParent.childCount);
+		Debug.Log("Bound: " + bound);
+		Toggle ticketToggle = userInterface.raceTicket.ActiveToggles().First();
+		string ticketText = ticketToggle.transform.GetChild(0).GetChild(1).GetComponent<Text>().text.Replace("K\nCC", "")
 			.Trim();
-		float result = 0f;
-		float.TryParse(text, out result);
-		result *= 1000f;
-		int num2 = Mathf.RoundToInt(result);
-		TR_Rewards.RoomTicket = num2;
-		Debug.Log(text + " : " + num2);
-		if (result > Communication.InfoControl.ChaseCredits)
+		float ticketPrice = 0f;
+		float.TryParse(ticketText, out ticketPrice);
+		ticketPrice *= 1000f;
+		int roomTicket = Mathf.RoundToInt(ticketPrice);
+		TR_Rewards.RoomTicket = roomTicket;
+		Debug.Log(ticketText + " : " + roomTicket);
+		if (ticketPrice > Communication.InfoControl.ChaseCredits)
 		{
 			loadingScreen.SetActive(value: false);
-			userInterface.ShowErrorMessage("Balance Check", "You do not have enough CC to create " + num2 + " CC room.");
+			userInterface.ShowErrorMessage("Balance Check", "You do not have enough CC to create " + roomTicket + " CC room.");
 			return;
 		}
-		Toggle toggle2 = userInterface.numLaps.ActiveToggles().First();
-		string text2 = toggle2.transform.GetChild(0).GetChild(1).GetComponent<Text>()
+		Toggle lapsToggle = userInterface.numLaps.ActiveToggles().First();
+		string laps = lapsToggle.transform.GetChild(0).GetChild(1).GetComponent<Text>()
 			.text;
-		Debug.Log("Ticket Price: " + num2 + ", Laps: " + text2);
-		int result2 = 0;
-		switch (num2)
+		Debug.Log("Ticket Price: " + roomTicket + ", Laps: " + laps);
+		int bootCampPoints = 0;
+		switch (roomTicket)
 		{
 		case 100000:
-			result2 = 1;
+			bootCampPoints = 1;
 			break;
 		case 200000:
-			result2 = 2;
+			bootCampPoints = 2;
 			break;
 		case 500000:
-			result2 = 5;
+			bootCampPoints = 5;
 			break;
 		case 1000000:
-			result2 = 10;
+			bootCampPoints = 10;
 			break;
 		}
-		Communication.InfoControl.bootCampPurchasePoint = result2;
+		Communication.InfoControl.bootCampPurchasePoint = bootCampPoints;
 		RoomOptions roomOptions = new RoomOptions
 		{
 			CustomRoomPropertiesForLobby = new string[5] { "C0", "C1", "C4", "C5", "C8" }
 		};
-		Hashtable hashtable = new Hashtable();
-		hashtable.Add("C0", result);
-		hashtable.Add("C1", text2);
-		hashtable.Add("C4", -1);
-		hashtable.Add("C5", num);
-		hashtable.Add("C8", "");
-		roomOptions.CustomRoomProperties = hashtable;
+		Hashtable roomProperties = new Hashtable();
+		roomProperties.Add("C0", ticketPrice);
+		roomProperties.Add("C1", laps);
+		roomProperties.Add("C4", -1);
+		roomProperties.Add("C5", bound);
+		roomProperties.Add("C8", "");
+		roomOptions.CustomRoomProperties = roomProperties;
 		roomOptions.IsVisible = true;
 		roomOptions.MaxPlayers = 6;
 		roomOptions.IsOpen = true;
@@ -155,15 +155,15 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 		PhotonNetwork.CreateRoom(roomName, roomOptions, typedLobby);
 	}
 
-	private string RandomString(int num)
+	private string RandomString(int length)
 	{
-		char[] array = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz".ToCharArray();
-		string text = "";
-		for (int i = 0; i < num; i++)
+		char[] letters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz".ToCharArray();
+		string randomText = "";
+		for (int i = 0; i < length; i++)
 		{
-			text += array[UnityEngine.Random.Range(0, array.Length)];
+			randomText += letters[UnityEngine.Random.Range(0, letters.Length)];
 		}
-		return text;
+		return randomText;
 	}
 
 	private void Message_UI(string text, bool Show)
@@ -188,11 +188,11 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 		{
 			PlayerName_UI(i, "", Show: false);
 		}
-		int num = 0;
+		int index = 0;
 		foreach (Player player in PhotonNetwork.PlayerList)
 		{
-			PlayerName_UI(num, player.NickName, Show: true);
-			num++;
+			PlayerName_UI(index, player.NickName, Show: true);
+			index++;
 		}
 	}
 
@@ -230,13 +230,13 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 					{
 						int.TryParse(room.CustomProperties["C1"].ToString(), out numlaps);
 					}
-					GameObject gameObject = UnityEngine.Object.Instantiate(Original: listItem, position: listItem.transform.position, rotation: listItem.transform.rotation, parent: roomsListPanel.transform);
-					gameObject.SetActive(value: true);
-					gameObject.transform.Find("name").GetComponent<Text>().text = room.Name;
-					gameObject.transform.Find("ticket").GetComponent<Text>().text = ticketPrice + " CC";
-					gameObject.transform.Find("laps").GetComponent<Text>().text = numlaps.ToString();
-					gameObject.transform.Find("num").GetComponent<Text>().text = (maxPlayersInRoom - playerCount).ToString();
-					gameObject.transform.Find("btnJoin").GetComponent<Button>().onClick.AddListener(delegate
+					GameObject roomItem = UnityEngine.Object.Instantiate(Original: listItem, position: listItem.transform.position, rotation: listItem.transform.rotation, parent: roomsListPanel.transform);
+					roomItem.SetActive(value: true);
+					roomItem.transform.Find("name").GetComponent<Text>().text = room.Name;
+					roomItem.transform.Find("ticket").GetComponent<Text>().text = ticketPrice + " CC";
+					roomItem.transform.Find("laps").GetComponent<Text>().text = numlaps.ToString();
+					roomItem.transform.Find("num").GetComponent<Text>().text = (maxPlayersInRoom - playerCount).ToString();
+					roomItem.transform.Find("btnJoin").GetComponent<Button>().onClick.AddListener(delegate
 					{
 						ShowRoomInfoPanel(room.Name, ticketPrice, numlaps);
 						GameTester_DP(99);
@@ -286,15 +286,15 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 	public void ShowRoomInfoPanel(string roomName, int price, int laps)
 	{
 		userInterface.roomInfoPanel.SetActive(value: true);
-		Text component = userInterface.roomInfoPanel.transform.GetChild(2).GetChild(1).GetComponent<Text>();
-		Text component2 = userInterface.roomInfoPanel.transform.GetChild(3).GetChild(0).GetComponent<Text>();
-		Button component3 = userInterface.roomInfoPanel.transform.GetChild(3).GetChild(1).GetComponent<Button>();
-		component.text = "Name\t\t:\t\t" + roomName + "\n";
-		component.text = component.text + "Ticket\t\t:\t\t" + price + " CC\n";
-		component.text = component.text + "Laps\t\t:\t\t" + laps;
-		component2.text = "Balance: " + Communication.InfoControl.ChaseCredits.ToString("F0") + " CC";
-		component3.onClick.RemoveAllListeners();
-		component3.onClick.AddListener(delegate
+		Text infoText = userInterface.roomInfoPanel.transform.GetChild(2).GetChild(1).GetComponent<Text>();
+		Text balanceText = userInterface.roomInfoPanel.transform.GetChild(3).GetChild(0).GetComponent<Text>();
+		Button joinButton = userInterface.roomInfoPanel.transform.GetChild(3).GetChild(1).GetComponent<Button>();
+		infoText.text = "Name\t\t:\t\t" + roomName + "\n";
+		infoText.text = infoText.text + "Ticket\t\t:\t\t" + price + " CC\n";
+		infoText.text = infoText.text + "Laps\t\t:\t\t" + laps;
+		balanceText.text = "Balance: " + Communication.InfoControl.ChaseCredits.ToString("F0") + " CC";
+		joinButton.onClick.RemoveAllListeners();
+		joinButton.onClick.AddListener(delegate
 		{
 			userInterface.roomInfoPanel.SetActive(value: false);
 			loadingScreen.SetActive(value: true);
@@ -304,8 +304,8 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 
 	public bool isMyTurn()
 	{
-		int num = playerIDs.IndexOf(PhotonNetwork.LocalPlayer.ActorNumber);
-		return TR_Trackbuilding.turn == num;
+		int myIndex = playerIDs.IndexOf(PhotonNetwork.LocalPlayer.ActorNumber);
+		return TR_Trackbuilding.turn == myIndex;
 	}
 
 	public string TurnProcessor()
@@ -501,8 +501,8 @@ public class TR_MultiplayerController : MonoBehaviourPunCallbacks
 		Debug.Log("Properties changed!");
 		if (PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C4"))
 		{
-			int num = (int)PhotonNetwork.CurrentRoom.CustomProperties["C4"];
-			userInterface.UpdateTrackImage(num);
+			int track = (int)PhotonNetwork.CurrentRoom.CustomProperties["C4"];
+			userInterface.UpdateTrackImage(track);
 		}
 	}
 }

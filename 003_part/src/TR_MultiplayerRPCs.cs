@@ -20,11 +20,10 @@ public class TR_MultiplayerRPCs : MonoBehaviour
 		{
 			return;
 		}
-		Hashtable customProperties = PhotonNetwork.CurrentRoom.CustomProperties;
-		int num = (int)customProperties["C4"];
+		int track = (int)PhotonNetwork.CurrentRoom.CustomProperties["C4"];
 		Player player = TR_MultiplayerController.self.PlayerWithID(senderID);
 		string json = "";
-		if (num < 0)
+		if (track < 0)
 		{
 			json = JsonUtility.ToJson(trackBuildingController.gameObject.GetComponent<TrackManager>().MakeTrackInfo());
 		}
@@ -35,17 +34,16 @@ public class TR_MultiplayerRPCs : MonoBehaviour
 	public void GameStatusResponse(int gameMode, string trackInfo)
 	{
 		trackBuildingController.gpUI.SetActive(value: false);
-		Hashtable customProperties = PhotonNetwork.CurrentRoom.CustomProperties;
-		int num = (int)customProperties["C4"];
-		if (num >= 0)
+		int track = (int)PhotonNetwork.CurrentRoom.CustomProperties["C4"];
+		if (track >= 0)
 		{
 			trackBuildingController.isReady = true;
-			GameObject gameObject = Object.Instantiate(Resources.Load("tracks/Track" + (num + 1), typeof(GameObject)) as GameObject);
-			GameObject gameObject2 = GameObject.Find("Track");
-			gameObject.transform.position = gameObject2.transform.position;
-			gameObject.name = "Track";
-			Object.Destroy(gameObject2);
-			trackBuildingController.trackObj = gameObject;
+			GameObject loadTrackObj = Object.Instantiate(Resources.Load("tracks/Track" + (track + 1), typeof(GameObject)) as GameObject);
+			GameObject moveableTrackObj = GameObject.Find("Track");
+			loadTrackObj.transform.position = moveableTrackObj.transform.position;
+			loadTrackObj.name = "Track";
+			Object.Destroy(moveableTrackObj);
+			trackBuildingController.trackObj = loadTrackObj;
 			trackBuildingController.isReady = true;
 		}
 		else
@@ -54,8 +52,8 @@ public class TR_MultiplayerRPCs : MonoBehaviour
 			{
 				Object.Destroy(item.gameObject);
 			}
-			TrackInfo trackInfo2 = JsonUtility.FromJson<TrackInfo>(trackInfo);
-			trackBuildingController.gameObject.GetComponent<TrackManager>().LoadTrack(trackInfo2);
+			TrackInfo info = JsonUtility.FromJson<TrackInfo>(trackInfo);
+			trackBuildingController.gameObject.GetComponent<TrackManager>().LoadTrack(info);
 			trackBuildingController.isReady = true;
 			trackBuildingController.NewLanePiece();
 		}
@@ -66,17 +64,16 @@ public class TR_MultiplayerRPCs : MonoBehaviour
 	{
 		TR_Rewards.NumPlayers = PhotonNetwork.CurrentRoom.PlayerCount;
 		int.TryParse(PhotonNetwork.CurrentRoom.CustomProperties["C0"].ToString(), out TR_Rewards.RoomTicket);
-		Hashtable customProperties = PhotonNetwork.CurrentRoom.CustomProperties;
-		int num = (int)customProperties["C4"];
-		Debug.Log("Track: " + num);
-		if (num >= 0)
+		int track = (int)PhotonNetwork.CurrentRoom.CustomProperties["C4"];
+		Debug.Log("Track: " + track);
+		if (track >= 0)
 		{
-			GameObject gameObject = Object.Instantiate(Resources.Load("tracks/Track" + (num + 1), typeof(GameObject)) as GameObject);
-			GameObject gameObject2 = GameObject.Find("Track");
-			gameObject.transform.position = gameObject2.transform.position;
-			gameObject.name = "Track";
-			Object.Destroy(gameObject2);
-			trackBuildingController.trackObj = gameObject;
+			GameObject loadTrackObj = Object.Instantiate(Resources.Load("tracks/Track" + (track + 1), typeof(GameObject)) as GameObject);
+			GameObject moveableTrackObj = GameObject.Find("Track");
+			loadTrackObj.transform.position = moveableTrackObj.transform.position;
+			loadTrackObj.name = "Track";
+			Object.Destroy(moveableTrackObj);
+			trackBuildingController.trackObj = loadTrackObj;
 			trackBuildingController.gpUI.SetActive(value: false);
 			TR_MultiplayerController.self.playerIDs = new List<int>(playerIDs);
 			trackBuildingController.isReady = false;
@@ -89,9 +86,9 @@ public class TR_MultiplayerRPCs : MonoBehaviour
 			trackBuildingController.gpUI.SetActive(value: false);
 			trackBuildingController.ReadyTrackBuilding();
 			TR_MultiplayerController.self.playerIDs = new List<int>(playerIDs);
-			int num2 = int.Parse(PhotonNetwork.CurrentRoom.CustomProperties["C5"].ToString());
-			Debug.Log("Bound: " + num2);
-			TR_MultiplayerController.self.boudaryParent.GetChild(num2).gameObject.SetActive(value: true);
+			int bound = int.Parse(PhotonNetwork.CurrentRoom.CustomProperties["C5"].ToString());
+			Debug.Log("Bound: " + bound);
+			TR_MultiplayerController.self.boudaryParent.GetChild(bound).gameObject.SetActive(value: true);
 		}
 	}
 
@@ -104,11 +101,11 @@ public class TR_MultiplayerRPCs : MonoBehaviour
 	[PunRPC]
 	public void PositionTrackPiece(float x, float z, float angle)
 	{
-		GameObject gameObject = GameObject.FindGameObjectWithTag("Moveable");
-		if (gameObject != null)
+		GameObject moveableObject = GameObject.FindGameObjectWithTag("Moveable");
+		if (moveableObject != null)
 		{
-			gameObject.transform.position = new Vector3(x, gameObject.transform.position.y, z);
-			gameObject.transform.eulerAngles = new Vector3(0f, angle, 0f);
+			moveableObject.transform.position = new Vector3(x, moveableObject.transform.position.y, z);
+			moveableObject.transform.eulerAngles = new Vector3(0f, angle, 0f);
 		}
 	}
 
