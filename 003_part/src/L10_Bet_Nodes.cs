@@ -196,10 +196,10 @@ public class L10_Bet_Nodes : MonoBehaviour
             {
                 try
                 {
-                    GameObject gameObject = GameObject.FindGameObjectWithTag("Moveable");
-                    if (gameObject != null)
+                    GameObject moveableObject = GameObject.FindGameObjectWithTag("Moveable");
+                    if (moveableObject != null)
                     {
-                        Destroy(gameObject);
+                        Destroy(moveableObject);
                     }
                     foreach (GameObject go in GameObject.FindGameObjectsWithTag("gridLanePiece"))
                     {
@@ -235,25 +235,25 @@ public class L10_Bet_Nodes : MonoBehaviour
 
             if (targets.Count > 0 && !isTrackCompleted)
             {
-                GameObject gameObject = GameObject.FindGameObjectWithTag("Moveable");
-                if (gameObject == null)
+                GameObject moveableObject = GameObject.FindGameObjectWithTag("Moveable");
+                if (moveableObject == null)
                 {
                     Debug.Log("Not found yet!");
                     return;
                 }
                 // The pit piece is placed wherever it already is, with no search.
-                if (gameObject.name == "pitPiece(Clone)")
+                if (moveableObject.name == "pitPiece(Clone)")
                 {
                     StartCoroutine(PlacePiece());
                     delayTimer = 0f;
                     return;
                 }
                 bool isSector = false;
-                if (gameObject.name == "sectorPiece2" || gameObject.name == "sectorPiece(Clone)")
+                if (moveableObject.name == "sectorPiece2" || moveableObject.name == "sectorPiece(Clone)")
                 {
                     // Sector pieces get a random 0, 60 or 120 degree turn, and lane pieces are
                     // regenerated to match the new rotation.
-                    gameObject.transform.eulerAngles = new Vector3(gameObject.transform.eulerAngles.x, gameObject.transform.eulerAngles.y + Random.Range(0, 3) * 60, gameObject.transform.eulerAngles.z);
+                    moveableObject.transform.eulerAngles = new Vector3(moveableObject.transform.eulerAngles.x, moveableObject.transform.eulerAngles.y + Random.Range(0, 3) * 60, moveableObject.transform.eulerAngles.z);
                     controller.CreateGridLanePieces();
                     delayTimer = 0f;
                     isSector = true;
@@ -287,7 +287,7 @@ public class L10_Bet_Nodes : MonoBehaviour
                 {
                     if (targets.Contains(node))
                     {
-                        gameObject.transform.position = new Vector3(node.Position.x, gameObject.transform.position.y, node.Position.z);
+                        moveableObject.transform.position = new Vector3(node.Position.x, moveableObject.transform.position.y, node.Position.z);
                         StartCoroutine(PlacePiece());
                         Debug.Log("Target Found! .......");
                         nodeFound = true;
@@ -344,12 +344,12 @@ public class L10_Bet_Nodes : MonoBehaviour
                     {
                         if (randomize > 4)
                         {
-                            gameObject.transform.position = new Vector3(prevPath[0].Position.x, gameObject.transform.position.y, prevPath[0].Position.z);
+                            moveableObject.transform.position = new Vector3(prevPath[0].Position.x, moveableObject.transform.position.y, prevPath[0].Position.z);
                         }
                         else
                         {
                             int randomGridIndex = Random.Range(0, gridObjects.Count);
-                            gameObject.transform.position = new Vector3(gridObjects[randomGridIndex].Position.x, gameObject.transform.position.y, gridObjects[randomGridIndex].Position.z);
+                            moveableObject.transform.position = new Vector3(gridObjects[randomGridIndex].Position.x, moveableObject.transform.position.y, gridObjects[randomGridIndex].Position.z);
                         }
                         StartCoroutine(PlacePiece());
                     }
@@ -361,8 +361,8 @@ public class L10_Bet_Nodes : MonoBehaviour
             }
             else
             {
-                GameObject gameObject = GameObject.FindGameObjectWithTag("Moveable");
-                if (gameObject != null) Destroy(gameObject);
+                GameObject moveableObject = GameObject.FindGameObjectWithTag("Moveable");
+                if (moveableObject != null) Destroy(moveableObject);
                 foreach (GameObject go in GameObject.FindGameObjectsWithTag("gridLanePiece"))
                 {
                     Destroy(go);
@@ -376,12 +376,12 @@ public class L10_Bet_Nodes : MonoBehaviour
     {
         // The short wait lets the validity marker update before it is read.
         yield return new WaitForSeconds(0.1f);
-        GameObject gameObject = GameObject.FindGameObjectWithTag("Moveable");
+        GameObject moveableObject = GameObject.FindGameObjectWithTag("Moveable");
         bool isValid = true;
         try
         {
             // A piece with no "red" child throws here and is counted as valid.
-            isValid = !gameObject.transform.Find("red").gameObject.activeSelf;
+            isValid = !moveableObject.transform.Find("red").gameObject.activeSelf;
         }
         catch (System.Exception e)
         {
