@@ -833,16 +833,16 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
                 {
                     int gameID = int.Parse(roomRoot["game_id"].Value);
 
-                    if (((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C7"))
+                    if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C7"))
                     {
-                        ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties["C7"] = gameID;
+                        PhotonNetwork.CurrentRoom.CustomProperties["C7"] = gameID;
                     }
                     else
                     {
-                        ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.Add("C7", gameID);
+                        PhotonNetwork.CurrentRoom.CustomProperties.Add("C7", gameID);
                     }
 
-                    PhotonNetwork.CurrentRoom.SetCustomProperties(((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties);
+                    PhotonNetwork.CurrentRoom.SetCustomProperties(PhotonNetwork.CurrentRoom.CustomProperties);
 
                     if (gameID > 0)
                     {
@@ -860,9 +860,9 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
         }
         else
         {
-            if (((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C7"))
+            if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C7"))
             {
-                int GameID = (int)((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties["C7"];
+                int GameID = (int)PhotonNetwork.CurrentRoom.CustomProperties["C7"];
                 Debug.Log("<color=Lime>Game ID: </color>"+GameID);
 
                 if (GameID > 0)
@@ -886,9 +886,9 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
             string requiredPass_from_Host = "";
             string enteredPass = authPasswordField.text.Trim();
 
-            if (((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C6"))
+            if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C6"))
             {
-                requiredPass_from_Host = ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties["C6"].ToString();
+                requiredPass_from_Host = PhotonNetwork.CurrentRoom.CustomProperties["C6"].ToString();
             }
 
             List<string> Room_Pass = requiredPass_from_Host.Split(',').ToList();
@@ -1142,9 +1142,9 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
         {
             if (!PhotonNetwork.LocalPlayer.IsMasterClient)
             {
-                if (((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C4"))
+                if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C4"))
                 {
-                    int trackID = (int)((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties["C4"];
+                    int trackID = (int)PhotonNetwork.CurrentRoom.CustomProperties["C4"];
 
                     if (trackID >= 0)
                     {
@@ -1308,32 +1308,32 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
     public void BtnSelectTrackBuilding()
     {
         trackImgArea.sprite = spriteBuildTrack;
-        if (((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C4"))
+        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C4"))
         {
-            ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties["C4"] = -1;
+            PhotonNetwork.CurrentRoom.CustomProperties["C4"] = -1;
         }
         else
         {
-            ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.Add("C4", -1);
+            PhotonNetwork.CurrentRoom.CustomProperties.Add("C4", -1);
         }
 
-        PhotonNetwork.CurrentRoom.SetCustomProperties(((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties);
+        PhotonNetwork.CurrentRoom.SetCustomProperties(PhotonNetwork.CurrentRoom.CustomProperties);
     }
 
     public void BtnSelectTrack(int trackID)
     {
         trackImgArea.sprite = spriteTrack[trackID];
 
-        if (((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C4"))
+        if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C4"))
         {
-            ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties["C4"] = trackID;
+            PhotonNetwork.CurrentRoom.CustomProperties["C4"] = trackID;
         }
         else
         {
-            ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.Add("C4", trackID);
+            PhotonNetwork.CurrentRoom.CustomProperties.Add("C4", trackID);
         }
 
-        PhotonNetwork.CurrentRoom.SetCustomProperties(((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties);
+        PhotonNetwork.CurrentRoom.SetCustomProperties(PhotonNetwork.CurrentRoom.CustomProperties);
     }
 
     public void BtnAuthJoinRoom()

@@ -871,9 +871,9 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
         UpdateLapText();
 
         // Update Server
-        if(((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.ContainsKey("C7"))
+        if(PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("C7"))
         {
-            int serverGameId = (int)((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties["C7"];
+            int serverGameId = (int)PhotonNetwork.CurrentRoom.CustomProperties["C7"];
             if (PhotonNetwork.IsMasterClient && serverGameId  > 0)
             {
                 InfoControl.webAPIServives.ChangeGameStatus(serverGameId, 3, null, null);
