@@ -1019,12 +1019,11 @@ public class MultiplayerGamePlay : MonoBehaviourPunCallbacks
     }
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
-        List<RoomInfo> _roomList = roomList;
-        Debug.Log(_roomList.ToStringFull());
-        if (_roomList.Count > 0)
+        Debug.Log(roomList.ToStringFull());
+        if (roomList.Count > 0)
         {
             // Joins the first listed room only.
-            foreach (RoomInfo r in _roomList)
+            foreach (RoomInfo r in roomList)
             {
                 JoinRoom(r.Name);
                 return;

@@ -420,8 +420,7 @@ public class Nodes : MonoBehaviour
         Node nextNode = null;
 
         //Looking for current node based on open set
-        Dictionary<Node, float>.KeyCollection test = openset.Keys;
-        foreach (Node n in test)
+        foreach (Node n in openset.Keys)
         {
             if (openset[n] < priority)
             {
