@@ -54,14 +54,8 @@ public class ShopAPIServer : MonoBehaviour
     {
         switch (usd)
         {
-            case 75:
-                usd = (int)Mathf.Round(usd * CC_USD);
-                break;
             case 150:
                 usd = 25000000;
-                break;
-            case 300:
-                usd = (int)Mathf.Round(usd * CC_USD);
                 break;
             default:
                 usd = (int)Mathf.Round(usd * CC_USD);
