@@ -326,6 +326,7 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
     void gp_resp_fail(string error)
     {
         Debug.Log("<color=red>GPEvent_Data_Call fail " + error + "</color>");
+        GPE_MultiplayerController.self.loadingScreen.SetActive(false);
     }
 
 
@@ -1163,7 +1164,7 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
     }
 
    
-    void OnPhotonCustomRoomPropertiesChanged(ExitGames.Client.Photon.Hashtable propertiesThatChanged)
+    public override void OnRoomPropertiesUpdate(ExitGames.Client.Photon.Hashtable propertiesThatChanged)
     {
         UpdateTrackImage();
     }

@@ -604,9 +604,11 @@ public class GPE_Nodes : MonoBehaviour
             if (child.name == "target")
             {
                 Node n = findNodeWithPosition(child.position);
-                // Throws if a target lies off the grid, because the lookup returns null.
-                n.nodeName = "target";
-                targets.Add(n);
+                if (n != null)
+                {
+                    n.nodeName = "target";
+                    targets.Add(n);
+                }
             }
             else if (child.childCount > 0)
             {

@@ -521,8 +521,11 @@ public class L10_Bet_Nodes : MonoBehaviour
             if (t.name == "target")
             {
                 Node node = findNodeWithPosition(t.position);
-                node.nodeName = "target";
-                targets.Add(node);
+                if (node != null)
+                {
+                    node.nodeName = "target";
+                    targets.Add(node);
+                }
             }
             else if (t.childCount > 0) // For children
             {

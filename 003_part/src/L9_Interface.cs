@@ -9,7 +9,7 @@ using Photon.Chat;
 using Photon.Pun;
 using Photon.Realtime;
 
-public class L9_Interface : MonoBehaviour
+public class L9_Interface : MonoBehaviourPunCallbacks
 {
 
 	[Header("Panels")]
@@ -784,10 +784,10 @@ public class L9_Interface : MonoBehaviour
 		}
 	} // UpdateTrackImage
 
-	void OnPhotonCustomRoomPropertiesChanged(ExitGames.Client.Photon.Hashtable propertiesThatChanged)
+	public override void OnRoomPropertiesUpdate(ExitGames.Client.Photon.Hashtable propertiesThatChanged)
 	{
 		UpdateTrackImage();
-	} // OnPhotonCustomRoomPropertiesChanged
+	} // OnRoomPropertiesUpdate
 
 
 

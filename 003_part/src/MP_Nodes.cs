@@ -518,8 +518,11 @@ public class MP_Nodes : MonoBehaviour
             if (child.name == "target")
             {
                 Node node = findNodeWithPosition(child.position);
-                node.nodeName = "target";
-                targets.Add(node);
+                if (node != null)
+                {
+                    node.nodeName = "target";
+                    targets.Add(node);
+                }
             }
             else if (child.childCount > 0)
             {

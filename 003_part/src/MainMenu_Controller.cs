@@ -851,7 +851,7 @@ public class MainMenu_Controller : MonoBehaviour
 
     private void DownloadURLCheck()
     {
-        Download_URL = "http://play.racegame.example/windows/GameClient.zip";
+        Download_URL = "https://play.racegame.example/windows/GameClient.zip";
     }
 
     void GameVersion_Success(string response)
@@ -859,12 +859,7 @@ public class MainMenu_Controller : MonoBehaviour
         var parsed = JSON.Parse(response);
         string playerVersion = parsed["version"].Value;
 
-        string versionString = playerVersion.Replace(".", "");
-        string buildVersion = Communication.InfoControl.buildVersion.Replace(".", "");
-
-        float playerBuildVersion = float.Parse(versionString);
-
-        if (float.Parse(buildVersion) >= playerBuildVersion)
+        if (new System.Version(Communication.InfoControl.buildVersion) >= new System.Version(playerVersion))
         {
             Debug.Log("<b>Latest Game Version </b> <color=white>" + playerVersion + "</color>");
             VersionText.text = "Latest Game Version " + playerVersion + " is installed.";
@@ -3330,13 +3325,16 @@ public class MainMenu_Controller : MonoBehaviour
 
             Communication.InfoControl.webAPIServives.UpdateEmailAddressCall(Communication.InfoControl.UserID, newEmail, (string res) =>
             {
-                Communication.InfoControl.UserEmail = newEmail;
-                PPUserEmail_txt.text = newEmail;
-                Communication.InfoControl.Save();
+                if (JSON.Parse(res)["status"].Value == "success")
+                {
+                    Communication.InfoControl.UserEmail = newEmail;
+                    PPUserEmail_txt.text = newEmail;
+                    Communication.InfoControl.Save();
+                }
 
                 email_inputFeild.text = "";
                 loading.SetActive(false);
-            }, null);
+            }, (string res) => loading.SetActive(false));
 
         }
         else
@@ -3355,14 +3353,17 @@ public class MainMenu_Controller : MonoBehaviour
 
             Communication.InfoControl.webAPIServives.UpdateUsernameCall(Communication.InfoControl.UserID, newUsername, (string res) =>
             {
-                Communication.InfoControl.UserName = newUsername;
-                PPUserName_Txt.text = newUsername;
-                UserName_Txt.text = newUsername;
-                Communication.InfoControl.Save();
+                if (JSON.Parse(res)["status"].Value == "success")
+                {
+                    Communication.InfoControl.UserName = newUsername;
+                    PPUserName_Txt.text = newUsername;
+                    UserName_Txt.text = newUsername;
+                    Communication.InfoControl.Save();
+                }
 
                 username_inputFeild.text = "";
                 loading.SetActive(false);
-            }, null);
+            }, (string res) => loading.SetActive(false));
         }
     }
 

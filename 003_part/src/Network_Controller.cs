@@ -85,6 +85,7 @@ public class Network_Controller : MonoBehaviourPunCallbacks
                 roomInfos.Add(room);
             }
         }
+        Check_Room_Btn();
     }
 
     public override void OnDisconnected(DisconnectCause cause)
@@ -98,7 +99,6 @@ public class Network_Controller : MonoBehaviourPunCallbacks
         roomInfos.Clear();
         Connect_BTN.SetActive(false);
         InLobby_Panel.SetActive(true);
-        Check_Room_Btn();
     }
 
     public void Check_Room_Btn()

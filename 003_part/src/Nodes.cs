@@ -481,8 +481,11 @@ public class Nodes : MonoBehaviour
             if (t.name == "target")  //found target node
             {
                 Node nn = findNodeWithPosition(t.position);
-                nn.nodeName = "target";
-                targets.Add(nn);
+                if (nn != null)
+                {
+                    nn.nodeName = "target";
+                    targets.Add(nn);
+                }
                 continue;
             }
 

@@ -947,7 +947,7 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
     /// <summary>
     /// Joins the default lobby so room list updates arrive.
     /// </summary>
-    new void OnConnectedToMaster()
+    public override void OnConnectedToMaster()
     {
         Debug.Log("Connected to master!");
         PhotonNetwork.JoinLobby(TypedLobby.Default);
@@ -983,6 +983,7 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
                 roomInfos.Add(room);
             }
         }
+        OnReceivedRoomListUpdate();
     }
     public override void OnLeftLobby()
     {

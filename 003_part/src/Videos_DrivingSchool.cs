@@ -99,24 +99,24 @@ public class Videos_DrivingSchool : MonoBehaviour
                 dsVideo.en_vTitle = GetTitle(enURL);
                 dsVideo.dk_vTitle = GetTitle(dkURL);
                 dsVideos.Add(dsVideo);
+            }
 
-                // Level 8 is the last one requested. isUrlLoaded stops Load_URLs from running more
-                // than once when that level returns several entries.
-                if (lvlCount >= 8)
+            // Level 8 is the last one requested. isUrlLoaded stops Load_URLs from running more
+            // than once.
+            if (lvlCount >= 8)
+            {
+                Debug.Log("<color=lime>Driving School Videos Completed</color>");
+                if (!isUrlLoaded)
                 {
-                    Debug.Log("<color=lime>Driving School Videos Completed</color>");
-                    if (!isUrlLoaded)
-                    {
-                        Load_URLs();
-                        isUrlLoaded = true;
-                    }                    
-                }
-                else if(lvlCount>0 && lvlCount < 8)
-                {
-                    lvlCount++;
-                    Communication.InfoControl.webAPIServives.DrivingSchoolVideos_Call(lvlCount, DSV_Success, DSV_Fail);
-                }
-            }            
+                    Load_URLs();
+                    isUrlLoaded = true;
+                }                    
+            }
+            else if(lvlCount>0 && lvlCount < 8)
+            {
+                lvlCount++;
+                Communication.InfoControl.webAPIServives.DrivingSchoolVideos_Call(lvlCount, DSV_Success, DSV_Fail);
+            }
         }
         else
         {
@@ -149,7 +149,8 @@ public class Videos_DrivingSchool : MonoBehaviour
     }
     /// <summary>
     /// Builds parallel lists, so index i of a title list belongs to index i of the matching URL
-    /// list. Later lookups depend on this.
+    /// list. Later lookups depend on this. An entry whose URL has no .mp4 file has nothing to
+    /// download in that language.
     /// </summary>
     private void Load_URLs()
     {
@@ -160,11 +161,17 @@ public class Videos_DrivingSchool : MonoBehaviour
 
         foreach (DrivingSchool_Video dfv in dsVideos)
         {
-            enVideoTitles.Add(dfv.en_vTitle);
-            enVideoURLs.Add(dfv.en_url);
+            if (dfv.en_vTitle != "")
+            {
+                enVideoTitles.Add(dfv.en_vTitle);
+                enVideoURLs.Add(dfv.en_url);
+            }
 
-            dkVideoTitles.Add(dfv.dk_vTitle);
-            dkVideoURLs.Add(dfv.dk_url);
+            if (dfv.dk_vTitle != "")
+            {
+                dkVideoTitles.Add(dfv.dk_vTitle);
+                dkVideoURLs.Add(dfv.dk_url);
+            }
         }
         CheckDownloadedVideos();
     }
@@ -343,8 +350,7 @@ public class Videos_DrivingSchool : MonoBehaviour
     }
 
     /// <summary>
-    /// Matching is by substring of the full path, so a title that appears inside another name can
-    /// match that file. The last matching path wins.
+    /// Matching is by the file name, so an entry gets the path of its own file only.
     /// </summary>
     private void AssignPaths()
     {
@@ -359,7 +365,7 @@ public class Videos_DrivingSchool : MonoBehaviour
 
                 foreach (string vPath in enVidsDownloadedPath)
                 {
-                    if (vPath.Contains(enTitle))
+                    if (Path.GetFileName(vPath) == enTitle)
                     {
                         dfv.en_vPath = vPath;
                     }
@@ -367,7 +373,7 @@ public class Videos_DrivingSchool : MonoBehaviour
 
                 foreach (string vPath in dkVidsDownloadedPath)
                 {
-                    if (vPath.Contains(dkTitle))
+                    if (Path.GetFileName(vPath) == dkTitle)
                     {
                         dfv.dk_vPath = vPath;
                     }

@@ -81,6 +81,12 @@ namespace GameServer
                 AddVideoFile("/video/tutorial/en/level_" + level + ".mp4");
                 AddVideoFile("/video/tutorial/dk/level_" + level + ".mp4");
             }
+            // A second level-3 video, in English only so far.
+            videos.Add(new Video
+            {
+                Id = videoId++, Kind = "ds", Level = 3, Title = "Driving school level 3, the pit lane",
+                PathEn = AddVideoFile("/video/ds/en/level_3_pit_lane.mp4"), PathDk = "", TextEn = "How to use the pit lane.", TextDk = ""
+            });
 
             teams.Add(new Team { Id = 1, Name = "Red Arrows", Url = "https://www.racegame.example/teams/red-arrows", Event = 1, Room = 1, GrandPrix = 1, Bootcamp = 0 });
             teams.Add(new Team { Id = 2, Name = "Blue Comets", Url = "https://www.racegame.example/teams/blue-comets", Event = 0, Room = 1, GrandPrix = 0, Bootcamp = 1 });

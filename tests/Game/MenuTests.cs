@@ -99,7 +99,8 @@ namespace Tests.Game
                     "set Communication.InfoControl.DS_LVL 7",
                     "scene 9",
                     "get DrivingSchoolVideos.vp.url",
-                    "get DrivingSchoolVideos.InformationText.text");
+                    "get DrivingSchoolVideos.InformationText.text",
+                    "get Communication.InfoControl.videos_DrivingSchool.dsVideos.3");
                 Assert.Contains("videosMainMenu/intro_1.mp4, ", output);
                 Assert.Contains("videosMainMenu/intro_2.mp4\n", output);
                 Assert.Matches(@"dkVidsDownloadedPath = 7 items: \S+/videosDSTutorial/dk/level_\d\.mp4, ", output);
@@ -112,6 +113,8 @@ namespace Tests.Game
                 Assert.Matches(@"DrivingSchoolVideos\.vp\.url = \S+/videosDrivingSchool/dk/level_7\.mp4\n", output);
                 Assert.Matches(@"DrivingSchoolVideos\.vp\.url = \S+/videosDrivingSchool/dk/level_8\.mp4\n", output);
                 Assert.Contains("DrivingSchoolVideos.InformationText.text = Sådan kører du bane 8.", output);
+                // Level 3's second video is in English only: it has no Danish file to download or link.
+                Assert.Matches(@"dsVideos\.3 = \{id=\d+, level=3, title=Driving school level 3, the pit lane, .*en_vPath=\S+/videosDrivingSchool/en/level_3_pit_lane\.mp4, .*dk_vPath=null,", output);
 
                 string restarted = game.Play("wait 2", "get Communication.InfoControl.videos_MainMenu.isDownloaded",
                     "get Communication.InfoControl.videos_MainMenu.downloadedNewsVideoPath");

@@ -44,6 +44,11 @@ namespace Tests.Game
                     "call L9_Interface.Btn_Team_Selection 2",
                     "call L9_Interface.BtnColorSelection 3",
                     "get PhotonNetwork.LocalPlayer.CustomProperties",
+                    // Another player is the host: a change of the room's properties shows the host's track choice.
+                    "set PhotonNetwork.CurrentRoom.MasterClientId 0",
+                    "call MultiplayerController.UpdateDriversCount",
+                    "get L9_Interface.trackImgArea.sprite",
+                    "set PhotonNetwork.CurrentRoom.MasterClientId 1",
                     "set MultiplayerController.chatInputField.text Hello all",
                     "call MultiplayerController.Button_SendChat true",
                     "frames 5",
@@ -59,6 +64,7 @@ namespace Tests.Game
                 Assert.Contains("Communication.InfoControl.ChaseCredits = 50000", output);
                 Assert.Contains("C6: pw1, C7: 1, C8: 1, C9: 1", output);
                 Assert.Contains("color: 3, team: 2, p_id: 1, type: 1", output);
+                Assert.Contains("L9_Interface.trackImgArea.sprite = spriteBuildTrack", output);
                 Assert.Contains("<color=orange>Ann</color>: Hello all", output);
                 Assert.EndsWith("PhotonNetwork.InRoom = False\n", output);
             }

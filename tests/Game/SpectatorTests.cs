@@ -275,11 +275,16 @@ namespace Tests.Game
                     "call GPE_Interface.BtnAuthJoinRoom",
                     "wait 3",
                     "get PhotonNetwork.CurrentRoom.Name",
-                    "get GPE_Interface.Team_Selection_Panel.activeSelf"));
+                    "get GPE_Interface.Team_Selection_Panel.activeSelf",
+                    // Another player is the host: a change of the room's properties shows the host's track choice.
+                    "set PhotonNetwork.CurrentRoom.MasterClientId 0",
+                    "call GPE_MultiplayerController.UpdateDriversCount",
+                    "get GPE_Interface.trackImgArea.sprite"));
                 Assert.Contains("GPE_Interface.authPanel_email.activeSelf = True", output);
                 Assert.Contains("GPE_Interface.authError_email.text = Invalid Email ID!", output);
                 Assert.Contains("PhotonNetwork.CurrentRoom.Name = Spring Grand Prix heat 20", output);
                 Assert.Contains("GPE_Interface.Team_Selection_Panel.activeSelf = True", output);
+                Assert.Contains("GPE_Interface.trackImgArea.sprite = spriteBuildTrack", output);
             }
         }
     }

@@ -10,7 +10,7 @@ namespace Tests.Game
         [Fact]
         public void StartUpRestoresTheSessionAppliesSettingsAndOffersTheNewerVersion()
         {
-            using (var game = new GameSession("9.9.9"))
+            using (var game = new GameSession("1.1"))
             {
                 game.Play("set Communication.InfoControl.MasterVolume 0.3", "set Communication.InfoControl.IsEnglish false", "call Communication.Save");
                 string output = game.Play(
@@ -68,6 +68,10 @@ namespace Tests.Game
                     "call MainMenu_Controller.InviteFriend_Btn",
                     "frames 10",
                     "get MainMenu_Controller.Message_Text.text",
+                    "set MainMenu_Controller.email_inputFeild.text annie.example.com",
+                    "call MainMenu_Controller.Button_UpdatePlayer_Name_Email true",
+                    "frames 10",
+                    "get Communication.InfoControl.UserEmail",
                     "set MainMenu_Controller.username_inputFeild.text Annie",
                     "call MainMenu_Controller.Button_UpdatePlayer_Name_Email false",
                     "set MainMenu_Controller.email_inputFeild.text annie@example.com",
@@ -92,6 +96,7 @@ namespace Tests.Game
                 Assert.Contains("Communication.InfoControl.IsSignedIn = True", output);
                 Assert.Contains("Message_Text.text = Password recovery information has been sent to your email.", output);
                 Assert.Contains("Message_Text.text = Invitation sent to Bo (bo@example.com).", output);
+                Assert.Contains("Communication.InfoControl.UserEmail = ann@example.com", output);
                 Assert.Contains("Communication.InfoControl.UserName = Annie", output);
                 Assert.Contains("Communication.InfoControl.UserEmail = annie@example.com", output);
                 Assert.Contains("Communication.InfoControl.IsSignedIn = False", output);
