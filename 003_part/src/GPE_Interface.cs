@@ -71,6 +71,7 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
     public GameObject SpectatorRoomWait_Panel;
     public static bool isSpectatorMode = false;
     string buildNo;
+    Coroutine spectatorWait;
 
     public Toggle L9_Data_Toggle;
 
@@ -107,6 +108,7 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
     void Start()
     {
         trackUI_Src = TrackBuildingUI.GetComponent<TrackBuilding_UI>();
+        buildNo = InfoControl.buildVersion.Split('.').Last();
         Debug.Log("Spectator Mode: " + isSpectatorMode);
         if (isSpectatorMode)
         {
@@ -410,9 +412,9 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
 
                 DateTime start_Date = Convert.ToDateTime(GPE_Date[roomIndex] + "T" + GPE_Time[roomIndex] + ":00");
                 TimeZoneInfo localZone = TimeZoneInfo.Local;
-                TimeZoneInfo.ConvertTimeFromUtc(start_Date, localZone);
+                start_Date = TimeZoneInfo.ConvertTimeFromUtc(start_Date, localZone);
 
-                resultRow.transform.GetChild(1).GetComponent<Text>().text = GPE_Time[roomIndex] + " | " + localZone;
+                resultRow.transform.GetChild(1).GetComponent<Text>().text = start_Date.ToString("HH:mm") + " | " + localZone;
 
                 //Info Button
                 resultRow.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(() =>
@@ -976,10 +978,16 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
                 Debug.Log("<color=lime>Continue Updating Room List: </color>"+isSpectatorMode + ", Players In Room: "+playerCount);
                 if (isSpectatorMode || !isSpectatorMode && playerCount < GPE_MultiplayerController.self.maxPlayersInRoom && (int)room.CustomProperties["C2"] == 0)
                 {
-                    int _Index = createdRoomsCount;
+                    // The row shows the times and prizes of the event room of that name; a room of no loaded event is not listed.
+                    int _Index = GPE_Room_Name.FindIndex(n => (n.EndsWith(buildNo) ? n : n + buildNo) == room.Name);
+                    if (_Index < 0)
+                    {
+                        continue;
+                    }
                     GameObject resultRow = Instantiate(listRoomJoinObj, listRoomJoinObj.transform.position, listRoomJoinObj.transform.rotation, roomsListPanel.transform);
                     resultRow.transform.GetChild(0).GetComponent<Text>().text = room.Name;
-                    resultRow.transform.GetChild(1).GetComponent<Text>().text = GPE_Time[_Index]+ " | GMT+1";
+                    DateTime start_Date = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(GPE_Date[_Index] + "T" + GPE_Time[_Index] + ":00"), TimeZoneInfo.Local);
+                    resultRow.transform.GetChild(1).GetComponent<Text>().text = start_Date.ToString("HH:mm") + " | " + TimeZoneInfo.Local;
 
 
                     //Info Button
@@ -1024,9 +1032,9 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
                             }
                             else
                             {
-                                if (player_index < 2)
+                                if (player_index < 2 && spectatorWait == null)
                                 {                                    
-                                    StartCoroutine(CheckSpectatorWait(room.Name));
+                                    spectatorWait = StartCoroutine(CheckSpectatorWait(room.Name));
                                 }
 
                             }
@@ -1035,6 +1043,12 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
                         {
                             roomToJoin = roomName_;
                             expectedPasswords = roomPass_;
+                            roomStartTime = GPE_Time[_Index];
+                            roomStartDate = GPE_Date[_Index];
+                            InfoControl.GPE_1st_Prize = GPE_1st_Prize[_Index];
+                            InfoControl.GPE_2nd_Prize = GPE_2nd_Prize[_Index];
+                            InfoControl.GPE_3rd_Prize = GPE_3rd_Prize[_Index];
+                            InfoControl.GPE_RoomID = GPE_Room_ID[_Index];
                             if (InfoControl.GPE_SUB_LVL == 1)
                             {
                                 authDescription.text = "Please enter Ticket Code to join \nRoom \"" + roomToJoin;
@@ -1067,7 +1081,7 @@ public class GPE_Interface : MonoBehaviourPunCallbacks
     {        
         yield return new WaitForSeconds(1);
         InfoControl.webAPIServives.SpectaotorUpdate_Call(InfoControl.UserToken, sp_RoomName, SpectatorUpdate_ResponseSuccess, SpectatorUpdate_ResponseFail);
-        StartCoroutine(CheckSpectatorWait(sp_RoomName));
+        spectatorWait = PhotonNetwork.InRoom ? null : StartCoroutine(CheckSpectatorWait(sp_RoomName));
     }
 
     private void SpectatorUpdate_ResponseSuccess(string response)

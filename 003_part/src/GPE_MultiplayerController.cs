@@ -49,6 +49,7 @@ public class GPE_MultiplayerController : MonoBehaviourPunCallbacks
         InvokeRepeating("UpdatingPING", 5.0f, 5.0f);
     }
     public bool trackBuildingStarted;
+    Coroutine timeSync;
     void UpdatingPING()
     {
         Ping_Txt.text = PhotonNetwork.GetPing().ToString();
@@ -59,13 +60,17 @@ public class GPE_MultiplayerController : MonoBehaviourPunCallbacks
         if (gpeTimmer == null) {
             return;
         }
-        StartCoroutine(tSync(gpeTimmer.timeCounter));
+        if (timeSync != null)
+        {
+            StopCoroutine(timeSync);
+        }
+        timeSync = StartCoroutine(tSync());
     }
 
-    IEnumerator tSync(float roomCounter)
+    IEnumerator tSync()
     {
         yield return new WaitForSeconds(5.0f);        
-        photonView.RPC("RoomTimmerSync", RpcTarget.Others, roomCounter);
+        photonView.RPC("RoomTimmerSync", RpcTarget.Others, gpeTimmer.timeCounter);
         if (!trackBuildingStarted) {
             SyncRoomTime();
         }

@@ -81,6 +81,7 @@ public class L9_Interface : MonoBehaviourPunCallbacks
 	public int player_index;
 	public int allow_spectator;
 	public int isSpectatorTicket;
+	Coroutine spectatorWait;
 
 
 
@@ -639,9 +640,9 @@ public class L9_Interface : MonoBehaviourPunCallbacks
 								return;
 							}
 
-							if (player_index < 2)
+							if (player_index < 2 && spectatorWait == null)
 							{
-								StartCoroutine(CheckSpectatorWait(room.Name));
+								spectatorWait = StartCoroutine(CheckSpectatorWait(room.Name));
 							}
 
 						}
@@ -701,12 +702,7 @@ public class L9_Interface : MonoBehaviourPunCallbacks
 
 
 
-		if (!InfoControl.IsSpectatorAllowed)
-		{
-
-			StartCoroutine(CheckSpectatorWait(sp_RoomName));
-
-		}
+		spectatorWait = InfoControl.IsSpectatorAllowed ? null : StartCoroutine(CheckSpectatorWait(sp_RoomName));
 
 	}//CheckSpectatorWait
 

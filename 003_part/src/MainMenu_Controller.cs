@@ -4138,6 +4138,9 @@ public class MainMenu_Controller : MonoBehaviour
 
                 Driving_School_Panel.SetActive(false);
                 SubLevelNo = 2;
+
+                Activate_DS_Tutorial(true, 1);
+
                 Communication.InfoControl.DS_Lap = 1;
                 Communication.InfoControl.DS_LVL = 0;
                 Communication.InfoControl.maxLaps = 3;

@@ -146,16 +146,16 @@ public class MultiplayerGamePlay : MonoBehaviourPunCallbacks
         {
             leadingPlayer = PhotonNetwork.LocalPlayer;
         }
-        else if (MyPositionInRace < GetPlayerParamInt(leadingPlayer, "pos", 7))
+        else if (maxPosition < GetPlayerParamInt(leadingPlayer, "pos", 7))
         {
             leadingPlayer = PhotonNetwork.LocalPlayer;
         }
 
-        txtMyPosition.text = "" + MyPositionInRace;
-        if (MyPositionInRace == 1) txtPositionSuffix.text = "st";
-        else if (MyPositionInRace == 2) txtPositionSuffix.text = "nd";
-        else if (MyPositionInRace == 3) txtPositionSuffix.text = "rd";
-        else if (MyPositionInRace == 0) txtPositionSuffix.text = "";
+        txtMyPosition.text = "" + maxPosition;
+        if (maxPosition == 1) txtPositionSuffix.text = "st";
+        else if (maxPosition == 2) txtPositionSuffix.text = "nd";
+        else if (maxPosition == 3) txtPositionSuffix.text = "rd";
+        else if (maxPosition == 0) txtPositionSuffix.text = "";
         else txtPositionSuffix.text = "th";
         try
         {

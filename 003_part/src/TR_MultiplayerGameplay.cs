@@ -174,19 +174,17 @@ public class TR_MultiplayerGameplay : MonoBehaviourPunCallbacks
         else
         {
             int leadingPos = GetPlayerParamInt(leadingPlayer, "pos", 7);
-            // Compared against the value held before this call, because MyPositionInRace is only
-            // updated further down.
-            if (MyPositionInRace < leadingPos)
+            if (position < leadingPos)
                 leadingPlayer = PhotonNetwork.LocalPlayer;
         }
-        txtMyPosition.text = MyPositionInRace.ToString();
-        if (MyPositionInRace == 1)
+        txtMyPosition.text = position.ToString();
+        if (position == 1)
             txtPositionSuffix.text = "st";
-        else if (MyPositionInRace == 2)
+        else if (position == 2)
             txtPositionSuffix.text = "nd";
-        else if (MyPositionInRace == 3)
+        else if (position == 3)
             txtPositionSuffix.text = "rd";
-        else if (MyPositionInRace == 0)
+        else if (position == 0)
             txtPositionSuffix.text = "";
         else
             txtPositionSuffix.text = "th";

@@ -31,9 +31,12 @@ namespace Tests.Game
         readonly Process server;
         readonly string host;
         readonly string data = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
+        readonly string timeZone;
 
-        public GameSession(string serverVersion = "1.0.0")
+        /// <param name="timeZone">the player's local time zone (TZ), where not the machine's</param>
+        public GameSession(string serverVersion = "1.0.0", string timeZone = null)
         {
+            this.timeZone = timeZone;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -58,6 +61,8 @@ namespace Tests.Game
             start.EnvironmentVariables["UNITY_WEB_HOST"] = host;
             start.EnvironmentVariables["UNITY_DATA_PATH"] = data;
             start.EnvironmentVariables["UNITY_RANDOM_SEED"] = "1";
+            if (timeZone != null)
+                start.EnvironmentVariables["TZ"] = timeZone;
             return Process.Start(start);
         }
 

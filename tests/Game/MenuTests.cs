@@ -103,7 +103,7 @@ namespace Tests.Game
                     "get Communication.InfoControl.videos_DrivingSchool.dsVideos.3");
                 Assert.Contains("videosMainMenu/intro_1.mp4, ", output);
                 Assert.Contains("videosMainMenu/intro_2.mp4\n", output);
-                Assert.Matches(@"dkVidsDownloadedPath = 7 items: \S+/videosDSTutorial/dk/level_\d\.mp4, ", output);
+                Assert.Matches(@"dkVidsDownloadedPath = 8 items: \S+/videosDSTutorial/dk/level_\d\.mp4, ", output);
                 Assert.Contains("mainMenu_VP.url = https://admin.videoportal.example/video/intro/intro_1.mp4\n"
                     + "Playing downloaded Video: https://admin.videoportal.example/video/intro/intro_2.mp4\n", output);
                 Assert.Contains("Playing downloaded Video: https://admin.videoportal.example/video/intro/intro_1.mp4\n"

@@ -28,6 +28,7 @@ namespace Tests.Game
                 var commands = new[]
                 {
                     "call MainMenu_Controller.DS_Level_Btn 1",
+                    "get MainMenu_Controller.DS_SubLvl_Video_Player.url",
                     "call MainMenu_Controller.DS_SubLevel_Button 0",
                     "wait 2",
                     "frames 100",
@@ -57,6 +58,7 @@ namespace Tests.Game
                         "get DS_16_GameController.Fuel_Indicator_Text.text"
                     });
                 string output = Play(game, commands.ToArray());
+                Assert.Contains("DS_SubLvl_Video_Player.url = https://admin.videoportal.example/video/tutorial/en/level_1.mp4", output);
                 Assert.Contains("DS_16_CarController.Speed = 0", output);
                 Assert.Contains("DS_16_Sequence.index = 4", output);
                 Assert.Contains("DS_16_CarPathFollow.IsMoving = False", output);

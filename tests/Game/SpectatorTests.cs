@@ -231,6 +231,99 @@ namespace Tests.Game
             }
         }
 
+        static string[] SignIn(string email) => new[]
+        {
+            "call MainMenu_Controller.Logout_Btn",
+            "frames 30",
+            "set MainMenu_Controller.User_Email.text " + email,
+            "set MainMenu_Controller.User_Password.text secret",
+            "call MainMenu_Controller.SignIn_TermOfUseButton true",
+            "frames 30"
+        };
+
+        [Fact]
+        public void HeatRoomOfAnotherPlayerIsListedWithItsHeatsLocalTimeAndJoinedWithATicketCode()
+        {
+            // The player's clock is an hour ahead of the server's UTC times.
+            using (var game = new GameSession(timeZone: "Etc/GMT-1"))
+            {
+                string annCode = BuyHeatTicket(game);
+                string output = game.Play(
+                    "frames 30",
+                    "call MainMenu_Controller.Logout_Btn",
+                    "frames 30",
+                    "set MainMenu_Controller.SignUp_User_Name.text Bob",
+                    "set MainMenu_Controller.SignUp_User_Email.text bob@example.com",
+                    "set MainMenu_Controller.SignUp_User_Password.text secret",
+                    "set MainMenu_Controller.SignUp_CityZip_Code.text 8000",
+                    "call MainMenu_Controller.SignUp_TermOfUseButton true",
+                    "frames 30",
+                    "call MainMenu_Controller.Shop_Buy_GP_Event_Ticket true",
+                    "wait 2",
+                    "click MainMenu_Controller.Shop_Buy_GPET_Panel.transform.3.0.0.1.6",
+                    "wait 2",
+                    "get MainMenu_Controller.gpet_temp");
+                string bobCode = Regex.Match(output, @"gpet_temp = 3 items: (GP1-\S+),").Groups[1].Value;
+                // Ann opens heat 1's room and leaves it; Bob finds it in the room list.
+                output = game.Play(Commands("frames 30|" + string.Join("|", SignIn("ann@example.com")) + "|" + EnterHeat,
+                    "get GPE_Interface.GPE_Time",
+                    "get GPE_Interface.roomsListPanel.transform.1.1.gameObject.Text.text",
+                    "set GPE_Interface.authPasswordField.text " + annCode,
+                    "call GPE_Interface.BtnAuthJoinRoom",
+                    "wait 3",
+                    "call GPE_Interface.BtnLeaveRoom",
+                    "wait 3",
+                    // Joined a second time, the room's timer is still sent every five seconds
+                    "call GPE_Interface.BtnAuthJoinRoom",
+                    "wait 3",
+                    "call GPE_Interface.BtnLeaveRoom",
+                    "get Time.time",
+                    "wait 10",
+                    "get Time.time",
+                    "call GPE_Interface.LoadLevel 0",
+                    "wait 3").Concat(SignIn("bob@example.com")).Concat(new[]
+                    {
+                        "call MainMenu_Controller.Shop_Buy_RL_Btn true",
+                        "wait 2",
+                        "call MainMenu_Controller.ChangeScreenUI GPE",
+                        "wait 4",
+                        "call GPE_MultiplayerController.BuyTicket_Btn",
+                        "call GPE_Interface.BtnRooms",
+                        "wait 4",
+                        "call GPE_Interface.BtnRooms",
+                        "call GPE_Interface.tournamentListPanel.transform.1.gameObject.GPE_Tournament_Obj.EnterButton",
+                        "wait 3",
+                        "call GPE_Interface.BtnRooms",
+                        "frames 1",
+                        "get GPE_Interface.roomsListPanel.transform.childCount",
+                        "call GPE_Interface.tournamentListPanel.transform.0.gameObject.GPE_Tournament_Obj.EnterButton",
+                        "wait 3",
+                        "call GPE_Interface.BtnRooms",
+                        "frames 1",
+                        "get GPE_Interface.roomsListPanel.transform.2.0.gameObject.Text.text",
+                        "get GPE_Interface.roomsListPanel.transform.2.1.gameObject.Text.text",
+                        "click GPE_Interface.roomsListPanel.transform.2.4",
+                        "set GPE_Interface.authPasswordField.text " + bobCode,
+                        "call GPE_Interface.BtnAuthJoinRoom",
+                        "wait 3",
+                        "get PhotonNetwork.CurrentRoom.Name",
+                        "get Communication.InfoControl.GPE_RoomID"
+                    }).ToArray());
+                var start = Regex.Match(output, @"GPE_Time = 3 items: (\d\d:\d\d),");
+                string local = System.DateTime.ParseExact(start.Groups[1].Value, "HH:mm", null).AddHours(1).ToString("HH:mm");
+                Assert.Contains("roomsListPanel.transform.1.1.gameObject.Text.text = " + local + " | ", output);
+                string synced = Regex.Match(output, "Time.time = .*?Time.time = ", RegexOptions.Singleline).Value;
+                Assert.InRange(Regex.Matches(synced, "RoomTimmerSync").Count, 2, 3);
+                // Before the heats are loaded, and while another tournament's are, the room is not listed.
+                Assert.DoesNotContain("ArgumentOutOfRangeException", output);
+                Assert.Contains("roomsListPanel.transform.childCount = 2", output);
+                Assert.Contains("roomsListPanel.transform.2.0.gameObject.Text.text = Spring Grand Prix heat 10", output);
+                Assert.Contains("roomsListPanel.transform.2.1.gameObject.Text.text = " + local + " | ", output);
+                Assert.Contains("PhotonNetwork.CurrentRoom.Name = Spring Grand Prix heat 10", output);
+                Assert.Contains("Communication.InfoControl.GPE_RoomID = 1", output);
+            }
+        }
+
         [Fact]
         public void HeatRaceEndsWithCouponAndNextHeatTimerAndTheEmailOpensTheNextHeat()
         {
@@ -249,6 +342,9 @@ namespace Tests.Game
                     "wait 8",
                     "get Communication.InfoControl.sceneIndex",
                     "get MultiplayerGamePlay.isReady",
+                    "set MultiplayerGamePlay.MyPositionInRace 3",
+                    "call MultiplayerGamePlay.CalculatePosition",
+                    "get MultiplayerGamePlay.txtMyPosition.text",
                     "call GalsaBex_CarController.RaceCompleteAction 23",
                     "wait 3",
                     "get Communication.InfoControl.GPE_SUB_LVL",
@@ -259,6 +355,7 @@ namespace Tests.Game
                 Assert.Contains("btnPlay.activeSelf = True", output);
                 Assert.Contains("Communication.InfoControl.sceneIndex = 23", output);
                 Assert.Contains("MultiplayerGamePlay.isReady = True", output);
+                Assert.Contains("MultiplayerGamePlay.txtMyPosition.text = 1\n", output);
                 Assert.Contains("Place 1 recorded.", output);
                 Assert.Contains("Communication.InfoControl.GPE_SUB_LVL = 2", output);
                 Assert.Contains("GalsaBex_GameController.MyHeatPosition = 1", output);

@@ -129,6 +129,10 @@ namespace Tests.Game
                 string output = game.Play(InRace(new[]
                     {
                         "get Communication.InfoControl.sceneIndex",
+                        // A place that changed since the last update is shown at once
+                        "set TR_MultiplayerGameplay.MyPositionInRace 3",
+                        "call TR_MultiplayerGameplay.CalculatePosition",
+                        "get TR_MultiplayerGameplay.txtMyPosition.text",
                         "wait 25",
                         "get TR_GameController.TimetrailPanel.activeSelf",
                         "call TR_MultiplayerGameplay.SendStartRaceSignal",
@@ -168,6 +172,7 @@ namespace Tests.Game
                         "get GDManager.messageText.text"
                     }).ToArray()));
                 Assert.Contains("Communication.InfoControl.sceneIndex = 19", output);
+                Assert.Contains("TR_MultiplayerGameplay.txtMyPosition.text = 1\n", output);
                 Assert.Contains("TR_GameController.TimetrailPanel.activeSelf = True", output);
                 Assert.Contains("Communication.InfoControl.maxLaps = 4", output);
                 Assert.Contains("TR_GameController.txtResultNames.text = Ann ( ", output);
